@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using UnityEngine;
+using ElriNex;
+using ExitGames.Client.Photon;
+using Facebook.Unity;
+using Facebook.MiniJSON;
+
+public class FacebookFriendInfo
+{
+	public string id;
+	public string name;
+	public bool appInstalled;
+
+	public Dictionary<string, string> other;
+
+	public FacebookFriendInfo(string id, string name, bool appInstalled)
+	{
+		this.id = id;
+		this.name = name;
+		this.appInstalled = appInstalled;
+	}
+}

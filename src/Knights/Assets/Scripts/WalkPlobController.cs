@@ -1,0 +1,46 @@
+using UnityEngine;
+
+public class WalkPlobController : MonoBehaviour {
+
+	public Renderer plobRenderer;
+	float alpha = 0.0f;
+	Color c;
+	Camera mainCamera;
+	float pointerPlaneDistanceFromCamera = 9.7f;
+
+	void OnEnable()
+	{
+		mainCamera = Camera.main;
+	}
+
+	public void Init()
+	{
+		alpha = 0.0f;
+		c = new Color(0.5f, 0.5f, 0.5f, 0.5f);
+	}
+
+	void Update()
+	{
+		if(Dir.ic.Target == null || Dir.ic.Target.IsDead() || Dir.ic.Target.IsFainted() || Dir.ic.InputControlType != InputController.ControlType.Walk || !Dir.ic.GestureUITargetPos.HasValue) {
+			alpha = Mathf.Clamp01(alpha - 2.0f*Time.deltaTime);
+		} else{
+			if(alpha == 0.0f) {
+				transform.position = (Vector3)Dir.ic.GestureUITargetPos;
+			} else {
+				transform.position = Vector3.Lerp(transform.position, (Vector3)Dir.ic.GestureUITargetPos, Time.deltaTime*7.0f);
+			}
+			alpha = Mathf.Clamp01(alpha + 2.0f*Time.deltaTime);
+		}
+
+
+		c.a = alpha/3.8f;
+		plobRenderer.material.SetColor("_TintColor", c);
+
+		Vector2 plobScreenpos = mainCamera.WorldToScreenPoint(transform.position);
+		Ray plobRay = mainCamera.ScreenPointToRay(plobScreenpos);
+		Vector3 pointerPlanePos = plobRay.GetPoint(pointerPlaneDistanceFromCamera);
+
+		plobRenderer.gameObject.transform.position = pointerPlanePos;
+	}
+
+}

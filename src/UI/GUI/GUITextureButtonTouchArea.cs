@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GUITextureButtonTouchArea : MonoBehaviour 
+{
+	public  GUITextureButton	targetButton;
+}
