@@ -218,7 +218,7 @@ public class GameManager : ElriNex.Singleton<GameManager>
         get
         {
             if (CurrentMode == GameMode.StartMenu
-                && Dir.mm.IsMenuEnabled(Dir.mm.startMenu) && Dir.mm.startMenu.currentOperation != MenuManager.StartMenuOperation.Waiting
+                && Dir.mm.IsMenuEnabled(Dir.mm.startMenu) && Dir.mm.startMenu.currentOperation != ElriNex.WindowController.WindowOperation.none
                 || Dir.mm.IsMenuEnabled(Dir.mm.battleStartingMenu)
                 || CurrentMode == GameMode.CampaignStrategy
                 )

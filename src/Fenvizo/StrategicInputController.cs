@@ -384,7 +384,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
             return;
         }
 
-        if (Dir.shud.currentOperation != ShowUpDown.Operation.Show) {
+        if (Dir.shud.currentOperation != WindowController.WindowOperation.none) {
             return;
         }
 

@@ -373,7 +373,7 @@ public class OurPlayerInfo : WebAccount {
 	}
 
 	public void AddMerit(int meritId) {
-		if (Merits.Contains(meritId)) return;
+		if (Merits != null && Merits.Contains(meritId)) return;
 		int[] merits = new int[1 + (Merits == null ? 0 : Merits.Length)];
 		if (Merits != null && Merits.Length > 0)
 			Array.Copy(Merits, merits, Merits.Length);

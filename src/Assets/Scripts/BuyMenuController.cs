@@ -23,7 +23,7 @@ public class BuyMenuController : MenuController
 		base.ActivateWindow ();
 
 		var og = backgroundImage.color;
-		if (Dir.gm.CurrentMode == GameManager.GameMode.None 
+		if (Dir.gm.CurrentMode == GameManager.GameMode.StartMenu 
 			|| Dir.gm.CurrentMode == GameManager.GameMode.QuickMatch
 			|| Dir.gm.CurrentMode == GameManager.GameMode.QuickGameBattle) {
 			backgroundImage.canvasRenderer.SetColor (new Color (og.r, og.g, og.b, 1.0f));
@@ -56,7 +56,7 @@ public class BuyMenuController : MenuController
 	{
 		if (Dir.gm.CurrentMode == GameManager.GameMode.QuickMatch) {
 			Dir.mm.ShowQuickMatchMenu ();
-		} else if (Dir.gm.CurrentMode == GameManager.GameMode.None) {
+		} else if (Dir.gm.CurrentMode == GameManager.GameMode.StartMenu) {
 			Dir.mm.ShowStartMenu ();
 		} else if (WantedWeapon != null) {		// Weapon Available affects this menu
 			Dir.mm.ShowWeaponAvailableMenu (WantedWeapon);

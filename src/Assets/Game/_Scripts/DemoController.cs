@@ -3,7 +3,6 @@ using System.Collections;
 using ElriNex;
 using System.Collections.Generic;
 using MiniJSON;
-using ExtensionMethods;
 
 public class DemoController : MonoBehaviour 
 {

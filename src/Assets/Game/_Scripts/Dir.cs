@@ -4,7 +4,6 @@
 using UnityEngine;
 using ElriNex;
 using MiniJSON;
-using ExtensionMethods; // webplayer decoder
 
 public static class Dir
 {

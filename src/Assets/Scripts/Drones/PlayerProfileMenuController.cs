@@ -38,7 +38,7 @@ public class PlayerProfileMenuController : MenuController
 	{
 		base.ActivateWindow();
 		Color colorProper = backgroundImage.color;
-		if(Dir.gm.CurrentMode == GameManager.GameMode.CampaignMain || Dir.gm.CurrentMode == GameManager.GameMode.QuickMatch || Dir.gm.CurrentMode == GameManager.GameMode.QuickGameBattle)
+		if(Dir.gm.CurrentMode == GameManager.GameMode.StartMenu || Dir.gm.CurrentMode == GameManager.GameMode.QuickMatch || Dir.gm.CurrentMode == GameManager.GameMode.QuickGameBattle)
 			backgroundImage.canvasRenderer.SetColor(new Color(colorProper.r, colorProper.g, colorProper.b, 1f));
 		else
 			backgroundImage.canvasRenderer.SetColor(new Color(colorProper.r, colorProper.g, colorProper.b, 0.75f));
@@ -244,7 +244,7 @@ public class PlayerProfileMenuController : MenuController
 			Dir.Player.PublicName = nameInputField.text;
 			Dir.gm.OnPlayerUpdated();
 			GameAnalytics.NewDesignEvent("PlayerProfileMenu:Continue");
-			if (Dir.gm.CurrentMode == GameManager.GameMode.CampaignMain)
+			if (Dir.gm.CurrentMode == GameManager.GameMode.StartMenu)
 			{
 				Dir.mm.ShowSettingsMenu();
 			}
@@ -262,7 +262,7 @@ public class PlayerProfileMenuController : MenuController
 	
 	public void Cancel()
 	{
-		if (Dir.gm.CurrentMode == GameManager.GameMode.CampaignMain)
+		if (Dir.gm.CurrentMode == GameManager.GameMode.StartMenu)
 		{
 			Dir.mm.ShowSettingsMenu();
 		}

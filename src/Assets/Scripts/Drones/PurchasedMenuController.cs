@@ -22,7 +22,7 @@ public class PurchasedMenuController : MenuController
 	{
 		base.ActivateWindow();
 		Color colorProper = backgroundImage.color;
-		if(Dir.gm.CurrentMode == GameManager.GameMode.CampaignMain)
+		if(Dir.gm.CurrentMode == GameManager.GameMode.StartMenu)
 			backgroundImage.canvasRenderer.SetColor(new Color(colorProper.r, colorProper.g, colorProper.b, 1f));
 		else
 			backgroundImage.canvasRenderer.SetColor(new Color(colorProper.r, colorProper.g, colorProper.b, 0.75f));
@@ -65,7 +65,7 @@ public class PurchasedMenuController : MenuController
 				((QuickMatchMenuController)Dir.mm.quickMatchMenu).diamondsCounter.Init(Dir.Player.Diamonds - oldDiamonds);
 			}
 		}
-		else if (Dir.gm.CurrentMode == GameManager.GameMode.CampaignMain)
+		else if (Dir.gm.CurrentMode == GameManager.GameMode.StartMenu)
 		{
 			Dir.mm.ShowStartMenu(WantedWeapon);
 			if(shownSucceededPurchase != null)

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ElriNex;
-using ExitGames.Client.Photon;
 using Facebook.Unity;
-using Facebook.MiniJSON;
 
 public class FacebookFriendInfo
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Facebook.Unity;
-using ExitGames.Client.Photon;
 using ElriNex;
 
 /// <summary>

@@ -138,13 +138,13 @@ public class MenuManager : Singleton<MenuManager> {
 		tim.Trigger = trigger;
 	}
 	
-	public void ShowBuyMenu(Weapon wantedWeapon) {
+	public void ShowBuyMenu(Weapon wantedWeapon = null) {
 		ShowMenu(buyMenuPrefab, ref buyMenu);
 		BuyMenuController bmc = (BuyMenuController) buyMenu;
 		bmc.WantedWeapon = wantedWeapon;
 	}
 	
-	public void ShowPurchasedMenu(Weapon wantedWeapon) {
+	public void ShowPurchasedMenu(Weapon wantedWeapon = null) {
 		ShowMenu(purchasedMenuPrefab, ref purchasedMenu);
 		PurchasedMenuController pmc = (PurchasedMenuController) purchasedMenu;
 		pmc.WantedWeapon = wantedWeapon;

@@ -11,7 +11,7 @@ public class NationalityMenuController : MenuController {
 		base.ActivateWindow();
 		
 		Color col = backgroundImage.color;
-		if (Dir.gm.CurrentMode == GameManager.GameMode.Undecided || 
+		if (Dir.gm.CurrentMode == GameManager.GameMode.StartMenu || 
 			Dir.gm.CurrentMode == GameManager.GameMode.QuickMatch || 
 			Dir.gm.CurrentMode == GameManager.GameMode.QuickGameBattle) {
 			backgroundImage.canvasRenderer.SetColor(new Color(col.r, col.g, col.b, 1.0f));

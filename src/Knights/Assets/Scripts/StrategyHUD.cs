@@ -125,7 +125,7 @@ public class StrategyHUD : MenuController
 			armyInfoContainer.gameObject.SetActive(false);
 		}
 
-		if(Dir.sic.Target != null && Dir.sic.armyControlMode == StrategicInputController.ArmyControlMode.None && Dir.sic.Target.NonAssignedDayTime() > 0.0f)
+		if(Dir.sic.Target != null && Dir.sic.armyControlMode == StrategicInputController.ArmyControlMode.Default && Dir.sic.Target.NonAssignedDayTime() > 0.0f)
 		{
 			if(!splitButton.gameObject.activeInHierarchy)
 				splitButton.gameObject.SetActive(true);
@@ -169,7 +169,7 @@ public class StrategyHUD : MenuController
 		string taskTextValue = string.Empty;
 		foreach(FenvizoArmyTask sat in sa.assignedTasks) {
 			string taskName = FenvizoArmyTask.TaskName[sat.taskType];
-			if(sat.taskType == FenvizoArmyTask.EnumTaskType.MoveTo) {
+			if(sat.taskType == FenvizoArmyTask.TaskType.Travel) {
 				taskName += " " + Mathf.Ceil(sa.TravelDaysLeft()) + " DAYS";
 			}
 			if(!String.IsNullOrEmpty(taskTextValue)) {

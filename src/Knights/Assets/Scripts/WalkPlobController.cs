@@ -21,7 +21,7 @@ public class WalkPlobController : MonoBehaviour {
 
 	void Update()
 	{
-		if(Dir.ic.Target == null || Dir.ic.Target.IsDead() || Dir.ic.Target.IsFainted() || Dir.ic.InputControlType != InputController.ControlType.Walk || !Dir.ic.GestureUITargetPos.HasValue) {
+		if(Dir.ic.Target == null || Dir.ic.Target.IsDead() || Dir.ic.Target.IsFainted() || Dir.ic.InputControlType != FenvizoInputController.ControlType.GestureUI || !Dir.ic.GestureUITargetPos.HasValue) {
 			alpha = Mathf.Clamp01(alpha - 2.0f*Time.deltaTime);
 		} else{
 			if(alpha == 0.0f) {

@@ -421,7 +421,7 @@ namespace ElriNex
 				if (filter.excludedPlayerIds != null && filter.excludedPlayerIds.Count > 0) { filterNode["epids"] = string.Join(",", filter.excludedPlayerIds.ToArray()); }
 				if (filter.topScores) { filterNode["top"] = "true"; }
 				if (filter.scoreTypesLike != null && filter.scoreTypesLike.Count > 0) { filterNode["sct_likes"] = string.Join(",", filter.scoreTypesLike.ToArray()); }
-				if (filter.orderby != WebScoresFilter.Orderby.None) { filterNode["order_by"] = "" + ((int)filter.orderby); filterNode["ordering"] = "" + ((int)filter.ordering); }
+				if (filter.orderby != WebScoresFilter.OrderbyField.None) { filterNode["order_by"] = "" + ((int)filter.orderby); filterNode["ordering"] = "" + ((int)filter.ordering); }
 				if(filter.limit != 0) { filterNode["limit"] = "" + filter.limit; }
 				if (filter.maxPTime != null) { filterNode["maxpt"] = filter.maxPTime.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); }
 				if (filter.minPTime != null) { filterNode["minpt"] = filter.minPTime.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); }

@@ -63,7 +63,7 @@ public class ExplosionAffector : MonoBehaviour {
 			SpawnBullets();
 		}
 
-		if (ElriNex.Singleton<GameManager>.Instance.GraphicsLevel == GraphicsLevel.Low || activeExplosionLightCount >= 2)
+		if (ElriNex.Singleton<GameManager>.Instance.GraphicsLevel == GameManager.GraphicsLevelType.Normal || activeExplosionLightCount >= 2)
 		{
             // deactive effects
             if (gameObject.GetComponent<Light>())

@@ -1,4 +1,3 @@
-using SimpleJSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -238,7 +237,7 @@ namespace ElriNex
 			// first, check and line up for client side changes
 			if(player.lastSyncState.ChangesTo(player) != null) {
 				AccountUpdateRequest request = WebAccountsApi.UpdateAccount(player, player.session);
-				while(request.Result == WebApiRequest.RequestResult.NoResponseYet) yield return new WaitForSeconds(0.1f);
+				while(request.Result == WebApiRequest.RequestResult.Undetermined) yield return new WaitForSeconds(0.1f);
 				if(request.Result != WebApiRequest.RequestResult.Ok) {
 					Debug.LogError("AccountManager::ServerSyncRoutine - player update request result: " + request.Result+". Stopping sync here.");
 					yield break;
@@ -279,7 +278,7 @@ namespace ElriNex
 
 
 				CredentialsManageRequest manageRequest = WebAccountsApi.ManageCredentials(player, player.session, removeqCredentials, addqCredentials, sessionMvqAuthMethods);
-				while(manageRequest.Result == WebApiRequest.RequestResult.NoResponseYet) yield return new WaitForSeconds(0.1f);
+				while(manageRequest.Result == WebApiRequest.RequestResult.Undetermined) yield return new WaitForSeconds(0.1f);
 				if(manageRequest.Result != WebApiRequest.RequestResult.Ok) {
 					Debug.LogError("AccountManager::ServerSyncRoutine - credentials manage request result: " + manageRequest.Result + ". Request Error: "+manageRequest.RequestErrorMessage+", Server Error: "+manageRequest.ServerError+". Stopping sync here.");
 					yield break;
@@ -380,7 +379,7 @@ namespace ElriNex
 					localPlayer.session = request.Session;					
 					if(!localPlayer.HasEffectiveCredential(request.Cred)) {
 						localPlayer.AddEffectiveCredential(request.Cred);
-						CredAddedCallbacks(localPlayer, request.Cred);
+						if(CredAddedCallbacks != null) { CredAddedCallbacks(localPlayer, request.Cred); }
 					}
 					if(LoginCallbacks != null) { LoginCallbacks(localPlayer); }
 					break;
@@ -575,7 +574,7 @@ namespace ElriNex
 		private IEnumerator HandleReservedSomeCredential(WebAccount localPlayer, Credential cred) {
 			// implicit login here to identify the remote account
 			LoginRequest loginreq = WebAccountsApi.Login(null, cred, null, null);
-			while(loginreq.Result == WebApiRequest.RequestResult.NoResponseYet) yield return true;
+			while(loginreq.Result == WebApiRequest.RequestResult.Undetermined) yield return true;
 			switch(loginreq.Result) {
 				case WebApiRequest.RequestResult.Ok:
 					WebAccount remotePlayer = new WebAccount(loginreq.ServerAccount);
@@ -612,7 +611,7 @@ namespace ElriNex
 				}
 				// we either have no existing session, wait time is up or session renewal timestamp -> (re)new
 				LoginRequest request = WebAccountsApi.Login(player, player.effectiveCredentials[0]);
-				while(request.Result == WebApiRequest.RequestResult.NoResponseYet) yield return new WaitForSeconds(1.0f);
+				while(request.Result == WebApiRequest.RequestResult.Undetermined) yield return new WaitForSeconds(1.0f);
 				switch(request.Result) {
 					case WebApiRequest.RequestResult.Ok:
 						player.session = request.Session;
@@ -659,7 +658,7 @@ namespace ElriNex
 					continue;
 				}
 				AccountsFetchRequest request = WebAccountsApi.FetchAccounts(player.session, filters, false);
-				while(request.Result == WebApiRequest.RequestResult.NoResponseYet) yield return new WaitForSeconds(1.0f);
+				while(request.Result == WebApiRequest.RequestResult.Undetermined) yield return new WaitForSeconds(1.0f);
 				switch(request.Result) {
 					case WebApiRequest.RequestResult.Ok:
 

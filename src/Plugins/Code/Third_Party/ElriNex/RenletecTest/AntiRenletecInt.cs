@@ -103,7 +103,7 @@ namespace ElriNex
 		
 		
 		
-		public static explicit operator AntiRenletecInt(int value)
+		public static implicit operator AntiRenletecInt(int value)
 		{ 
 			return new AntiRenletecInt(value, null);
 		}

@@ -535,7 +535,7 @@ namespace ElriNex
 				yield break;
 			}
 			
-			if (Result == RequestResult.NotDone)
+			if (Result == RequestResult.Undetermined)
 				Result = RequestResult.Ok;
 			InvokeCallback();
 		}
@@ -677,7 +677,7 @@ namespace ElriNex
 				}
 			}
 
-			if (Result == RequestResult.NotDone)
+			if (Result == RequestResult.Undetermined)
 				Result = RequestResult.Ok;
 			InvokeCallback();
 		}

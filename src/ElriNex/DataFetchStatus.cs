@@ -1,0 +1,10 @@
+namespace ElriNex
+{
+	public enum DataFetchStatus
+	{
+		None,
+		Fetching,
+		Fetched,
+		Failed
+	}
+}

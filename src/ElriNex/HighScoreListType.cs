@@ -1,0 +1,8 @@
+namespace ElriNex
+{
+	public enum HighScoreListType
+	{
+		HighScoresList,
+		RankingList
+	}
+}

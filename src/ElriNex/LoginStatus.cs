@@ -1,0 +1,11 @@
+namespace ElriNex
+{
+	public enum LoginStatus
+	{
+		None,
+		Initializing,
+		LoggingIn,
+		LoggedIn,
+		LoginFailed
+	}
+}
