@@ -6,7 +6,7 @@ public class FreeMovementMotor : MovementMotor
 {
 	public float walkingSpeed = 5f;
 	public float turningSmoothing = 0.3f;
-	public float externalVelocityDamping = 5f;
+	public float externalVelocityDamping = 8f;
 	[HideInInspector]
 	public Vector3 externallyAddedVelocity;
 

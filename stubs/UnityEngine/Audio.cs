@@ -14,8 +14,8 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        bool playing;
-        float playStart;
+        [System.NonSerialized] bool playing;
+        [System.NonSerialized] float playStart;
 
         public AudioClip clip { get; set; }
         public float volume = 1f;

@@ -59,6 +59,7 @@ namespace UnityEngine
         public static void Frame()
         {
             LoadPendingLevel();
+            WWW.WaitForPending();
             Time.Advance(FrameTime);
             Input.NextFrame();
             foreach (MonoBehaviour m in Behaviours(true))
@@ -221,7 +222,7 @@ namespace UnityEngine
         internal static void Refresh(Component c)
         {
             MonoBehaviour m = c as MonoBehaviour;
-            if ((object)m == null || m.destroyed) return;
+            if ((object)m == null || m.destroyed || m.go == null) return;
             bool active = m.go.activeInHierarchy && !m.go.IsPrefab;
             if (active && !m.awoken)
             {

@@ -60,7 +60,7 @@ namespace UnityEngine
     {
         bool enabledValue = true;
         Material shared;
-        bool owned;
+        [System.NonSerialized] bool owned;
 
         public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
         public Material sharedMaterial { get { return shared; } set { shared = value; owned = false; } }

@@ -75,7 +75,7 @@ namespace UnityEngine.UI
 
     public class Graphic : UIBehaviour
     {
-        Material graphicMaterial;
+        [System.NonSerialized] Material graphicMaterial;
 
         public Color color = Color.white;
         public Material material { get { if (graphicMaterial == null) graphicMaterial = new Material(); return graphicMaterial; } set { graphicMaterial = value; } }

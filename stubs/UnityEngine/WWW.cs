@@ -14,6 +14,7 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false });
 
+        static readonly List<Task> pending = new List<Task>();
         volatile bool done;
         string textValue = "", errorValue;
 
@@ -21,7 +22,7 @@ namespace UnityEngine
         public WWW(string url, WWWForm form)
         {
             byte[] body = form != null ? form.data : null;
-            Task.Run(async () =>
+            pending.Add(Task.Run(async () =>
             {
                 try
                 {
@@ -41,7 +42,15 @@ namespace UnityEngine
                 catch (TaskCanceledException) { errorValue = "Request timeout"; }
                 catch (Exception e) when (e is UriFormatException || e is InvalidOperationException || e is ArgumentException) { errorValue = "Malformed URL"; }
                 finally { done = true; }
-            });
+            }));
+        }
+
+        // The loopback answer arrives within the frame, so runs on the virtual clock are repeatable.
+        internal static void WaitForPending()
+        {
+            if (pending.Count == 0) return;
+            try { Task.WaitAll(pending.ToArray(), 10000); } catch (AggregateException) { }
+            pending.Clear();
         }
 
         public bool isDone { get { return done; } }
