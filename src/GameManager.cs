@@ -830,13 +830,13 @@ public class GameManager : ElriNex.Singleton<GameManager>
         }
         SetDefaultFPS();
 		
-		ElriNex.Singleton<StrategicInputController>.Instance.Target = null;
+		Dir.sic.Target = null;
 		
         if (!Dir.mm.IsAnyMenuActive() && CurrentMode == GameMode.CampaignStrategy)
         {
             Dir.map.gameObject.SetActive(true);
-            ElriNex.Singleton<StrategicInputController>.Instance.enabled = true;
-            ElriNex.Singleton<StrategicInputController>.Instance.gameObject.SetActive(true); //useless and it gets screwed up in battle mode
+            Dir.sic.enabled = true;
+            Dir.sic.gameObject.SetActive(true); //useless and it gets screwed up in battle mode
             Dir.shud.ActivateWindow();
         }
 

@@ -9,7 +9,7 @@ using System.Text;
 using System.Text.Json;
 
 // The start: does what Unity's player and the missing scene files did. It builds the prefabs and scenes that
-// Resources/GameData.json describes, then runs the player loop on typed commands (key, click, wait, screen, quit).
+// Resources/GameData.json describes, then runs the player loop on typed commands (key, click, type, wait, screen, quit).
 public static class GameStart
 {
 	static JsonElement data;
@@ -90,6 +90,8 @@ public static class GameStart
 			case "click":
 				Click(arg);
 				return "";
+			case "type":
+				return TypeText(arg);
 			case "wait":
 				EnginePlayer.Run(float.Parse(arg, CultureInfo.InvariantCulture));
 				return "";
@@ -118,21 +120,45 @@ public static class GameStart
 		return windows;
 	}
 
-	static void Click(string name)
+	// "click Method" presses the window's button wired to Method; "click Method Label" the one on the item that shows Label.
+	static void Click(string arg)
 	{
+		string[] words = arg.Split(new char[] { ' ' }, 2);
 		foreach (MenuController window in OpenWindows())
 		{
-			MethodInfo method = window.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
-			if (method != null)
+			foreach (MonoBehaviour target in window.GetComponentsInChildren<MonoBehaviour>())
 			{
-				method.Invoke(window, null);
-				EnginePlayer.Frame();
-				return;
+				MethodInfo method = target.GetType().GetMethod(words[0], BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
+				if (method != null && (words.Length == 1 || Array.Exists(target.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == words[1])))
+				{
+					method.Invoke(target, null);
+					EnginePlayer.Frame();
+					return;
+				}
 			}
 		}
-		EnginePlayer.ClickGui(name);
+		EnginePlayer.ClickGui(arg);
 		EnginePlayer.Frame();
 		EnginePlayer.Frame();
+	}
+
+	// "type Field Text" types into the frontmost window's input field of that name.
+	static string TypeText(string arg)
+	{
+		string[] words = arg.Split(new char[] { ' ' }, 2);
+		foreach (MenuController window in OpenWindows())
+		{
+			foreach (UnityEngine.UI.InputField field in window.GetComponentsInChildren<UnityEngine.UI.InputField>())
+			{
+				if (field.name == words[0])
+				{
+					field.text = words.Length > 1 ? words[1] : "";
+					EnginePlayer.Frame();
+					return "";
+				}
+			}
+		}
+		return "no input field " + words[0] + "\n";
 	}
 
 	static string ShowScreen()

@@ -34,7 +34,7 @@ public class MapCameraController : Singleton<MapCameraController>
 	// Use this for initialization
 	void Start ( ) 
 	{
-		inputController = Singleton<StrategicInputController>.Instance;
+		inputController = Dir.sic;
 	}
 	
 	void OnEnable()
@@ -57,7 +57,7 @@ public class MapCameraController : Singleton<MapCameraController>
 		}
 
 		if(inputController == null){
-			inputController = Singleton<StrategicInputController>.Instance;
+			inputController = Dir.sic;
 		}
 
 		

@@ -292,8 +292,8 @@ public class CampaignManager : Singleton<CampaignManager> {
   void AfterBattleCleanUp(FenvizoArmy army) {
     // Nothing left, army has to go!
     if (army.LiveSoldiers == 0) {
-      if (Singleton<StrategicInputController>.Instance.Target == army) {
-        Singleton<StrategicInputController>.Instance.Target = null;
+      if (Dir.sic.Target == army) {
+        Dir.sic.Target = null;
       }
       army.team.DestroyArmy(army);
       return;
@@ -590,8 +590,8 @@ public class CampaignManager : Singleton<CampaignManager> {
       EnableWeaponAvailableMenu(NewAvailableWeapons[NewAvailableWeapons.Count-1]);
     }
 
-    if (Singleton<StrategicInputController>.Instance.Target == null) {
-      Singleton<StrategicInputController>.Instance.Invoke("ForceFocusOnFirstArmy", 1f);
+    if (Dir.sic.Target == null) {
+      Dir.sic.Invoke("ForceFocusOnFirstArmy", 1f);
     }
     campaingStartupOperationsDone = true;
   }
@@ -655,7 +655,7 @@ public class CampaignManager : Singleton<CampaignManager> {
                 t.Fire();
                 firedNewTriggers = true;
                 if (t.ShouldInformPlayer()) {
-                  Singleton<StrategicInputController>.Instance.AddInformedTrigger(t);
+                  Dir.sic.AddInformedTrigger(t);
                 }
               }
           }

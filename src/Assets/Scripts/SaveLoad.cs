@@ -224,8 +224,11 @@ public static class SaveLoad
 
     static AntiRenletecInt SafeInt(Dictionary<string, object> data, string key)
     {
-        int? value = Collections.GetInt(data, key);
-        return value.HasValue ? (AntiRenletecInt)value.Value : null;
+        if (Collections.GetObject(data, key) == null)
+        {
+            return null;
+        }
+        return (AntiRenletecInt)Collections.GetInt(data, key).Value;
     }
 
     #endregion
@@ -282,9 +285,9 @@ public static class SaveLoad
         {
             UnpackTeam((Dictionary<string, object>)team);
         }
-        // The gold of the player's team follows the player, as on a new campaign
+        // The gold of the player's team follows the player (as on a new campaign) if it changed after the campaign was saved
         object playersGold = LoadedPlayer == null ? null : SafeRead(LoadedPlayer.Gold);
-        if (playersGold != null)
+        if (playersGold != null && (int)playersGold != (int)playersTeam.gold)
         {
             playersTeam.gold = (int)playersGold;
         }

@@ -97,12 +97,11 @@ public class FenvizoTeamAI : MonoBehaviour
                 if (IsIdle(other))
                 {
                     army.MergeWithArmy(other);
-                    orderedArmies.Add(other);
+                    orderedArmies.Add(other); // merged away, gone at the end of the frame
                     break;
                 }
             }
         }
-        orderedArmies.Clear();
     }
 
     FenvizoGameStateInfo GetGameStateInfo()
@@ -123,7 +122,7 @@ public class FenvizoTeamAI : MonoBehaviour
     {
         foreach (FenvizoArmy army in armiesTeam.armies.Keys)
         {
-            if (army.GetCurrentArea() != null && army.GetCurrentArea().name == "QuickMatch")
+            if (orderedArmies.Contains(army) || (army.GetCurrentArea() != null && army.GetCurrentArea().name == "QuickMatch"))
             {
                 continue;
             }
@@ -356,47 +355,53 @@ public class FenvizoTeamAI : MonoBehaviour
         }
     }
 
+    // The armies at the plan's area attack together if their free soldiers suffice. An army sends only what is needed
+    // (in a detachment) when it must leave committed defenders behind or would keep enough for another attack.
     void ExecuteAttackPlans(FenvizoGameStateInfo state)
     {
         foreach (AttackPlan plan in attackPlans)
         {
             StrategicAreaEvaluation from = state.ownAreaEvaluations[plan.fromArea];
-            StrategicArmyInfo attackers = null;
-            foreach (StrategicArmyInfo army in from.ownArmiesHere)
+            List<StrategicArmyInfo> armies = from.ownArmiesHere.FindAll(a => IsIdle(a.actualArmy) && a.soldiers > a.committedSoldiers
+                && a.actualArmy.AssignableTravelTarget(plan.toArea));
+            armies.Sort((a, b) => (b.soldiers - b.committedSoldiers).CompareTo(a.soldiers - a.committedSoldiers));
+
+            List<KeyValuePair<StrategicArmyInfo, int>> attackers = new List<KeyValuePair<StrategicArmyInfo, int>>();
+            int needed = plan.soldiers;
+            foreach (StrategicArmyInfo army in armies)
             {
-                if (IsIdle(army.actualArmy) && army.actualArmy.AssignableTravelTarget(plan.toArea)
-                    && army.soldiers - army.committedSoldiers >= plan.soldiers
-                    && (attackers == null || army.soldiers < attackers.soldiers))
+                int free = army.soldiers - army.committedSoldiers;
+                int sent = army.committedSoldiers == 0 && free - needed < minAttackSoldiers ? free : Mathf.Min(free, needed);
+                if (sent < army.soldiers && !army.actualArmy.CanReorganize())
                 {
-                    attackers = army;
+                    continue;
+                }
+                attackers.Add(new KeyValuePair<StrategicArmyInfo, int>(army, sent));
+                needed -= sent;
+                if (needed <= 0)
+                {
+                    break;
                 }
             }
-            if (attackers == null)
+            if (needed > 0)
             {
                 continue;
             }
 
-            // Leave the committed defenders, and soldiers for other attacks if there are plenty, behind in a detachment
-            int free = attackers.soldiers - attackers.committedSoldiers;
-            int sent = free >= 2 * plan.soldiers ? plan.soldiers : free;
-            if (sent < attackers.soldiers)
+            foreach (KeyValuePair<StrategicArmyInfo, int> attacker in attackers)
             {
-                if (!attackers.actualArmy.CanReorganize())
+                StrategicArmyInfo army = attacker.Key;
+                if (attacker.Value < army.soldiers)
                 {
-                    continue;
+                    StrategicArmyInfo detachment = army.DetachSoldiers(attacker.Value);
+                    detachment.actualArmy = army.actualArmy.DetachSoldiers(attacker.Value);
+                    from.ownArmiesHere.Add(detachment);
+                    army = detachment;
                 }
-                StrategicArmyInfo detachment = attackers.DetachSoldiers(sent);
-                detachment.actualArmy = attackers.actualArmy.DetachSoldiers(sent);
-                if (detachment.actualArmy == null)
-                {
-                    continue;
-                }
-                from.ownArmiesHere.Add(detachment);
-                attackers = detachment;
+                army.actualArmy.SetTargetLocation(plan.toArea.name);
+                army.finalDestination = plan.toArea;
+                orderedArmies.Add(army.actualArmy);
             }
-            attackers.actualArmy.SetTargetLocation(plan.toArea.name);
-            attackers.finalDestination = plan.toArea;
-            orderedArmies.Add(attackers.actualArmy);
             plan.executed = true;
         }
     }

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using ElriNex;
+using UnityEngine;
+using Xunit;
+
+// Accounts and scores through the game's AccountManager, WebAccounts, WebScores and HighscoresManager, made from prefabs
+// with the fields of Resources/GameData.json as GameManager.StartRoutine makes them, against the server stand-in.
+public class WebTests : IDisposable
+{
+    readonly GameServer.Server server = new GameServer.Server();
+    readonly GameManager gm;
+    readonly AccountManager am;
+    readonly WebAccounts wa;
+    readonly WebScores ws;
+    WebAccount loggedIn;
+    AccountRequest failed;
+    bool obsolete;
+
+    public WebTests()
+    {
+        EnginePlayer.Reset();
+        EnginePlayer.PrefsFile = null;
+        server.Start(0);
+        gm = new GameObject("GameManager").AddComponent<GameManager>();
+        gm.allWeapons = new List<Weapon>();
+        for (int i = 1; i <= 3; i++)
+        {
+            Weapon w = EnginePlayer.NewPrefab("Weapon " + i).AddComponent<Weapon>();
+            w.weaponId = i;
+            gm.allWeapons.Add(w);
+        }
+        am = UnityEngine.Object.Instantiate(EnginePlayer.NewPrefab("Account Manager").AddComponent<AccountManager>());
+        am.LoginCallbacks += p => loggedIn = p;
+        am.LoginFailedCallbacks += r => failed = r;
+        am.ObsoleteClientCallbacks += () => obsolete = true;
+        wa = Service<WebAccounts>("Web Accounts");
+        wa.appVersion = gm.GameVersion;
+        ws = Service<WebScores>("Web Scores");
+        ws.appVersion = gm.GameVersion;
+        Dir.hsm = Service<HighscoresManager>("Highscores Manager");
+        EnginePlayer.Frame();
+    }
+
+    public void Dispose()
+    {
+        server.Stop();
+        Dir.Player = null;
+        EnginePlayer.Reset();
+    }
+
+    // The prefab of the data file, its string fields set as the start sets them ("{server}" is the server setting).
+    T Service<T>(string prefab) where T : Component
+    {
+        string file = Path.Combine(AppContext.BaseDirectory, "Resources", "GameData.json");
+        JsonElement spec = JsonDocument.Parse(File.ReadAllText(file)).RootElement.GetProperty("prefabs").GetProperty(prefab)
+            .GetProperty("components").EnumerateArray().First(c => c.GetProperty("type").GetString() == typeof(T).FullName);
+        T component = EnginePlayer.NewPrefab(prefab).AddComponent<T>();
+        foreach (JsonProperty p in spec.EnumerateObject())
+        {
+            if (p.Name != "type") typeof(T).GetField(p.Name).SetValue(component, p.Value.GetString().Replace("{server}", server.Url.TrimEnd('/')));
+        }
+        return UnityEngine.Object.Instantiate(component);
+    }
+
+    OurPlayerInfo Register()
+    {
+        OurPlayerInfo player = gm.GetNewPlayer();
+        am.RegisterAccount(player);
+        EnginePlayer.Run(1f);
+        Assert.Same(player, loggedIn);
+        return player;
+    }
+
+    // A copy of the player as the next start restores it (data, update time, credentials; no session) logs in.
+    OurPlayerInfo LogIn(OurPlayerInfo saved, Credential cred)
+    {
+        OurPlayerInfo player = new OurPlayerInfo(saved) { session = null };
+        loggedIn = null;
+        failed = null;
+        am.LoginPlayer(player, cred);
+        EnginePlayer.Run(1f);
+        return player;
+    }
+
+    void Sync(WebAccount player)
+    {
+        am.SyncUpdatesToServer(player);
+        EnginePlayer.Run(2f);
+    }
+
+    void SendTeamKills(OurPlayerInfo player, int kills)
+    {
+        Dir.Player = player;
+        player.UnsentTeamKills = kills;
+        Dir.hsm.HandleResult();
+        EnginePlayer.Run(1f);
+    }
+
+    [Fact]
+    public void GuestIsRegisteredAndLogsInAgainWithItsCredential()
+    {
+        OurPlayerInfo guest = Register();
+        Assert.StartsWith("Guest ", guest.PublicName);
+        GameServer.Server.Account stored = server.accounts[guest.PublicId];
+        Assert.Equal(guest.PublicName, stored.name);
+        Assert.Equal(guest.CountryCode, (string)stored.pubData["country"]);
+
+        OurPlayerInfo saved = LogIn(guest, guest.effectiveCredentials[0]);
+        Assert.Same(saved, loggedIn);
+        Assert.Equal(guest.PublicId, saved.ActiveSession.AccountId);
+        Assert.NotEqual(guest.ActiveSession.SessionId, saved.ActiveSession.SessionId);
+    }
+
+    [Fact]
+    public void ProfileChangeReachesTheServer()
+    {
+        OurPlayerInfo player = Register();
+        player.PublicName = "Hero";
+        player.CountryCode = "FI";
+        Sync(player);
+        GameServer.Server.Account stored = server.accounts[player.PublicId];
+        Assert.Equal("Hero", stored.name);
+        Assert.Equal("FI", (string)stored.pubData["country"]);
+        Assert.False(player.HasChangesToServer());
+    }
+
+    // A copy whose update time is stale gets the server's account back, merges it and sends its own change again.
+    [Fact]
+    public void StaleCopyMergesTheServerStateAndRetries()
+    {
+        OurPlayerInfo player = Register();
+        OurPlayerInfo other = new OurPlayerInfo(player); // the same account on another device
+        other.Diamonds = 500;
+        Sync(other);
+        player.PublicName = "Hero";
+        Sync(player);
+        GameServer.Server.Account stored = server.accounts[player.PublicId];
+        Assert.Equal("Hero", stored.name);
+        Assert.Equal("500", stored.pubData["dms"].ToString());
+        Assert.Equal(500, player.Diamonds);
+    }
+
+    // The tops sum each player's team kills; the weekly one counts only those since Monday.
+    [Fact]
+    public void TeamKillsComeBackInOrderWithThePlayersRank()
+    {
+        OurPlayerInfo rival = Register();
+        SendTeamKills(rival, 30);
+        ws.AddScore(rival.ActiveSession.SessionId, new WebScore(rival, "teamkills", 100, DateTime.Now.AddDays(-30)), r => { });
+        OurPlayerInfo player = Register();
+        SendTeamKills(player, 12);
+        SendTeamKills(player, 25);
+        Assert.Equal(0, player.UnsentTeamKills.ReadValue());
+
+        HighScoreList week = Dir.hsm.WeeklyTeamKillsTop, all = Dir.hsm.AlltimeTeamKillsTop;
+        Assert.Equal(new[] { player.PublicId, rival.PublicId }, week.Entries.Select(e => e.playerId));
+        Assert.Equal(new[] { 37f, 30f }, week.Entries.Select(e => e.score));
+        Assert.Equal(0, week.GetBestRank(player.PublicId));
+        Assert.Equal(player.PublicName, week.GetName(0));
+        Assert.Equal(new[] { 130f, 37f }, all.Entries.Select(e => e.score));
+        Assert.Equal(1, all.GetBestRank(player.PublicId));
+        Assert.Equal(37f, all.GetBestScore(player.PublicId));
+    }
+
+    [Fact]
+    public void ServerRefusalsTakeTheClientsErrorPaths()
+    {
+        OurPlayerInfo player = Register();
+        Credential cred = player.effectiveCredentials[0];
+
+        ws.appKey = "wrong";
+        SendTeamKills(player, 7);
+        Assert.Equal(7, player.UnsentTeamKills.ReadValue());
+        Assert.Empty(server.scores);
+
+        string key = wa.appKey;
+        wa.appKey = "wrong";
+        Assert.Null(LogIn(player, cred).ActiveSession);
+        Assert.Equal(WebApiRequest.ServerErrorCode.AccessDenied, failed.ServerError);
+        wa.appKey = key;
+
+        Assert.Null(LogIn(player, new SecretKeyCredential(cred.Id, "nope")).ActiveSession);
+        Assert.Equal(WebApiRequest.ServerErrorCode.InvalidCredentials, failed.ServerError);
+
+        server.minVersion = "1.7";
+        LogIn(player, cred);
+        Assert.True(obsolete);
+        Assert.Null(loggedIn);
+    }
+}
