@@ -28,22 +28,33 @@ public static class SaveLoad
 
     public static void SaveConfig()
     {
-        lock (saveLock)
-        {
-            saveInProgress = true;
-            PlayerPrefs.SetString(configKey, Json.Serialize(PackConfig()));
-            PlayerPrefs.Save();
-            saveInProgress = false;
-        }
+        Save(false);
     }
 
+    // The campaign is saved with the config, which holds the gold of the player's team.
     public static void SaveGame()
+    {
+        Save(true);
+    }
+
+    static void Save(bool campaign)
     {
         lock (saveLock)
         {
             saveInProgress = true;
-            PlayerPrefs.SetString(campaignKey, Json.Serialize(PackCampaign()));
-            SaveConfig();
+            try
+            {
+                if (campaign)
+                {
+                    PlayerPrefs.SetString(campaignKey, Json.Serialize(PackCampaign()));
+                }
+                PlayerPrefs.SetString(configKey, Json.Serialize(PackConfig()));
+                PlayerPrefs.Save();
+            }
+            finally
+            {
+                saveInProgress = false;
+            }
         }
     }
 
