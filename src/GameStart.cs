@@ -29,6 +29,10 @@ public static class GameStart
 				break;
 			}
 			Console.Write(output);
+			if (EnginePlayer.QuitRequested)
+			{
+				break;
+			}
 		}
 	}
 

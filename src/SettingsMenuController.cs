@@ -34,6 +34,7 @@ public class SettingsMenuController : MenuController
         GameAnalyticsSDK.GameAnalytics.NewDesignEvent("GameMenu:ToggleSounds");
         AudioListener listener = Dir.Cam.gameObject.GetComponent<AudioListener>();
         AudioListener.volume = AudioListener.volume == 0 ? 1 : 0;
+        SaveLoad.SaveConfig();
         SetMenu();       
     }
 

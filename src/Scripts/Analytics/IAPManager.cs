@@ -453,6 +453,8 @@ public class IAPManager : Singleton<IAPManager>, IStoreListener
 		GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Purchase:OnPurchaseFailed:failureReason");
 		if(failureReason == PurchaseFailureReason.UserCancelled)
 			purchaseCancelled = true;
+		else
+			failedPurchases.Add(new PurchaseDef{ productId = product.definition.id, purchaseTime = DateTime.Now });
     }
 }
 

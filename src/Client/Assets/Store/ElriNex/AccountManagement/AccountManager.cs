@@ -336,7 +336,7 @@ namespace ElriNex
 					// finally remove al mvqAuthMethds that are in the response
 					foreach(WebAccount acc in new List<WebAccount>(player.mvqAuthMethods.Keys)) {
 						if(mvqAuthMethods.ContainsKey(acc)) {
-							player.mvqAuthMethods[acc].RemoveAll(mvqAuthMethods[acc]);
+							player.mvqAuthMethods[acc].RemoveAll(new List<AuthMethod>(mvqAuthMethods[acc]));
 							// if it's now empty, remove the whole account entirely
 							if(player.mvqAuthMethods[acc].Count == 0) {
 								player.mvqAuthMethods.Remove(acc);
