@@ -20,7 +20,7 @@ namespace UnityEngine
         internal static List<Invocation> invokes = new List<Invocation>();
         static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static List<string> sceneNames = new List<string>();
-        static Dictionary<KeyValuePair<Type, string>, KeyValuePair<MethodInfo, Type>[]> methods = new Dictionary<KeyValuePair<Type, string>, KeyValuePair<MethodInfo, Type>[]>();
+        static Dictionary<(Type, string), KeyValuePair<MethodInfo, Type>[]> methods = new Dictionary<(Type, string), KeyValuePair<MethodInfo, Type>[]>();
         static string pendingLevel, asyncLevel, clickLabel, prefsFile;
         static AsyncOperation asyncLoad;
         static bool inEndOfFrame;
@@ -185,16 +185,24 @@ namespace UnityEngine
         // ---- the scene ----
 
         // Live objects of the scene (kept ones included): active, not prefabs, not destroyed.
-        internal static IEnumerable<Object> SceneObjects(Type type)
+        internal static IEnumerable<Object> SceneObjects(Type type, string tag = null)
         {
             for (int i = 0; i < objects.Count; i++)
             {
                 GameObject go = objects[i];
-                if (go.destroyed || !go.activeInHierarchy || go.IsPrefab) continue;
-                if (type == typeof(GameObject)) { yield return go; continue; }
-                for (int j = 0; j < go.components.Count; j++) if (type.IsInstanceOfType(go.components[j])) yield return go.components[j];
+                if (go.destroyed || (tag != null && go.tag != tag)) continue;
+                if (type == typeof(GameObject)) { if (InScene(go)) yield return go; continue; }
+                int inScene = 0;
+                for (int j = 0; j < go.components.Count; j++)
+                {
+                    if (!type.IsInstanceOfType(go.components[j])) continue;
+                    if (inScene == 0) inScene = InScene(go) ? 1 : -1;
+                    if (inScene > 0) yield return go.components[j];
+                }
             }
         }
+
+        static bool InScene(GameObject go) { return go.activeInHierarchy && !go.IsPrefab; }
 
         // Scripts on active scene objects: those enabled (and awake), or all that are awake.
         static List<MonoBehaviour> Behaviours(bool enabledOnly)
@@ -329,7 +337,7 @@ namespace UnityEngine
         // their one parameter (null: none).
         static KeyValuePair<MethodInfo, Type>[] Methods(Type type, string name)
         {
-            KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
+            (Type, string) key = (type, name);
             KeyValuePair<MethodInfo, Type>[] found;
             if (methods.TryGetValue(key, out found)) return found;
             List<KeyValuePair<MethodInfo, Type>> list = new List<KeyValuePair<MethodInfo, Type>>();

@@ -137,7 +137,7 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             List<GameObject> found = new List<GameObject>();
-            foreach (GameObject go in EnginePlayer.SceneObjects(typeof(GameObject))) if (go.tag == tag) found.Add(go);
+            foreach (GameObject go in EnginePlayer.SceneObjects(typeof(GameObject), tag)) found.Add(go);
             return found.ToArray();
         }
 
