@@ -1689,7 +1689,7 @@ public class GameManager : ElriNex.Singleton<GameManager>
 
     public bool KeyboardControlsAvailable()
     {
-        return false;
+        return true;
     }
 
     public void OpenPrivacyPolicy()

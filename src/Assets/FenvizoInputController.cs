@@ -219,6 +219,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 		}
 	}
 
+    [SerializeField]
     private ControlType controlType;
     public float battleStartSkill = 0;
 	private bool touchControlsVisible = false;

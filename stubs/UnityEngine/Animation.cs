@@ -1,6 +1,5 @@
-// Stand-in for Unity's animation: Animator (parameters kept, nothing blends), AnimatorClipInfo, AnimationClip, AnimationCurve with real Hermite evaluation.
+// Stand-in for Unity's animation: Animator (nothing blends), AnimatorClipInfo, AnimationClip, AnimationCurve with real Hermite evaluation.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -14,18 +13,12 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        Dictionary<string, bool> bools = new Dictionary<string, bool>();
-
-        public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) { bool b; return bools.TryGetValue(name, out b) && b; }
+        public void SetBool(string name, bool value) { }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
     }
 
     public struct Keyframe
     {
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
-
         public float time { get; set; }
         public float value { get; set; }
         public float inTangent { get; set; }
@@ -35,9 +28,6 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
         Keyframe[] keyArray = new Keyframe[0];
         public Keyframe[] keys { get { return keyArray; } set { keyArray = value ?? new Keyframe[0]; Array.Sort(keyArray, (a, b) => a.time.CompareTo(b.time)); } }
 

@@ -51,7 +51,7 @@ namespace UnityEngine
         public static int width { get { return 1280; } }
         public static int height { get { return 720; } }
         public static float dpi { get { return 320f; } }
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
     }
 
     public static class SystemInfo

@@ -1,6 +1,4 @@
 // Stand-in for Unity's plain assets: Sprite, Font, TextAsset.
-using System.Text;
-
 namespace UnityEngine
 {
     public class Sprite : Object { }
@@ -14,9 +12,7 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public TextAsset() { bytes = new byte[0]; }
-        public TextAsset(string text) { bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 
         public byte[] bytes { get; internal set; }
-        public string text { get { return Encoding.UTF8.GetString(bytes); } }
     }
 }

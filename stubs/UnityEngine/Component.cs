@@ -1,7 +1,5 @@
 // Stand-in for Unity's Component, Behaviour and MonoBehaviour (engine not available here): coroutines, Invoke, messages.
-using System;
 using System.Collections;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -46,24 +44,10 @@ namespace UnityEngine
         // awoken: Awake has run; live: OnEnable was the last of OnEnable/OnDisable; started: Start has run.
         internal bool awoken, live, started;
 
-        public Coroutine StartCoroutine(IEnumerator routine) { return EnginePlayer.StartCoroutine(this, routine, null); }
+        public Coroutine StartCoroutine(IEnumerator routine) { return EnginePlayer.StartCoroutine(this, routine); }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = EnginePlayer.FindMethod(GetType(), methodName);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            return EnginePlayer.StartCoroutine(this, (IEnumerator)m.Invoke(this, null), methodName);
-        }
-
-        // As in Unity, only coroutines started by name are stopped by name.
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine c in EnginePlayer.routines) if ((object)c.owner == this && c.methodName == methodName) c.done = true;
-        }
+        // As in Unity, only coroutines started by name are stopped by name, and none is started by name here.
+        public void StopCoroutine(string methodName) { }
 
         public void Invoke(string methodName, float time)
         {

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal object wait;
         internal int frame;
         internal bool atEndOfFrame, done;

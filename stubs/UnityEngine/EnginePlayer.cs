@@ -54,10 +54,21 @@ namespace UnityEngine
             for (int n = (int)Math.Ceiling(seconds / FrameTime - 1e-3); n > 0; n--) Frame();
         }
 
+        static void DestroyPending()
+        {
+            while (toDestroy.Count > 0)
+            {
+                List<Object> batch = new List<Object>(toDestroy);
+                toDestroy.Clear();
+                foreach (Object o in batch) DestroyNow(o);
+            }
+        }
+
         // One frame: Start, FixedUpdate (+ physics), Update, Invoke, coroutines, LateUpdate, OnGUI, end of frame,
         // Destroy, then a requested level load.
         public static void Frame()
         {
+            DestroyPending(); // what a host call (a button pressed between frames) destroyed, as at the end of its frame
             LoadPendingLevel();
             WWW.WaitForPending();
             Time.Advance(FrameTime);
@@ -86,12 +97,7 @@ namespace UnityEngine
             Pass("OnGUI");
             GuiDrawn = GUI.FrameEnd();
             RunCoroutines(true);
-            while (toDestroy.Count > 0)
-            {
-                List<Object> batch = new List<Object>(toDestroy);
-                toDestroy.Clear();
-                foreach (Object o in batch) DestroyNow(o);
-            }
+            DestroyPending();
             LoadPendingLevel();
             objects.RemoveAll(g => g.destroyed);
             routines.RemoveAll(c => c.done);
@@ -381,7 +387,7 @@ namespace UnityEngine
             try
             {
                 IEnumerator routine = method.Invoke(m, BindingFlags.DoNotWrapExceptions, null, args, null) as IEnumerator;
-                if (routine != null) StartCoroutine(m, routine, null);
+                if (routine != null) StartCoroutine(m, routine);
             }
             catch (Exception e) { Debug.LogException(e); }
             return true;
@@ -419,7 +425,7 @@ namespace UnityEngine
 
         // ---- coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) { Debug.LogError("StartCoroutine - routine is null"); return null; }
             if (owner.destroyed || !owner.go.activeInHierarchy || owner.go.IsPrefab)
@@ -427,7 +433,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            Coroutine c = new Coroutine { owner = owner, routine = routine };
             routines.Add(c);
             Resume(c);
             return c;

@@ -9,8 +9,6 @@ namespace UnityEngine
         internal List<Component> components = new List<Component>();
         internal bool activeFlag = true, keep, prefab;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, typeof(Transform)) { }
 
         internal GameObject(string name, Type transformType)

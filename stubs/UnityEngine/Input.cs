@@ -6,24 +6,21 @@ namespace UnityEngine
 {
     public static class Input
     {
-        static HashSet<KeyCode> pressed = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static HashSet<KeyCode> pressed = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 
-        // A pressed key is down during the next frame and up during the one after.
+        // A pressed key is down during the next frame.
         internal static void Press(KeyCode key) { pressed.Add(key); }
 
         internal static void NextFrame()
         {
-            up = down;
-            up.ExceptWith(pressed);
             down = pressed;
             pressed = new HashSet<KeyCode>();
         }
 
-        internal static void Reset() { pressed.Clear(); down.Clear(); up.Clear(); }
+        internal static void Reset() { pressed.Clear(); down.Clear(); }
 
         public static bool GetKey(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
 
         // The default input axes, from the keys (no smoothing).
         public static float GetAxis(string axisName)

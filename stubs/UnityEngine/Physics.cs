@@ -56,23 +56,31 @@ namespace UnityEngine
             return found.ToArray();
         }
 
+        // Every collider made (a Unity broadphase in short): the live ones are those of active scene objects.
+        internal static List<Collider> colliders = new List<Collider>();
+        internal static List<Rigidbody> rigidbodies = new List<Rigidbody>();
+
         static IEnumerable<Collider> Live(int layerMask)
         {
-            foreach (Collider c in Object.FindObjectsOfType<Collider>())
-                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0) yield return c;
+            colliders.RemoveAll(c => c.destroyed);
+            foreach (Collider c in colliders.ToArray())
+                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy && !c.gameObject.IsPrefab) yield return c;
         }
 
         // The engine's player loop calls this once a frame: one physics step for every live rigidbody.
         internal static void Simulate(float dt)
         {
             if (dt <= 0f) return;
-            foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>()) rb.Step(dt);
+            rigidbodies.RemoveAll(rb => rb.destroyed);
+            foreach (Rigidbody rb in rigidbodies.ToArray()) if (rb.gameObject.activeInHierarchy && !rb.gameObject.IsPrefab) rb.Step(dt);
         }
     }
 
     public class Collider : Component
     {
         public bool enabled = true;
+
+        public Collider() { Physics.colliders.Add(this); }
 
         // The shape in local space; a plain Collider is a point at its transform.
         internal virtual void LocalBox(out Vector3 center, out Vector3 size) { center = Vector3.zero; size = Vector3.zero; }
@@ -117,6 +125,8 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        public Rigidbody() { Physics.rigidbodies.Add(this); }
+
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public float mass = 1f;

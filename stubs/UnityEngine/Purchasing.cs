@@ -88,11 +88,10 @@ namespace UnityEngine.Purchasing
 		public bool availableToPurchase { get { return true; } }
 		public string receipt { get; private set; }
 
-		public Product(string id, string storeSpecificId, string receipt = null)
+		public Product(string id, string storeSpecificId)
 		{
 			definition = new ProductDefinition { id = id, storeSpecificId = storeSpecificId };
 			metadata = new ProductMetadata();
-			this.receipt = receipt;
 		}
 	}
 
@@ -108,8 +107,6 @@ namespace UnityEngine.Purchasing
 	public class PurchaseEventArgs
 	{
 		public Product purchasedProduct { get; private set; }
-
-		public PurchaseEventArgs(Product purchasedProduct) { this.purchasedProduct = purchasedProduct; }
 	}
 
 	public static class UnityPurchasing

@@ -74,8 +74,7 @@ namespace UnityEngine
             set { shared = value; owned = true; }
         }
 
-        internal MaterialPropertyBlock propertyBlock;
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { propertyBlock = properties; }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
     }
 
     public class LineRenderer : Renderer { }
@@ -100,9 +99,7 @@ namespace UnityEngine
 
     public class MaterialPropertyBlock
     {
-        Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        public void SetColor(string name, Color value) { colors[name] = value; }
-        public Color GetColor(string name) { Color c; return colors.TryGetValue(name, out c) ? c : new Color(0f, 0f, 0f, 0f); }
+        public void SetColor(string name, Color value) { }
     }
 
     public class Light : Behaviour
@@ -137,7 +134,6 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }

@@ -21,11 +21,10 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         bool created;
-        public int depth;
         public static RenderTexture active { get; set; }
 
         public RenderTexture() : this(256, 256, 24) { }
-        public RenderTexture(int width, int height, int depth) { w = width; h = height; this.depth = depth; filterMode = FilterMode.Bilinear; }
+        public RenderTexture(int width, int height, int depth) { w = width; h = height; filterMode = FilterMode.Bilinear; }
 
         public bool IsCreated() { return created; }
         public bool Create() { created = true; return true; }

@@ -16,11 +16,8 @@ namespace UnityEngine
 
     public class CanvasRenderer : Component
     {
-        Color color = Color.white;
-        public void SetColor(Color value) { color = value; }
-        public Color GetColor() { return color; }
-        public void SetAlpha(float alpha) { color.a = alpha; }
-        public float GetAlpha() { return color.a; }
+        public void SetColor(Color value) { }
+        public void SetAlpha(float alpha) { }
     }
 
     public class RectTransform : Transform
@@ -62,7 +59,6 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
         // No UI raycasting headless: the pointer is never over a UI object.
         public bool IsPointerOverGameObject() { return false; }
         public bool IsPointerOverGameObject(int pointerId) { return false; }

@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+// Jobs 6 and 7, the campaign and its save, load and restart, run from the start on typed commands; and the rules under
+// them: save then load, the enemy AI's orders, the rewards and costs of the campaign.
+public class CampaignTests
+{
+	// Next day, then the day played out as a player would: battles started and continued, triggers read.
+	static string PlayDay(GameRun run)
+	{
+		string seen = run.Do("click NextDay", "wait 5");
+		for (int i = 0; i < 80; i++)
+		{
+			string screen = run.Do("screen");
+			seen += screen;
+			string front = Regex.Match(screen, "window (\\w+)").Groups[1].Value;
+			if (front == "StrategyHUD" && !Dir.cm.IsDaySimulationRunning() && !Dir.cm.BattleRunning) return seen;
+			run.Do(front == "BattleHUD" || front == "StrategyHUD" ? "wait 5" : front == "TriggerInfoMenuController" ? "key Return" : "click Continue", "wait 2");
+		}
+		throw new Exception("the day did not end");
+	}
+
+	// Selects the armies in turn with the Next army button until one can take the order, then presses the order's
+	// button and the first of the IMGUI buttons that it opens.
+	static string Order(GameRun run, Func<FenvizoArmy, bool> can, string order, string buttons)
+	{
+		for (int i = 0; i < 8 && (Dir.sic.Target == null || !can(Dir.sic.Target)); i++) run.Do("click NextArmy", "wait 1");
+		string label = Regex.Match(run.Do("click " + order, "screen"), "\\[(" + buttons + ")\\]").Groups[1].Value;
+		run.Do("click " + label, "wait 1");
+		return label;
+	}
+
+	static string Owners()
+	{
+		return string.Join(",", Dir.map.owners.Select(o => o.Key.name + "=" + o.Value.teamName).OrderBy(s => s));
+	}
+
+	// The soldier counts that the map shows on the armies, in order of size.
+	static string ArmyLabels(string screen)
+	{
+		return string.Join(" ", Regex.Match(screen, "gui (.*)").Groups[1].Value.Split('|').Where(s => Regex.IsMatch(s, "^ *\\d+ *$")).Select(int.Parse).OrderBy(n => n));
+	}
+
+	[Fact]
+	public void CampaignDaysWithOrdersBattlesOwnershipAndTriggers()
+	{
+		using (GameRun run = GameRun.AtStartMenu())
+		{
+			Assert.Contains("Select an army and tell it where to travel", run.Do("click StartCampaign", "wait 5", "screen"));
+			Assert.Equal("2 3 5 5 10 10 11 15 20 20 20 25 40", ArmyLabels(run.Do("key Return", "wait 2", "screen")));
+			FenvizoTeam ardalean = Dir.gm.teamArdalean;
+			Assert.Equal(ardalean, Dir.map.GetAreaOwner(Dir.map.GetArea("Delm")));
+			Assert.Equal(Dir.gm.teamChedirrean, Dir.map.GetAreaOwner(Dir.map.GetArea("Drad")));
+
+			Assert.Contains("window BattleStartingMenuController\n  leftCount: 25\n  rightCount: 10", PlayDay(run));
+			Assert.Equal(2, Dir.cm.dayNumber);
+			foreach (string name in new[] { "Drad", "Estal" })
+			{
+				StrategicArea area = Dir.map.GetArea(name);
+				Assert.Single(area.presentArmies);
+				Assert.Equal(area.presentArmies[0].team, Dir.map.GetAreaOwner(area));
+			}
+
+			float gold = ardalean.gold;
+			int soldiers = ardalean.GetSoldierCount();
+			string hire = Order(run, a => a.CanHireSoldiers(), "Hire", "\\d+ for \\d+ gold");
+			Assert.Equal(soldiers + int.Parse(hire.Split(' ')[0]), ardalean.GetSoldierCount());
+			Assert.Equal(gold - int.Parse(hire.Split(' ')[2]), ardalean.gold, 0.5);
+			int armies = ardalean.armies.Count;
+			Order(run, a => a.CanReorganize() && a.SoldierCount >= 2, "Split", "\\d+ to \\d+");
+			Assert.Equal(armies + 1, ardalean.armies.Count);
+
+			float skill = ardalean.armies.Keys.Average(a => a.GetAverageSkill());
+			gold = ardalean.gold;
+			PlayDay(run);
+			Assert.True(ardalean.armies.Keys.Average(a => a.GetAverageSkill()) > skill);
+			Assert.NotEqual(gold, ardalean.gold);
+			Order(run, a => a.GetMergeAlternatives() != null, "Merge", "With Army \\d+");
+			Assert.Equal(armies, ardalean.armies.Count);
+		}
+	}
+
+	[Fact]
+	public void CampaignIsSavedEachDayRestoredAtTheNextStartAndRestartBeginsANewOne()
+	{
+		using (GameRun run = GameRun.AtStartMenu())
+		{
+			run.Do("click StartCampaign", "wait 5", "key Return", "wait 2");
+			string newCampaign = Owners();
+			PlayDay(run);
+			string map = ArmyLabels(run.Do("wait 2", "screen"));
+			float gold = Dir.cm.playersTeam.gold;
+			string owners = Owners();
+
+			GameRun again = new GameRun(run.Server, run.Prefs);
+			again.Do("wait 1", "key Escape", "wait 6");
+			Assert.Equal(map, ArmyLabels(again.Do("click StartCampaign", "wait 5", "screen")));
+			Assert.Equal(2, Dir.cm.dayNumber);
+			Assert.Equal(owners, Owners());
+			Assert.Equal(gold, Dir.cm.playersTeam.gold);
+			Assert.Equal(1, Dir.cm.GetCurrentTriggerByName("Welcome").firedAtDay);
+
+			again.Do("key Escape", "wait 1", "click ShowSettingsMenu", "wait 1", "click RestartCampaign", "wait 1", "click RestartCampaign", "wait 2");
+			Assert.Equal(1, Dir.cm.dayNumber);
+			Assert.Equal(newCampaign, Owners());
+			Assert.All(Dir.cm.currentTriggers, t => Assert.True(t.firedAtDay <= 1));
+			Assert.Equal(new[] { 1, 2, 3 }, Dir.gm.teamArdalean.armies.Values.OrderBy(n => n));
+			Assert.Equal(80, Dir.gm.teamArdalean.GetSoldierCount());
+			Assert.Contains("\"dayNumber\":1,", PlayerPrefs.GetString("Campaign"));
+		}
+	}
+
+	[Fact]
+	public void SaveThenLoadGivesBackTheSameCampaign()
+	{
+		using (GameRun run = GameRun.AtStartMenu())
+		{
+			run.Do("click StartCampaign", "wait 5", "key Return", "wait 2", "click NextDay", "wait 1");
+			Assert.Contains(Dir.gm.teamArdalean.armies.Keys, a => a.GetCurrentRoute() != null);
+			SaveLoad.SaveGame();
+			string saved = PlayerPrefs.GetString("Campaign");
+
+			GameRun again = new GameRun(run.Server, run.Prefs);
+			again.Do("wait 1", "key Escape", "wait 6");
+			SaveLoad.SaveGame();
+			Assert.Equal(saved, PlayerPrefs.GetString("Campaign"));
+		}
+	}
+
+	[Fact]
+	public void TheEnemyAIsOrdersAreAcceptedByTheArmies()
+	{
+		using (GameRun run = GameRun.AtStartMenu())
+		{
+			FenvizoTeam team = Dir.gm.teamChedirrean;
+			foreach (FenvizoArmy army in team.armies.Keys) army.uncontrollableForAITillDay = 0;
+			TextWriter console = Console.Out;
+			StringWriter log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				Dir.cm.StartCoroutine(team.GetComponent<FenvizoTeamAI>().ControlArmies());
+				run.Do("wait 1");
+				Dir.cm.SimulateDay();
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			Assert.DoesNotContain("FenvizoArmy", log.ToString());
+			List<FenvizoArmy> ordered = team.armies.Keys.Where(a => a.GetCurrentDestination() != null).ToList();
+			Assert.NotEmpty(ordered);
+			Assert.All(ordered, a => Assert.Contains(a.GetCurrentDestination(), new[] { a.GetCurrentRoute().fromArea, a.GetCurrentRoute().toArea }));
+		}
+	}
+
+	[Fact]
+	public void BattleRewardsAndDailyCostsFollowTheirFormulas()
+	{
+		using (GameRun run = GameRun.AtStartMenu())
+		{
+			CampaignManager cm = Dir.cm;
+			FenvizoTeam ardalean = Dir.gm.teamArdalean, chedirrean = Dir.gm.teamChedirrean;
+			FenvizoArmy winner = ardalean.CreateArmy(), loser = chedirrean.CreateArmy();
+			winner.AddSoldiers(6);
+			loser.AddSoldiers(10);
+			ardalean.ArmyInBattle = winner;
+			chedirrean.ArmyInBattle = loser;
+			for (int i = 0; i < 2; i++) winner.OnSoldierDeath(null);
+			for (int i = 0; i < 10; i++) loser.OnSoldierDeath(null);
+
+			Assert.Equal(10 * 25f * (1 + loser.GetAverageSkill()), cm.GetGoldRewardFromBattle(), 3);
+			ardalean.diamondKillScore = 15;
+			Assert.Equal(1, cm.GetDiamondRewardFromBattle(true));   // (15 + 10 killed - 2 lost) / 20
+			Assert.Equal(3, ardalean.diamondKillScore);
+			Assert.Equal(0, cm.GetDiamondRewardFromBattle());
+			Dir.ic.BattleKills = 3;
+			Dir.ic.BattleDeaths = 0;
+			Assert.Equal(400f, cm.GetSurvivalBonusGoldRewardFromBattle());
+			winner.AssignBestSoldierForPlayer();
+			Dir.ic.battleStartSkill = 0f;
+			winner.PlayersSoldier.Shooter.kills = 1000000;
+			winner.PlayersSoldier.Shooter.UpdateSkill();
+			winner.PlayersSoldier.Health.trainingDaysDone = 1000000;
+			winner.PlayersSoldier.Health.UpdateSkill();
+			Assert.Equal(5, cm.GetLevelUpBonusDiamondRewardFromBattle());   // rookie to hero
+			Dir.ic.BattleDeaths = 1;
+			Assert.Equal(0f, cm.GetSurvivalBonusGoldRewardFromBattle());
+			Assert.Equal(0, cm.GetLevelUpBonusDiamondRewardFromBattle());
+
+			float income = Dir.map.owners.Where(o => o.Value == chedirrean).Sum(o => o.Key.wellfare * 10f * o.Key.population * 1000 / 365);
+			float salaries = chedirrean.armies.Keys.Sum(a => (100 + 30 * a.SoldierCount) * (1 + a.GetProviderConnectionCostFactor()) + a.SoldierCount * a.GetAverageSkill() * 10);
+			float gold = chedirrean.gold;
+			chedirrean.DailyCapitalManagement();
+			Assert.Equal(gold + income - salaries * (1 - chedirrean.goldExpenseDiscountFactor), chedirrean.gold, 0);
+		}
+	}
+}
