@@ -9,7 +9,7 @@ using System.Text;
 using System.Text.Json;
 
 // The start: does what Unity's player and the missing scene files did. It builds the prefabs and scenes that
-// Resources/GameData.json describes, then runs the player loop on typed commands (key, click, type, wait, screen, quit).
+// Resources/GameData.json describes, then runs the player loop on typed commands (key, click, tap, type, wait, screen, quit).
 public static class GameStart
 {
 	static JsonElement data;
@@ -94,6 +94,8 @@ public static class GameStart
 			case "click":
 				Click(arg);
 				return "";
+			case "tap":
+				return Tap(arg);
 			case "type":
 				return TypeText(arg);
 			case "wait":
@@ -144,6 +146,21 @@ public static class GameStart
 		EnginePlayer.ClickGui(arg);
 		EnginePlayer.Frame();
 		EnginePlayer.Frame();
+	}
+
+	// "tap Name" taps the screen where the main camera sees the scene object of that name (a map area, an army).
+	static string Tap(string name)
+	{
+		GameObject target = GameObject.Find(name);
+		if (target == null)
+		{
+			return "no object " + name + "\n";
+		}
+		EnginePlayer.Tap(Camera.main.WorldToScreenPoint(target.transform.position));
+		EnginePlayer.Frame();
+		EnginePlayer.Frame();
+		EnginePlayer.Frame();
+		return "";
 	}
 
 	// "type Field Text" types into the frontmost window's input field of that name.
@@ -212,6 +229,7 @@ public static class GameStart
 		if (spec.TryGetProperty("tag", out v)) go.tag = v.GetString();
 		if (spec.TryGetProperty("layer", out v)) go.layer = LayerMask.NameToLayer(v.GetString());
 		if (spec.TryGetProperty("position", out v)) go.transform.localPosition = (Vector3) Convert(v, typeof(Vector3), go);
+		if (spec.TryGetProperty("rotation", out v)) go.transform.localRotation = Quaternion.Euler((Vector3) Convert(v, typeof(Vector3), go));
 		if (spec.TryGetProperty("scale", out v)) go.transform.localScale = (Vector3) Convert(v, typeof(Vector3), go);
 		if (spec.TryGetProperty("children", out v))
 		{

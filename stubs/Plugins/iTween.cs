@@ -128,11 +128,7 @@ public class iTween : MonoBehaviour
 		}
 	}
 
-	Color ColorTarget(Color c)
-	{
-		if (args.Contains("color")) return (Color)args["color"];
-		return new Color(Num(args, "r", c.r), Num(args, "g", c.g), Num(args, "b", c.b), Num(args, "a", c.a));
-	}
+	Color ColorTarget(Color c) { return new Color(c.r, c.g, c.b, Num(args, "a", c.a)); }
 
 	void Update()
 	{

@@ -47,6 +47,8 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) { Input.Press(key); }
 
+        public static void Tap(Vector2 screenPosition) { Input.Tap(screenPosition); }
+
         public static void ClickGui(string label) { clickLabel = label; }
 
         public static void Run(float seconds)

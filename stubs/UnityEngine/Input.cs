@@ -1,4 +1,5 @@
-// Stand-in for Unity's Input (engine not available here): keys pressed by the host (EnginePlayer.PressKey), no mouse, no touches.
+// Stand-in for Unity's Input (engine not available here): keys pressed and taps made by the host (EnginePlayer.PressKey,
+// EnginePlayer.Tap), no mouse.
 using System;
 using System.Collections.Generic;
 
@@ -7,17 +8,29 @@ namespace UnityEngine
     public static class Input
     {
         static HashSet<KeyCode> pressed = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
+        static Vector2? tapAt;
+        static int tapFrame;
+        static Touch[] current = new Touch[0];
 
         // A pressed key is down during the next frame.
         internal static void Press(KeyCode key) { pressed.Add(key); }
+
+        // A tap: one finger touches the screen during the next frame and lifts in the one after.
+        internal static void Tap(Vector2 position) { tapAt = position; tapFrame = 0; }
 
         internal static void NextFrame()
         {
             down = pressed;
             pressed = new HashSet<KeyCode>();
+            current = new Touch[0];
+            if (tapAt != null)
+            {
+                current = new Touch[] { new Touch { position = tapAt.Value, tapCount = 1, phase = tapFrame == 0 ? TouchPhase.Began : TouchPhase.Ended } };
+                if (++tapFrame == 2) tapAt = null;
+            }
         }
 
-        internal static void Reset() { pressed.Clear(); down.Clear(); }
+        internal static void Reset() { pressed.Clear(); down.Clear(); tapAt = null; current = new Touch[0]; }
 
         public static bool GetKey(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
@@ -42,8 +55,8 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
         public static Vector3 mousePosition { get { return new Vector3(Screen.width / 2f, Screen.height / 2f, 0f); } }
-        public static int touchCount { get { return 0; } }
-        public static Touch[] touches { get { return new Touch[0]; } }
+        public static int touchCount { get { return current.Length; } }
+        public static Touch[] touches { get { return current; } }
     }
 
     public struct Touch

@@ -1,6 +1,5 @@
 // Stand-in for Unity's Quaternion: unit-quaternion rotations, Unity's Euler order (Z, then X, then Y) and LookRotation.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -96,7 +95,5 @@ namespace UnityEngine
                                (xy + wz) * v.x + (1f - (xx + zz)) * v.y + (yz - wx) * v.z,
                                (xz - wy) * v.x + (yz + wx) * v.y + (1f - (xx + yy)) * v.z);
         }
-
-        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
     }
 }
