@@ -228,9 +228,6 @@ public static class GameStart
 		JsonElement v;
 		if (spec.TryGetProperty("tag", out v)) go.tag = v.GetString();
 		if (spec.TryGetProperty("layer", out v)) go.layer = LayerMask.NameToLayer(v.GetString());
-		if (spec.TryGetProperty("position", out v)) go.transform.localPosition = (Vector3) Convert(v, typeof(Vector3), go);
-		if (spec.TryGetProperty("rotation", out v)) go.transform.localRotation = Quaternion.Euler((Vector3) Convert(v, typeof(Vector3), go));
-		if (spec.TryGetProperty("scale", out v)) go.transform.localScale = (Vector3) Convert(v, typeof(Vector3), go);
 		if (spec.TryGetProperty("children", out v))
 		{
 			foreach (JsonElement child in v.EnumerateArray())
@@ -240,6 +237,10 @@ public static class GameStart
 				Build(c, child);
 			}
 		}
+		// after the children: they were attached at the identity, so their own values stay local
+		if (spec.TryGetProperty("position", out v)) go.transform.localPosition = (Vector3) Convert(v, typeof(Vector3), go);
+		if (spec.TryGetProperty("rotation", out v)) go.transform.localRotation = Quaternion.Euler((Vector3) Convert(v, typeof(Vector3), go));
+		if (spec.TryGetProperty("scale", out v)) go.transform.localScale = (Vector3) Convert(v, typeof(Vector3), go);
 		if (spec.TryGetProperty("components", out v))
 		{
 			foreach (JsonElement component in v.EnumerateArray())

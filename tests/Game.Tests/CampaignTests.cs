@@ -66,6 +66,12 @@ public class CampaignTests
 				Assert.Equal(area.presentArmies[0].team, Dir.map.GetAreaOwner(area));
 			}
 
+			FenvizoArmy first = ardalean.armies.First(a => a.Value == 1).Key;
+			StrategicArea echtiadel = Dir.map.GetArea("Echtiadel");
+			Assert.Contains("[Attack Echtiadel]", run.Do("tap ArdaleanArmy1", "wait 1", "tap Echtiadel", "wait 1", "screen"));
+			run.Do("click Attack Echtiadel", "wait 1");
+			Assert.Equal(echtiadel, first.GetCurrentDestination());
+
 			float gold = ardalean.gold;
 			int soldiers = ardalean.GetSoldierCount();
 			string hire = Order(run, a => a.CanHireSoldiers(), "Hire", "\\d+ for \\d+ gold");
@@ -79,6 +85,7 @@ public class CampaignTests
 			gold = ardalean.gold;
 			PlayDay(run);
 			Assert.True(ardalean.armies.Keys.Average(a => a.GetAverageSkill()) > skill);
+			Assert.True(first.GetCurrentArea() == echtiadel || first.GetCurrentDestination() == echtiadel && first.GetCurrentRouteTraveled() > 0);
 			Assert.NotEqual(gold, ardalean.gold);
 			Order(run, a => a.GetMergeAlternatives() != null, "Merge", "With Army \\d+");
 			Assert.Equal(armies, ardalean.armies.Count);
