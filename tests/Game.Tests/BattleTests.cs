@@ -276,10 +276,11 @@ public class BattleTests
 		using (GameRun run = GameRun.AtStartMenu())
 		{
 			StartBattle(run);
-			// The game is paused in the controls menu: nobody moves; the player's soldier is taken far from the others.
+			// The game is paused in the controls menu: nobody moves; the player's soldier is taken to the corner farthest from the others.
 			FenvizoSoldier player = Dir.ic.Target;
 			Bounds level = Dir.gm.levelBounds;
-			player.transform.position = new Vector3(level.center.x + level.extents.x - 2, player.spawnYOffset, level.center.z + level.extents.z - 2);
+			player.transform.position = new[] { -1, 1 }.SelectMany(x => new[] { -1, 1 }.Select(z => new Vector3(level.center.x + x * (level.extents.x - 2), player.spawnYOffset, level.center.z + z * (level.extents.z - 2))))
+				.OrderByDescending(corner => OnField().Where(s => s != player).Min(s => (s.transform.position - corner).magnitude)).First();
 			Assert.DoesNotContain(OnField(), s => s != player && (s.transform.position - player.transform.position).magnitude < 5);
 
 			player.Health.health = 20;

@@ -85,7 +85,8 @@ public class CampaignTests
 			gold = ardalean.gold;
 			PlayDay(run);
 			Assert.True(ardalean.armies.Keys.Average(a => a.GetAverageSkill()) > skill);
-			Assert.True(first.GetCurrentArea() == echtiadel || first.GetCurrentDestination() == echtiadel && first.GetCurrentRouteTraveled() > 0);
+			// The army arrived, is on its way, or fell in the battle for Echtiadel.
+			Assert.True(first == null || first.GetCurrentArea() == echtiadel || first.GetCurrentDestination() == echtiadel && first.GetCurrentRouteTraveled() > 0);
 			Assert.NotEqual(gold, ardalean.gold);
 			Order(run, a => a.GetMergeAlternatives() != null, "Merge", "With Army \\d+");
 			Assert.Equal(armies, ardalean.armies.Count);
