@@ -81,15 +81,16 @@ public class CampaignTests
 			Order(run, a => a.CanReorganize() && a.SoldierCount >= 2, "Split", "\\d+ to \\d+");
 			Assert.Equal(armies + 1, ardalean.armies.Count);
 
-			float skill = ardalean.armies.Keys.Average(a => a.GetAverageSkill());
+			Dictionary<FenvizoArmy, float> skills = ardalean.armies.Keys.ToDictionary(a => a, a => a.GetAverageSkill());
 			gold = ardalean.gold;
 			PlayDay(run);
-			Assert.True(ardalean.armies.Keys.Average(a => a.GetAverageSkill()) > skill);
+			Assert.Contains(ardalean.armies.Keys, a => skills.ContainsKey(a) && a.GetAverageSkill() > skills[a]);
 			// The army arrived, is on its way, or fell in the battle for Echtiadel.
 			Assert.True(first == null || first.GetCurrentArea() == echtiadel || first.GetCurrentDestination() == echtiadel && first.GetCurrentRouteTraveled() > 0);
 			Assert.NotEqual(gold, ardalean.gold);
+			armies = ardalean.armies.Count;
 			Order(run, a => a.GetMergeAlternatives() != null, "Merge", "With Army \\d+");
-			Assert.Equal(armies, ardalean.armies.Count);
+			Assert.Equal(armies - 1, ardalean.armies.Count);
 		}
 	}
 
