@@ -1,4 +1,4 @@
-// Stand-in for Unity's textures: Texture, Texture2D (pixels kept in memory, real PNG encode/decode), RenderTexture.
+// Stand-in for Unity's textures: Texture, Texture2D (pixels kept in memory, real PNG encoding; loading a PNG takes its size), RenderTexture.
 using System;
 using System.Buffers.Binary;
 using System.IO;
@@ -119,62 +119,14 @@ namespace UnityEngine
             return png.ToArray();
         }
 
-        // Decodes a PNG (8-bit grey/RGB/grey+alpha/RGBA, not interlaced; other kinds keep only their size) and takes its size.
+        // Takes a PNG's size from its header; nothing is drawn here, so its pixels stay blank.
         public bool LoadImage(byte[] data)
         {
-            if (data == null || data.Length < 33 || data[0] != 137 || data[1] != 80 || data[2] != 78 || data[3] != 71) return false;
-            try
-            {
-                int iw = 0, ih = 0, depth = 0, type = 0, interlace = 0, pos = 8;
-                MemoryStream idat = new MemoryStream();
-                while (pos + 12 <= data.Length)
-                {
-                    int len = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(pos));
-                    string chunk = Encoding.ASCII.GetString(data, pos + 4, 4);
-                    if (len < 0 || pos + 12 + len > data.Length) break;
-                    if (chunk == "IHDR") { iw = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(pos + 8)); ih = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(pos + 12)); depth = data[pos + 16]; type = data[pos + 17]; interlace = data[pos + 20]; }
-                    else if (chunk == "IDAT") idat.Write(data, pos + 8, len);
-                    else if (chunk == "IEND") break;
-                    pos += 12 + len;
-                }
-                if (iw <= 0 || ih <= 0) return false;
-                int ch = type == 0 ? 1 : type == 2 ? 3 : type == 4 ? 2 : type == 6 ? 4 : 0;
-                Color[] px = new Color[iw * ih];
-                if (ch > 0 && depth == 8 && interlace == 0)
-                {
-                    idat.Position = 0;
-                    MemoryStream rawStream = new MemoryStream();
-                    using (ZLibStream z = new ZLibStream(idat, CompressionMode.Decompress)) z.CopyTo(rawStream);
-                    byte[] raw = rawStream.ToArray();
-                    int stride = iw * ch;
-                    byte[] prev = new byte[stride], cur = new byte[stride];
-                    for (int y = 0; y < ih && (y + 1) * (stride + 1) <= raw.Length; y++)
-                    {
-                        int off = y * (stride + 1), filter = raw[off];
-                        for (int i = 0; i < stride; i++)
-                        {
-                            int a = i >= ch ? cur[i - ch] : 0, b = prev[i], c = i >= ch ? prev[i - ch] : 0, x = raw[off + 1 + i];
-                            if (filter == 1) x += a;
-                            else if (filter == 2) x += b;
-                            else if (filter == 3) x += (a + b) / 2;
-                            else if (filter == 4) { int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c); x += pa <= pb && pa <= pc ? a : pb <= pc ? b : c; }
-                            cur[i] = (byte)x;
-                        }
-                        for (int x = 0; x < iw; x++)
-                        {
-                            int i = x * ch;
-                            float g = cur[i] / 255f;
-                            px[(ih - 1 - y) * iw + x] = ch < 3 ? new Color(g, g, g, ch == 2 ? cur[i + 1] / 255f : 1f)
-                                : new Color(g, cur[i + 1] / 255f, cur[i + 2] / 255f, ch == 4 ? cur[i + 3] / 255f : 1f);
-                        }
-                        byte[] t = prev; prev = cur; cur = t;
-                    }
-                }
-                w = iw; h = ih; pixels = px;
-                format = type == 4 || type == 6 ? TextureFormat.ARGB32 : TextureFormat.RGB24;
-                return true;
-            }
-            catch (InvalidDataException) { return false; }
+            if (data == null || data.Length < 24 || data[0] != 137 || data[1] != 80 || data[2] != 78 || data[3] != 71) return false;
+            int iw = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(16)), ih = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(20));
+            if (iw <= 0 || ih <= 0) return false;
+            w = iw; h = ih; pixels = new Color[iw * ih];
+            return true;
         }
 
         static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
