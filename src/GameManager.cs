@@ -1689,7 +1689,7 @@ public class GameManager : ElriNex.Singleton<GameManager>
 
     public bool KeyboardControlsAvailable()
     {
-        return true;
+        return false;
     }
 
     public void OpenPrivacyPolicy()

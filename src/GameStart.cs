@@ -9,7 +9,7 @@ using System.Text;
 using System.Text.Json;
 
 // The start: does what Unity's player and the missing scene files did. It builds the prefabs and scenes that
-// Resources/GameData.json describes, then runs the player loop on typed commands (key, click, tap, type, wait, screen, quit).
+// Resources/GameData.json describes, then runs the player loop on typed commands (key, click, tap, swipe, type, wait, screen, quit).
 public static class GameStart
 {
 	static JsonElement data;
@@ -96,6 +96,8 @@ public static class GameStart
 				return "";
 			case "tap":
 				return Tap(arg);
+			case "swipe":
+				return Swipe(arg);
 			case "type":
 				return TypeText(arg);
 			case "wait":
@@ -156,10 +158,33 @@ public static class GameStart
 		{
 			return "no object " + name + "\n";
 		}
-		EnginePlayer.Tap(Camera.main.WorldToScreenPoint(target.transform.position));
+		Vector3 point = Camera.main.WorldToScreenPoint(target.transform.position);
+		if (point.z <= 0 || point.x < 0 || point.x > Screen.width || point.y < 0 || point.y > Screen.height)
+		{
+			return name + " is not on the screen\n";
+		}
+		EnginePlayer.Tap(point);
 		EnginePlayer.Frame();
 		EnginePlayer.Frame();
 		EnginePlayer.Frame();
+		return "";
+	}
+
+	// "swipe X Y DX DY": one finger touches the screen at pixel (X, Y), drags by (DX, DY) over a few frames and lifts.
+	static string Swipe(string arg)
+	{
+		string[] words = arg.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length != 4)
+		{
+			return "swipe X Y DX DY\n";
+		}
+		float[] v = Array.ConvertAll(words, w => float.Parse(w, CultureInfo.InvariantCulture));
+		const int moveFrames = 5;
+		EnginePlayer.Swipe(new Vector2(v[0], v[1]), new Vector2(v[2], v[3]), moveFrames);
+		for (int i = 0; i < moveFrames + 3; i++)
+		{
+			EnginePlayer.Frame();
+		}
 		return "";
 	}
 

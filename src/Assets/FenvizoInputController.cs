@@ -219,7 +219,6 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 		}
 	}
 
-    [SerializeField]
     private ControlType controlType;
     public float battleStartSkill = 0;
 	private bool touchControlsVisible = false;

@@ -49,6 +49,8 @@ namespace UnityEngine
 
         public static void Tap(Vector2 screenPosition) { Input.Tap(screenPosition); }
 
+        public static void Swipe(Vector2 from, Vector2 delta, int moveFrames) { Input.Swipe(from, delta, moveFrames); }
+
         public static void ClickGui(string label) { clickLabel = label; }
 
         public static void Run(float seconds)

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Input (engine not available here): keys pressed and taps made by the host (EnginePlayer.PressKey,
-// EnginePlayer.Tap), no mouse.
+// Stand-in for Unity's Input (engine not available here): keys pressed, taps and swipes made by the host (EnginePlayer.PressKey,
+// EnginePlayer.Tap, EnginePlayer.Swipe), no mouse.
 using System;
 using System.Collections.Generic;
 
@@ -8,29 +8,38 @@ namespace UnityEngine
     public static class Input
     {
         static HashSet<KeyCode> pressed = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
-        static Vector2? tapAt;
-        static int tapFrame;
+        static Queue<Touch> touchFrames = new Queue<Touch>();
         static Touch[] current = new Touch[0];
 
         // A pressed key is down during the next frame.
         internal static void Press(KeyCode key) { pressed.Add(key); }
 
         // A tap: one finger touches the screen during the next frame and lifts in the one after.
-        internal static void Tap(Vector2 position) { tapAt = position; tapFrame = 0; }
+        internal static void Tap(Vector2 position)
+        {
+            touchFrames.Enqueue(new Touch { position = position, tapCount = 1, phase = TouchPhase.Began });
+            touchFrames.Enqueue(new Touch { position = position, tapCount = 1, phase = TouchPhase.Ended });
+        }
+
+        // A swipe: one finger touches the screen at from, moves by delta in even steps over the next frames, then lifts.
+        internal static void Swipe(Vector2 from, Vector2 delta, int moveFrames)
+        {
+            touchFrames.Enqueue(new Touch { position = from, tapCount = 1, phase = TouchPhase.Began });
+            for (int i = 1; i <= moveFrames; i++)
+            {
+                touchFrames.Enqueue(new Touch { position = from + (float)i / moveFrames * delta, deltaPosition = delta / moveFrames, tapCount = 1, phase = TouchPhase.Moved });
+            }
+            touchFrames.Enqueue(new Touch { position = from + delta, tapCount = 1, phase = TouchPhase.Ended });
+        }
 
         internal static void NextFrame()
         {
             down = pressed;
             pressed = new HashSet<KeyCode>();
-            current = new Touch[0];
-            if (tapAt != null)
-            {
-                current = new Touch[] { new Touch { position = tapAt.Value, tapCount = 1, phase = tapFrame == 0 ? TouchPhase.Began : TouchPhase.Ended } };
-                if (++tapFrame == 2) tapAt = null;
-            }
+            current = touchFrames.Count > 0 ? new Touch[] { touchFrames.Dequeue() } : new Touch[0];
         }
 
-        internal static void Reset() { pressed.Clear(); down.Clear(); tapAt = null; current = new Touch[0]; }
+        internal static void Reset() { pressed.Clear(); down.Clear(); touchFrames.Clear(); current = new Touch[0]; }
 
         public static bool GetKey(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }

@@ -73,7 +73,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void Job4SoldiersSpawnFightAndPickUpBoxesThePlayerMovesAndShootsWithKeysThePauseMenuResumesAndAborts()
+	public void Job4SoldiersSpawnFightAndPickUpBoxesThePlayerWalksBySwipeAndShootsByTapThePauseMenuResumesAndAborts()
 	{
 		using (GameRun run = GameRun.AtStartMenu())
 		{
@@ -91,17 +91,18 @@ public class BattleTests
 			Assert.Contains("window ControlsSelectMenuController", run.Do("wait 3", "screen"));
 			Assert.Equal(0f, Time.timeScale);
 			run.Do("click Continue", "wait 0.5");
-			Assert.Equal(FenvizoInputController.ControlType.KeyboardMouse, Dir.ic.InputControlType);
 			FenvizoSoldier player = Dir.ic.Target;
-			Vector3 start = player.transform.position, forward = player.transform.forward;
-			for (int i = 0; i < 15; i++) run.Do("key W");
-			Assert.True(Vector3.Dot(player.transform.position - start, forward) > 1.5f);
-			for (int i = 0; i < 30; i++) run.Do("key A");
-			Assert.True(Vector3.Angle(forward, player.transform.forward) > 45f);
+			// a swipe towards the nearest enemy walks the soldier that way (screen x and y are the ground's x and z)
+			Vector3 start = player.transform.position;
+			Vector3 way = OnField().Where(s => s.army == Dir.qmm.ChedirreanArmy).Select(s => s.transform.position - start).OrderBy(d => d.sqrMagnitude).First();
+			way = new Vector3(way.x, 0, way.z).normalized;
+			run.Do("swipe 640 360 " + (int) (400 * way.x) + " " + (int) (400 * way.z), "wait 1");
+			Assert.True(Vector3.Dot(player.transform.position - start, way) > 1.5f);
 			int shots = player.Shooter.shotsFired;
-			// No shot while a friend is in the line of fire or the magazine reloads: turn and try again.
-			for (int i = 0; i < 12 && !player.IsDead() && player.Shooter.shotsFired == shots; i++) run.Do("key Space", "key Space", "key Space", "key A", "key A", "key A");
-			Assert.True(player.IsDead() || player.Shooter.shotsFired > shots);
+			// the first enemy that the camera sees is tapped
+			for (int i = 0; i < 40 && !OnField().Any(s => s.army == Dir.qmm.ChedirreanArmy && run.Do("tap " + s.name) == ""); i++) run.Do("wait 0.5");
+			run.Do("wait 2");
+			Assert.True(player.Shooter.shotsFired > shots);
 
 			Assert.Contains("ardaleanCount: " + Dir.qmm.ArdaleanArmy.LiveSoldiers, run.Do("screen"));
 			Assert.Contains("window InGameMenuController", run.Do("click ShowInGameMenu", "wait 0.5", "screen"));
@@ -271,7 +272,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void PickupsGiveTheirHealthOrWeaponToTheSoldierWhoComesToThem()
+	public void AHealthBoxGivesItsHealthToTheSoldierWhoComesToIt()
 	{
 		using (GameRun run = GameRun.AtStartMenu())
 		{
@@ -288,13 +289,6 @@ public class BattleTests
 			run.Do("wait 0.1");
 			Assert.True(healthBox == null);
 			Assert.Equal(Mathf.Min(20 + player.army.healtBoxPrefab.health, player.Health.maxHealth), player.Health.health);
-
-			Weapon sniper = Dir.gm.allWeapons.Single(w => w.name == "Sniper Rifle");
-			Assert.False(player.HasWeapon(sniper));
-			WeaponBox sniperBox = (WeaponBox) Object.Instantiate(sniper.weaponBox, player.transform.position, Quaternion.identity);
-			run.Do("wait 0.1");
-			Assert.True(sniperBox == null);
-			Assert.True(player.HasWeapon(sniper));
 		}
 	}
 

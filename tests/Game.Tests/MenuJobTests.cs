@@ -126,7 +126,7 @@ public class MenuJobTests
 	}
 
 	[Fact]
-	public void Job11SoundSettingIsKeptAndTheFirstBattleAsksForTheControls()
+	public void Job11SoundSettingIsKeptTheFirstBattleAsksForTheControlsAndTheLeftStickMovesTheSoldier()
 	{
 		string prefs = Path.GetTempFileName();
 		using (GameRun run = new GameRun(null, prefs))
@@ -144,6 +144,10 @@ public class MenuJobTests
 			run.Do("click SelectDualSticks", "wait 1");
 			Assert.Equal(FenvizoInputController.ControlType.DualSticks, Dir.ic.InputControlType);
 			Assert.Equal(1f, Time.timeScale);
+			// the left joystick rests in the bottom left corner
+			Vector3 start = Dir.ic.Target.transform.position;
+			run.Do("swipe 65 65 60 0");
+			Assert.True(Dir.ic.Target.transform.position.x - start.x > 0.5f);
 		}
 		using (GameRun again = new GameRun(null, prefs))
 		{
