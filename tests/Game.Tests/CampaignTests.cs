@@ -124,20 +124,43 @@ public class CampaignTests
 		}
 	}
 
+	// The campaign as plain text: the day, the gold, the owners, and each army's place, tasks and soldiers.
+	static string Campaign()
+	{
+		string text = "day " + Dir.cm.dayNumber + " " + Owners();
+		foreach (FenvizoTeam team in new[] { Dir.gm.teamArdalean, Dir.gm.teamChedirrean })
+		{
+			text += "\n" + team.teamName + " gold " + team.gold;
+			foreach (FenvizoArmy a in team.armies.Keys.OrderBy(a => a.name))
+			{
+				StrategicRoute route = a.GetCurrentRoute();
+				text += "\n" + a.name + " at " + (a.GetCurrentArea() != null ? a.GetCurrentArea().name
+					: route.fromArea.name + "-" + route.toArea.name + " to " + a.GetCurrentDestination().name + " " + a.GetCurrentRouteTraveled());
+				text += " tasks " + string.Join(",", a.assignedTasks.Where(t => !t.delete).Select(t => t.taskType + " " + t.proportionTime + " " + t.isPersistentTask + " " + t.done + " " + (t.taskTarget == null ? "-" : t.taskTarget.name)));
+				List<FenvizoSoldier> soldiers = Enumerable.Range(0, a.SoldierCount).Select(a.GetSoldier).Where(s => !s.IsDead()).ToList();
+				text += " soldiers " + soldiers.Count + ": " + string.Join(" ", soldiers.Select(s =>
+					s.Shooter.GetSkill() + "/" + s.Health.GetSkill() + "/" + s.Health.health + "/" + s.Health.maxHealth + "/" + s.Health.wounds));
+			}
+		}
+		return text;
+	}
+
 	[Fact]
 	public void SaveThenLoadGivesBackTheSameCampaign()
 	{
 		using (GameRun run = GameRun.AtStartMenu())
 		{
-			run.Do("click StartCampaign", "wait 5", "key Return", "wait 2", "click NextDay", "wait 1");
+			run.Do("click StartCampaign", "wait 5", "key Return", "wait 2");
+			PlayDay(run);
+			run.Do("tap ArdaleanArmy1", "wait 1", "tap Echtiadel", "wait 1", "click Attack Echtiadel", "wait 1", "click NextDay", "wait 1");
 			Assert.Contains(Dir.gm.teamArdalean.armies.Keys, a => a.GetCurrentRoute() != null);
+			Assert.Contains(Dir.gm.teamArdalean.armies.Keys, a => Enumerable.Range(0, a.SoldierCount).Any(i => a.GetSoldier(i).Health.wounds > 0));
 			SaveLoad.SaveGame();
-			string saved = PlayerPrefs.GetString("Campaign");
+			string saved = Campaign();
 
 			GameRun again = new GameRun(run.Server, run.Prefs);
 			again.Do("wait 1", "key Escape", "wait 6");
-			SaveLoad.SaveGame();
-			Assert.Equal(saved, PlayerPrefs.GetString("Campaign"));
+			Assert.Equal(saved, Campaign());
 		}
 	}
 

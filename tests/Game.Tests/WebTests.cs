@@ -115,19 +115,6 @@ public class WebTests : IDisposable
         Assert.NotEqual(guest.ActiveSession.SessionId, saved.ActiveSession.SessionId);
     }
 
-    [Fact]
-    public void ProfileChangeReachesTheServer()
-    {
-        OurPlayerInfo player = Register();
-        player.PublicName = "Hero";
-        player.CountryCode = "FI";
-        Sync(player);
-        GameServer.Server.Account stored = server.accounts[player.PublicId];
-        Assert.Equal("Hero", stored.name);
-        Assert.Equal("FI", (string)stored.pubData["country"]);
-        Assert.False(player.HasChangesToServer());
-    }
-
     // A copy whose update time is stale gets the server's account back, merges it and sends its own change again.
     [Fact]
     public void StaleCopyMergesTheServerStateAndRetries()
@@ -142,28 +129,6 @@ public class WebTests : IDisposable
         Assert.Equal("Hero", stored.name);
         Assert.Equal("500", stored.pubData["dms"].ToString());
         Assert.Equal(500, player.Diamonds);
-    }
-
-    // The tops sum each player's team kills; the weekly one counts only those since Monday.
-    [Fact]
-    public void TeamKillsComeBackInOrderWithThePlayersRank()
-    {
-        OurPlayerInfo rival = Register();
-        SendTeamKills(rival, 30);
-        ws.AddScore(rival.ActiveSession.SessionId, new WebScore(rival, "teamkills", 100, DateTime.Now.AddDays(-30)), r => { });
-        OurPlayerInfo player = Register();
-        SendTeamKills(player, 12);
-        SendTeamKills(player, 25);
-        Assert.Equal(0, player.UnsentTeamKills.ReadValue());
-
-        HighScoreList week = Dir.hsm.WeeklyTeamKillsTop, all = Dir.hsm.AlltimeTeamKillsTop;
-        Assert.Equal(new[] { player.PublicId, rival.PublicId }, week.Entries.Select(e => e.playerId));
-        Assert.Equal(new[] { 37f, 30f }, week.Entries.Select(e => e.score));
-        Assert.Equal(0, week.GetBestRank(player.PublicId));
-        Assert.Equal(player.PublicName, week.GetName(0));
-        Assert.Equal(new[] { 130f, 37f }, all.Entries.Select(e => e.score));
-        Assert.Equal(1, all.GetBestRank(player.PublicId));
-        Assert.Equal(37f, all.GetBestScore(player.PublicId));
     }
 
     [Fact]

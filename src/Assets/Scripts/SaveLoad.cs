@@ -428,7 +428,11 @@ public static class SaveLoad
             s["shotsFired"] = soldier.Shooter.shotsFired;
             s["kills"] = soldier.Shooter.kills;
             s["battlesSurvived"] = soldier.Shooter.battlesSurvived;
+            s["healthBaseExperience"] = soldier.Health.baseExperience;
+            s["healthBattlesSurvived"] = soldier.Health.battlesSurvived;
             s["trainingDaysDone"] = soldier.Health.trainingDaysDone;
+            s["wounds"] = soldier.Health.wounds;
+            s["maxHealth"] = soldier.Health.maxHealth;
             s["health"] = soldier.Health.health;
             s["hero"] = soldier == army.PlayersSoldier;
             List<object> weapons = new List<object>();
@@ -461,7 +465,11 @@ public static class SaveLoad
             soldier.Shooter.kills = Collections.GetInt(s, "kills") ?? 0;
             soldier.Shooter.battlesSurvived = Collections.GetInt(s, "battlesSurvived") ?? 0;
             soldier.Shooter.UpdateSkill();
+            soldier.Health.baseExperience = Collections.GetInt(s, "healthBaseExperience") ?? soldier.Health.baseExperience;
+            soldier.Health.battlesSurvived = Collections.GetInt(s, "healthBattlesSurvived") ?? 0;
             soldier.Health.trainingDaysDone = Collections.GetFloat(s, "trainingDaysDone") ?? 0f;
+            soldier.Health.wounds = Collections.GetFloat(s, "wounds") ?? 0f;
+            soldier.Health.maxHealth = Collections.GetFloat(s, "maxHealth") ?? soldier.Health.maxHealth;
             soldier.Health.health = Collections.GetFloat(s, "health") ?? soldier.Health.health;
             soldier.Health.UpdateSkill();
             foreach (int id in Collections.GetArray<int>(s, "weapons") ?? new int[0])
