@@ -93,14 +93,15 @@ public class BattleTests
 			run.Do("click Continue", "wait 0.5");
 			FenvizoSoldier player = Dir.ic.Target;
 			// a swipe towards the nearest enemy walks the soldier that way (screen x and y are the ground's x and z)
-			Vector3 start = player.transform.position;
-			Vector3 way = OnField().Where(s => s.army == Dir.qmm.ChedirreanArmy).Select(s => s.transform.position - start).OrderBy(d => d.sqrMagnitude).First();
-			way = new Vector3(way.x, 0, way.z).normalized;
-			run.Do("swipe 640 360 " + (int) (400 * way.x) + " " + (int) (400 * way.z), "wait 1");
-			Assert.True(Vector3.Dot(player.transform.position - start, way) > 1.5f);
+			Func<Vector3> towardsEnemy = () => OnField().Where(s => s.army == Dir.qmm.ChedirreanArmy).Select(s => s.transform.position - player.transform.position)
+				.Select(d => new Vector3(d.x, 0, d.z)).OrderBy(d => d.sqrMagnitude).First().normalized;
+			Func<Vector3, string> swipe = way => "swipe 640 360 " + (int) (400 * way.x) + " " + (int) (400 * way.z);
+			Vector3 start = player.transform.position, firstWay = towardsEnemy();
+			run.Do(swipe(firstWay), "wait 1");
+			Assert.True(Vector3.Dot(player.transform.position - start, firstWay) > 1.5f);
 			int shots = player.Shooter.shotsFired;
-			// the first enemy that the camera sees is tapped
-			for (int i = 0; i < 40 && !OnField().Any(s => s.army == Dir.qmm.ChedirreanArmy && run.Do("tap " + s.name) == ""); i++) run.Do("wait 0.5");
+			// on until the camera sees an enemy, who is tapped
+			for (int i = 0; i < 20 && !OnField().Any(s => s.army == Dir.qmm.ChedirreanArmy && run.Do("tap " + s.name) == ""); i++) run.Do(swipe(towardsEnemy()), "wait 0.5");
 			run.Do("wait 2");
 			Assert.True(player.Shooter.shotsFired > shots);
 

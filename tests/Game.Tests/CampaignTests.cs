@@ -139,7 +139,7 @@ public class CampaignTests
 				text += " tasks " + string.Join(",", a.assignedTasks.Where(t => !t.delete).Select(t => t.taskType + " " + t.proportionTime + " " + t.isPersistentTask + " " + t.done + " " + (t.taskTarget == null ? "-" : t.taskTarget.name)));
 				List<FenvizoSoldier> soldiers = Enumerable.Range(0, a.SoldierCount).Select(a.GetSoldier).Where(s => !s.IsDead()).ToList();
 				text += " soldiers " + soldiers.Count + ": " + string.Join(" ", soldiers.Select(s =>
-					s.Shooter.GetSkill() + "/" + s.Health.GetSkill() + "/" + s.Health.health + "/" + s.Health.maxHealth + "/" + s.Health.wounds));
+					s.Shooter.GetSkill() + "/" + s.Health.GetSkill() + "/" + s.Health.health + "/" + s.Health.maxHealth + "/" + s.Health.wounds + "/" + s.Motor.walkingSpeed));
 			}
 		}
 		return text;

@@ -434,6 +434,7 @@ public static class SaveLoad
             s["wounds"] = soldier.Health.wounds;
             s["maxHealth"] = soldier.Health.maxHealth;
             s["health"] = soldier.Health.health;
+            s["walkingSpeed"] = soldier.Motor.walkingSpeed;
             s["hero"] = soldier == army.PlayersSoldier;
             List<object> weapons = new List<object>();
             foreach (Weapon w in Dir.gm.allWeapons)
@@ -472,6 +473,7 @@ public static class SaveLoad
             soldier.Health.maxHealth = Collections.GetFloat(s, "maxHealth") ?? soldier.Health.maxHealth;
             soldier.Health.health = Collections.GetFloat(s, "health") ?? soldier.Health.health;
             soldier.Health.UpdateSkill();
+            soldier.Motor.walkingSpeed = Collections.GetFloat(s, "walkingSpeed") ?? soldier.Motor.walkingSpeed;
             foreach (int id in Collections.GetArray<int>(s, "weapons") ?? new int[0])
             {
                 soldier.AddWeaponOrAmmo(Dir.gm.GetWeapon(id));
