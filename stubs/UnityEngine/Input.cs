@@ -15,11 +15,7 @@ namespace UnityEngine
         internal static void Press(KeyCode key) { pressed.Add(key); }
 
         // A tap: one finger touches the screen during the next frame and lifts in the one after.
-        internal static void Tap(Vector2 position)
-        {
-            touchFrames.Enqueue(new Touch { position = position, tapCount = 1, phase = TouchPhase.Began });
-            touchFrames.Enqueue(new Touch { position = position, tapCount = 1, phase = TouchPhase.Ended });
-        }
+        internal static void Tap(Vector2 position) { Swipe(position, Vector2.zero, 0); }
 
         // A swipe: one finger touches the screen at from, moves by delta in even steps over the next frames, then lifts.
         internal static void Swipe(Vector2 from, Vector2 delta, int moveFrames)
