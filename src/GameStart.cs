@@ -87,7 +87,12 @@ public static class GameStart
 			case "quit":
 				return null;
 			case "key":
-				EnginePlayer.PressKey((KeyCode) Enum.Parse(typeof(KeyCode), arg, true));
+				KeyCode key;
+				if (!Enum.TryParse(arg, true, out key))
+				{
+					return "unknown key: " + arg + "\n";
+				}
+				EnginePlayer.PressKey(key);
 				EnginePlayer.Frame();
 				EnginePlayer.Frame();
 				return "";
@@ -101,7 +106,12 @@ public static class GameStart
 			case "type":
 				return TypeText(arg);
 			case "wait":
-				EnginePlayer.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+				float seconds;
+				if (!float.TryParse(arg, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out seconds))
+				{
+					return "unknown time: " + arg + "\n";
+				}
+				EnginePlayer.Run(seconds);
 				return "";
 			case "screen":
 				return ShowScreen();
@@ -174,7 +184,7 @@ public static class GameStart
 	static string Swipe(string arg)
 	{
 		string[] words = arg.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-		if (words.Length != 4)
+		if (words.Length != 4 || !Array.TrueForAll(words, w => float.TryParse(w, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _)))
 		{
 			return "swipe X Y DX DY\n";
 		}

@@ -10,7 +10,7 @@ public class Share : ElriNex.Singleton<Share> {
 	public string screenshotCapturedCallback = string.Empty;
 	
 	public bool takeScreenshot;
-	bool makeWatermark;
+	bool makeWatermark = true;
 	public bool resumeGame;
 	public bool battleScreenshot;
 
@@ -131,6 +131,9 @@ public class Share : ElriNex.Singleton<Share> {
 		}
 
 		Color[] watermarkPixels = scaledWatermark.GetPixels(0, 0, scaledLogoWidth, scaledLogoHeight);
+		if (scaledWatermark != watermark) {
+			Destroy(scaledWatermark);
+		}
 		
 		int watermarkX = 15;
 		int watermarkY = 15;
@@ -149,17 +152,19 @@ public class Share : ElriNex.Singleton<Share> {
 		
 
 		byte[] bytes = texture.EncodeToPNG();
+		Destroy(tex);
 		
 		File.WriteAllBytes(fullfilename, bytes);
 		string shareTitle = "Share to";
 		string subject = "Fenvizo battle screenshot";
 		string bodytext = string.Empty;
 		
-		AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		AndroidJavaObject currentActivity = jc.GetStatic<AndroidJavaObject>("currentActivity");
-		AndroidJavaObject share = new AndroidJavaObject("com.selsaren.share.Share", new object[1] { currentActivity });
-		
-		share.Call("LaunchShare", shareTitle, subject, fullfilename, bodytext);
+		using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer")) {
+			AndroidJavaObject currentActivity = jc.GetStatic<AndroidJavaObject>("currentActivity");
+			using (AndroidJavaObject share = new AndroidJavaObject("com.selsaren.share.Share", new object[1] { currentActivity })) {
+				share.Call("LaunchShare", shareTitle, subject, fullfilename, bodytext);
+			}
+		}
 	}
 
 	public bool BattleScreenshotsLeft() {
@@ -304,17 +309,15 @@ public class Share : ElriNex.Singleton<Share> {
 	}
 
 	public void CaptureBattleScreenshot(string callback = null) {
-		battleScreenshot = true;
 		battleScreenshotTime = Time.time;
-		StartCoroutine(DoCaptureScreenshot(callback));
+		StartCoroutine(DoCaptureScreenshot(callback, true));
 	}
 
 	public void CaptureScreenshot(string callback = null) {
-		battleScreenshot = false;
-		StartCoroutine(DoCaptureScreenshot(callback));
+		StartCoroutine(DoCaptureScreenshot(callback, false));
 	}
 
-	IEnumerator DoCaptureScreenshot(string callback = null) {
+	IEnumerator DoCaptureScreenshot(string callback = null, bool battle = false) {
 		
 		// Wait if another screenshot is taking place already.
 		// Don't wait indefinitely, loop will exit after max waiting time
@@ -331,6 +334,7 @@ public class Share : ElriNex.Singleton<Share> {
 		}
 		
 		screenshotInProgress = true;
+		battleScreenshot = battle;
 
 		screenshotCapturedCallback = callback;
 		enabled = true;

@@ -94,9 +94,6 @@ public class TopsMenuController : MenuController
             noAchievementsRow.SetActive(true);
 
         }
-        achievementsButton.gameObject.SetActive(false);
-        socialAchievementsButton.gameObject.SetActive(true);
-        socialLeaderboardsButton.gameObject.SetActive(true);
     
     }
 

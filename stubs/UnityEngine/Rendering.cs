@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering components: Camera (real perspective projection), Renderer, Material, Light, ParticleSystem, TextMesh, Gizmos, Graphics.
+// Stand-in for Unity's rendering components: Camera (real perspective projection), Renderer, Material, Light, ParticleSystem, TextMesh, Gizmos, Graphics, GL.
 using System;
 using System.Collections.Generic;
 
@@ -128,6 +128,13 @@ namespace UnityEngine
     public static class Graphics
     {
         public static void DrawTexture(Rect screenRect, Texture texture) { }
+    }
+
+    public static class GL
+    {
+        public static void PushMatrix() { }
+        public static void LoadPixelMatrix() { }
+        public static void PopMatrix() { }
     }
 
     public struct Resolution

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using ElriNex;
 using UnityEngine;
@@ -186,18 +187,29 @@ public class BattleTests
 		using (GameRun run = GameRun.AtStartMenu())
 		{
 			StartBattle(run);
-			Assert.Contains("window BattleFinishedMenuController", run.Do("click Continue", "wait 1", "click ShowInGameMenu", "wait 0.5", "click AbortBattle", "wait 5", "screen"));
+			run.Do("click Continue", "wait 1");
+			int count = Share.Instance.battleScreenshotsCount;
+			Share.Instance.CaptureBattleScreenshot(); // asked while the first one is still being taken
+			Share.Instance.CaptureBattleScreenshot();
+			run.Do("wait 0.5");
+			Assert.Equal(count + 2, Share.Instance.battleScreenshotsCount);
+			Assert.Contains("window BattleFinishedMenuController", run.Do("click ShowInGameMenu", "wait 0.5", "click AbortBattle", "wait 5", "screen"));
 			Assert.True(Share.Instance.battleScreenshotsCount >= 1);
 			Assert.True(Share.Instance.activeBattleTexture.IsCreated());
 
 			string png = Path.Combine(Application.persistentDataPath, "fenvizo.png");
 			File.Delete(png);
+			Share.Instance.watermark = new Texture2D(8, 8, TextureFormat.RGBA32, false);
+			Share.Instance.watermark.SetPixels(Enumerable.Repeat(Color.white, 64).ToArray(), 0);
 			TextWriter console = Console.Out;
 			StringWriter log = new StringWriter();
 			Console.SetOut(log);
 			try { run.Do("click ShareScreenshot", "wait 1"); }
 			finally { Console.SetOut(console); }
 			Assert.True(new FileInfo(png).Length > 0);
+			byte[] file = File.ReadAllBytes(png), rows = new byte[Screen.height * (1 + Screen.width * 3)];
+			using (ZLibStream z = new ZLibStream(new MemoryStream(file, 41, file.Length - 41), CompressionMode.Decompress)) z.ReadExactly(rows);
+			Assert.Equal(255, rows[(Screen.height - 16) * (1 + Screen.width * 3) + 1 + 15 * 3]); // the white logo over the black screenshot, at (15, 15)
 			Assert.Contains("LaunchShare", log.ToString());
 			Assert.DoesNotContain("Exception", log.ToString());
 			BattleFinishedMenuController menu = (BattleFinishedMenuController) Dir.mm.battleFinishedMenu;

@@ -234,6 +234,9 @@ public class MenuJobTests
 			Assert.Contains("headingText: Weekly Team Kills", screen);
 			Assert.Contains("1. Rival9   22", screen);
 			Assert.Contains("11. Bob   12", screen);
+			TopsMenuController tops = (TopsMenuController) Dir.mm.topsMenu; // not signed in: the game's own achievements button only
+			Assert.True(tops.achievementsButton.gameObject.activeSelf);
+			Assert.False(tops.socialAchievementsButton.gameObject.activeSelf || tops.socialLeaderboardsButton.gameObject.activeSelf);
 			screen = run.Do("click NextTop", "wait 1", "screen");
 			Assert.Contains("headingText: Alltime Team Kills", screen);
 			Assert.Contains("1. Rival0   113", screen);

@@ -27,8 +27,10 @@ public class AspectRatioForcer : MonoBehaviour {
 
 		if( binaryTexture ){
 			TextAsset binary = Resources.Load(textureResourceName) as TextAsset;
-			tex = new Texture2D(textureWidth, textureHeight, GameManager.GetResourceTextureFormat(), false);
-			tex.LoadImage(binary.bytes);
+			if( binary != null ){
+				tex = new Texture2D(textureWidth, textureHeight, GameManager.GetResourceTextureFormat(), false);
+				tex.LoadImage(binary.bytes);
+			}
 			
 			if( tex != null ){
 				tex.name = "Illustration-"+textureResourceName;

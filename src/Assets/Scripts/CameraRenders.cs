@@ -15,7 +15,10 @@ public class CameraRenders : MonoBehaviour
         if (postRenderTexture != null)
         {
             // Draw a fullscreen rect on top of the final render
+            GL.PushMatrix();
+            GL.LoadPixelMatrix();
             Graphics.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), postRenderTexture);
+            GL.PopMatrix();
         }
     }
 }

@@ -80,7 +80,7 @@ public class CounterField : MonoBehaviour
     void Update() {
         if (ShownValue != CountTarget) {
             float deltaTime = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-            float delta = deltaTime * (useConstantCountTime ? constantTimeCountSpeed : countSpeed);
+            float delta = deltaTime * (useConstantCountTime ? constantTimeCountSpeed : (CountTarget > ShownValue ? countSpeed : -countSpeed));
             ShownValue += delta;
             if (delta > 0f && ShownValue > CountTarget) {
                 ShownValue = CountTarget;

@@ -215,6 +215,8 @@ public class DemoController : MonoBehaviour
 
     void FadeOutSlide()
     {
+        if (!slideChangesAllowed) return;
+
         Application.backgroundLoadingPriority = ThreadPriority.Low;
 
         Hashtable args = new Hashtable();
@@ -337,6 +339,8 @@ public class DemoController : MonoBehaviour
 
     void LaunchGame()
     {
+        if (!slideChangesAllowed) return;
+
         Application.backgroundLoadingPriority = ThreadPriority.Low;
 
         iTween.StopByName(gameObject, "slidefade");

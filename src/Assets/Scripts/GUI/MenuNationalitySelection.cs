@@ -63,7 +63,7 @@ public class MenuNationalitySelection : MonoBehaviour {
 				Destroy(mic.gameObject);
 			}
 		}
-		Vector3 newAnchorMin = new Vector3(selfRT.anchorMin.x, selfRT.anchorMax.y - (yMultiplier * curRow));
+		Vector3 newAnchorMin = new Vector3(selfRT.anchorMin.x, selfRT.anchorMax.y - (yMultiplier * (curRow + 1)));
 		selfRT.anchorMin = newAnchorMin;
 		selfRT.offsetMin = Vector3.zero;
 	}

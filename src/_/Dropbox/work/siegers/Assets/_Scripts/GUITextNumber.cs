@@ -98,6 +98,10 @@ public class GUITextNumber : MonoBehaviour
             dropShadowText.pixelOffset = new Vector2(guiText.pixelOffset.x + dropShadowXdiff, guiText.pixelOffset.y + dropShadowYdiff);
             dropShadowText.fontSize = guiText.fontSize;
             dropShadowText.text = guiText.text;
+            if (numberColorString != null && numberColorString != string.Empty)
+            {
+                dropShadowText.text = guiText.text.Replace("<color=" + numberColorString + ">", string.Empty).Replace("</color>", string.Empty);
+            }
             dropShadowText.alignment = guiText.alignment;
             dropShadowText.material.color = dropShadowColor;
         }
@@ -148,7 +152,7 @@ public class GUITextNumber : MonoBehaviour
             }
             if (fontSizeChanged)
             {
-                newText = newText + "<size=" + fontSize.ToString("0.0") + ">";
+                newText = newText + "<size=" + fontSize.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + ">";
             }
             newText += numberValue;
             if (fontSizeChanged)
