@@ -1652,8 +1652,8 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 				if (shootingPointer) {
 					shootingPointer.SetActive(false);
 				}
-				if (gestureUIShootTarget != null && targetSoldier != null) {
-                    gestureUILookDirection = gestureUIShootTarget.transform.position - targetSoldier.transform.position;
+				if (targetSoldier != null) {
+                    gestureUILookDirection = shootTargetPos - targetSoldier.transform.position;
                     gestureUILastLookChangeTime = Time.time;
 					gestureUIShootTarget = null;
                 }
@@ -1983,7 +1983,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 		
 		if (enemyArmy == null) {
 			Debug.LogError("FenvizoInputController::UpdateClosestEnemyVisualizations - could not resolve enemy army!");
-			yield return false;
+			yield break;
 		}
 		
 		while (enabled) {
@@ -2034,7 +2034,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 						ClosestSoldierVisualizationInfo farthest = null;
 						foreach (ClosestSoldierVisualizationInfo info in closestEnemyVisualizations.Values) {
 							if (farthest == null || info.distanceSq > farthest.distanceSq) {
-								if (info.inactivatedTime <= 0) {
+								if (info.inactivatedTime <= 0 && info.soldier != enemy) {
 									farthest = info;
 								}
 							}
@@ -2053,7 +2053,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 			foreach (ClosestSoldierVisualizationInfo info in closestEnemyVisualizations.Values) {
 				if (info.inactivatedTime > 0 && (Time.time - info.inactivatedTime) >= 0.3f) {
 					removedSoldierVisualizations.Add(info.soldier);
-					break;
+					continue;
 				}
 				
 				if (info.inactivatedTime <= 0) {
@@ -2094,7 +2094,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 		
 		if (ownArmy == null) {
 			Debug.LogError("FenvizoInputController::UpdateClosestFriendVisualizations - could not resolve own army!");
-			yield return false;
+			yield break;
 		}
 		
 		while (enabled) {
@@ -2145,7 +2145,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 						ClosestSoldierVisualizationInfo farthest = null;
 						foreach (ClosestSoldierVisualizationInfo info in closestFriendVisualizations.Values) {
 							if (farthest == null || info.distanceSq > farthest.distanceSq) {
-								if (info.inactivatedTime <= 0) {
+								if (info.inactivatedTime <= 0 && info.soldier != friend) {
 									farthest = info;
 								}
 							}
@@ -2164,7 +2164,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 			foreach (ClosestSoldierVisualizationInfo info in closestFriendVisualizations.Values) {
 				if (info.inactivatedTime > 0 && (Time.time - info.inactivatedTime) >= 0.3f) {
 					removedSoldierVisualizations.Add(info.soldier);
-					break;
+					continue;
 				}
 				
 				if (info.inactivatedTime <= 0) {

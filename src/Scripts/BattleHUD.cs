@@ -207,7 +207,7 @@ public class BattleHUD : MenuController
             }
             else if (!pauseButton.interactable)
             {
-                if (pbDisableIdx == pbSoldierIdx || (pbDisableIdx > EnemyArmy.LiveSoldiers && pbSoldierIdx == EnemyArmy.LiveSoldiers - 1))
+                if (pbDisableIdx == pbSoldierIdx || (pbDisableIdx >= EnemyArmy.LiveSoldiers && pbSoldierIdx == EnemyArmy.LiveSoldiers - 1))
                     pauseButton.interactable = true;
                 else if (Dir.ic.NextTargetSoldier != null)
                     pauseButton.interactable = true;

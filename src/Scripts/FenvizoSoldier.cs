@@ -142,7 +142,8 @@ public class FenvizoSoldier : MonoBehaviour
             DestroySoldierFigure();
         }
 
-        shadow = transform.Find("Blob").gameObject;
+        Transform shadowTransform = transform.Find("Blob");
+        shadow = shadowTransform ? shadowTransform.gameObject : null;
         if (shadow == null) {
             Debug.LogWarning("FenvizoSoldier - could not find shadow!");
         }
@@ -193,8 +194,10 @@ public class FenvizoSoldier : MonoBehaviour
         ourCharacterRoot.localPosition = Vector3.zero;
         ourCharacterRoot.localRotation = Quaternion.identity;
 
-        rightHand = ourCharacterRoot.Find("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 R Clavicle/Bip01 R UpperArm/Bip01 R Forearm/Bip01 R Hand/WeaponAttachPoint").gameObject;
-		pelvis = ourCharacterRoot.Find("Bip01/Bip01 Pelvis").gameObject;
+        Transform rightHandTransform = ourCharacterRoot.Find("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 R Clavicle/Bip01 R UpperArm/Bip01 R Forearm/Bip01 R Hand/WeaponAttachPoint");
+        rightHand = rightHandTransform ? rightHandTransform.gameObject : null;
+		Transform pelvisTransform = ourCharacterRoot.Find("Bip01/Bip01 Pelvis");
+		pelvis = pelvisTransform ? pelvisTransform.gameObject : null;
 
         if (rightHand == null)
         {
@@ -800,6 +803,7 @@ public class FenvizoSoldier : MonoBehaviour
         
         if (Time.timeScale >= 1) // Death is only logically complete with a ragdoll, in FPS it would be shown even when time is stopped while dead
         {
+	        ragdollDisablePosition = transform.position;
 	        EnableRagdoll();
 	        
 	        if (ragdoll != null)
@@ -1107,8 +1111,10 @@ public class FenvizoSoldier : MonoBehaviour
         }
 
         ragdoll = Instantiate(ragdollPrefab) as GameObject;
-        ragdollPelvis = ragdoll.transform.Find(ragdollRootName + "/Bip01/Bip01 Pelvis").gameObject;
-        GameObject ragdollRightHand = ragdoll.transform.Find(ragdollRootName + "/Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 R Clavicle/Bip01 R UpperArm/Bip01 R Forearm/Bip01 R Hand/WeaponAttachPoint").gameObject;
+        Transform ragdollPelvisTransform = ragdoll.transform.Find(ragdollRootName + "/Bip01/Bip01 Pelvis");
+        ragdollPelvis = ragdollPelvisTransform ? ragdollPelvisTransform.gameObject : null;
+        Transform ragdollRightHandTransform = ragdoll.transform.Find(ragdollRootName + "/Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 R Clavicle/Bip01 R UpperArm/Bip01 R Forearm/Bip01 R Hand/WeaponAttachPoint");
+        GameObject ragdollRightHand = ragdollRightHandTransform ? ragdollRightHandTransform.gameObject : null;
         
         if (ragdollPelvis == null)
         {

@@ -108,8 +108,9 @@ public class QuickMatchManager : MonoBehaviour {
             ArdaleanArmy.SoldierCount + hireSizeGold > ArdaleanArmy.maxSoldiers) return;
         Dir.cm.playersTeam.gold -= soldierHireCostGold;
         GameAnalytics.NewDesignEvent("QuickMatch:DoGoldHire", hireSizeGold);
+        int hireSize = hireSizeGold;
         ArdaleanArmy.AddSoldiers(hireSizeGold, Dir.cm.playersTeam.weapons);
-        TrainArmy(ArdaleanArmy, ArdaleanArmy.SoldierCount - hireSizeGold);
+        TrainArmy(ArdaleanArmy, ArdaleanArmy.SoldierCount - hireSize);
     }
 
     public void DoDiamondsHire() {
@@ -117,8 +118,9 @@ public class QuickMatchManager : MonoBehaviour {
             ArdaleanArmy.SoldierCount + hireSizeDiamonds > ArdaleanArmy.maxSoldiers) return;
         Dir.Player.Diamonds -= soldierHireCostDiamonds;
         GameAnalytics.NewDesignEvent("QuickMatch:DoDiamondsHire", hireSizeDiamonds);
+        int hireSize = hireSizeDiamonds;
         ArdaleanArmy.AddSoldiers(hireSizeDiamonds, Dir.cm.playersTeam.weapons);
-        TrainArmy(ArdaleanArmy, ArdaleanArmy.SoldierCount - hireSizeDiamonds);
+        TrainArmy(ArdaleanArmy, ArdaleanArmy.SoldierCount - hireSize);
     }
 
     public void OnVideoFinished() {

@@ -218,11 +218,18 @@ public class BattleTests
 		}
 	}
 
+	class DamageCounter : MonoBehaviour
+	{
+		public int calls;
+		void OnDamageReceived(float amount) { calls++; }
+	}
+
 	[Fact]
 	public void DamageMakesASoldierFaintThenDieAndTheArmyCountsTheDeadAndTheKiller()
 	{
 		using (GameRun run = GameRun.AtStartMenu())
 		{
+			Dir.Player.QMEnemies = (AntiRenletecInt)5;
 			StartBattle(run);
 			run.Do("click Continue", "wait 0.5");
 			FenvizoSoldier victim = OnField().First(s => s.army == Dir.qmm.ChedirreanArmy && !s.IsFainted());
@@ -242,6 +249,30 @@ public class BattleTests
 			Assert.Equal(kills + 1, killer.Shooter.kills);
 			victim.Health.OnDamage(1000, 0, 0, Vector3.forward, killer.gameObject);
 			Assert.Equal(live - 1, victim.army.LiveSoldiers);
+
+			// An explosion hurts a soldier once, though he carries two colliders.
+			FenvizoSoldier hurt = OnField().First(s => s.army == victim.army);
+			hurt.gameObject.AddComponent<BoxCollider>();
+			DamageCounter hits = hurt.gameObject.AddComponent<DamageCounter>();
+			ExplosionAffector explosion = (ExplosionAffector) Object.Instantiate(Dir.gm.allWeapons.Single(w => w.name == "Rocket Launcher").bulletPrefab.explosionPrefab,
+				hurt.transform.position + 3.5f * Vector3.up, Quaternion.identity);
+			explosion.shooter = killer.Shooter;
+			run.Do("wait 0.1");
+			Assert.Equal(1, hits.calls);
+
+			// An enemy where the pause button covers the ground disables it until he dies; he stays where he fell.
+			FenvizoSoldier near = victim.army.GetLiveSoldier(victim.army.LiveSoldiers - 1);
+			Ray ray = Dir.Cam.ScreenPointToRay(Dir.Cam.WorldToScreenPoint(Dir.bhud.pauseButton.transform.position));
+			float distance;
+			new Plane(Vector3.up, Vector3.zero).Raycast(ray, out distance);
+			near.transform.position = ray.GetPoint(distance) + near.spawnYOffset * Vector3.up;
+			run.Do("wait 0.1");
+			Assert.False(Dir.bhud.pauseButton.interactable);
+			Vector3 fell = near.transform.position;
+			near.Health.OnDamage(1000, 0, 0, Vector3.forward, killer.gameObject);
+			run.Do("wait 0.2");
+			Assert.True(Dir.bhud.pauseButton.interactable);
+			Assert.Equal(fell, near.transform.position);
 		}
 	}
 
@@ -321,10 +352,18 @@ public class BattleTests
 			Assert.Equal((int) (qmm.ChedirreanArmy.SoldierCount * 120 * 1.1f), qmm.GetGoldReward());
 			Assert.InRange(qmm.ChedirreanArmy.SoldierCount, 10, 19);
 
-			own.AddSoldiers(own.maxSoldiers - own.SoldierCount - 4, Dir.cm.playersTeam.weapons);
+			// hired up to the cap: the new soldiers are all trained alike, and the others are not trained again
+			own.AddSoldiers(own.maxSoldiers - own.SoldierCount - 14, Dir.cm.playersTeam.weapons);
+			run.Do("click GoldHire", "wait 1");
+			List<int> shots = Soldiers(own).Select(s => s.Shooter.shotsFired).ToList();
+			Assert.All(shots.Skip(shots.Count - 10), n => Assert.Equal(shots.Last(), n));
 			Assert.Equal(4, qmm.hireSizeGold);
 			Assert.Equal(400, qmm.soldierHireCostGold);
 			Assert.Equal(4, qmm.soldierHireCostDiamonds);
+			Dir.Player.Diamonds = 4;
+			run.Do("click DiamondsHire", "wait 1");
+			Assert.Equal(own.maxSoldiers, own.SoldierCount);
+			Assert.Equal(shots, Soldiers(own).Take(shots.Count).Select(s => s.Shooter.shotsFired));
 
 			List<Weapon> all = Dir.gm.allWeapons;
 			Assert.Equal(all.Take(1), qmm.GetEnemyWeapons(0));

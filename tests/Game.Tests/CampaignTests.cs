@@ -20,7 +20,8 @@ public class CampaignTests
 			seen += screen;
 			string front = Regex.Match(screen, "window (\\w+)").Groups[1].Value;
 			if (front == "StrategyHUD" && !Dir.cm.IsDaySimulationRunning() && !Dir.cm.BattleRunning) return seen;
-			run.Do(front == "BattleHUD" || front == "StrategyHUD" ? "wait 5" : front == "TriggerInfoMenuController" ? "key Return" : "click Continue", "wait 2");
+			run.Do(front == "BattleHUD" || front == "StrategyHUD" ? "wait 5" : front == "TriggerInfoMenuController" ? "key Return" : "click Continue",
+				front == "BattleStartingMenuController" ? "key Escape" : "", "wait 2");
 		}
 		throw new Exception("the day did not end");
 	}
@@ -46,6 +47,12 @@ public class CampaignTests
 		return string.Join(" ", Regex.Match(screen, "gui (.*)").Groups[1].Value.Split('|').Where(s => Regex.IsMatch(s, "^ *\\d+ *$")).Select(int.Parse).OrderBy(n => n));
 	}
 
+	class LevelLoads : MonoBehaviour
+	{
+		public int battles, maps;
+		void OnLevelWasLoaded(int level) { if (Application.loadedLevelName == "CampaignMenu") maps++; else battles++; }
+	}
+
 	[Fact]
 	public void CampaignDaysWithOrdersBattlesOwnershipAndTriggers()
 	{
@@ -57,7 +64,10 @@ public class CampaignTests
 			Assert.Equal(ardalean, Dir.map.GetAreaOwner(Dir.map.GetArea("Delm")));
 			Assert.Equal(Dir.gm.teamChedirrean, Dir.map.GetAreaOwner(Dir.map.GetArea("Drad")));
 
+			// each battle is loaded once, though Escape follows the press of its start
+			LevelLoads loads = Dir.gm.gameObject.AddComponent<LevelLoads>();
 			Assert.Contains("window BattleStartingMenuController\n  leftCount: 25\n  rightCount: 10", PlayDay(run));
+			Assert.Equal(loads.maps, loads.battles);
 			Assert.Equal(2, Dir.cm.dayNumber);
 			foreach (string name in new[] { "Drad", "Estal" })
 			{

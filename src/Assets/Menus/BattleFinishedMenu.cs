@@ -304,6 +304,7 @@ public class BattleFinishedMenu : Singleton<BattleFinishedMenu>
 			}
 		}
 		
+		GUI.color = a3;
 		GUI.EndGroup();
 		
 		GUI.skin = previousSkin;

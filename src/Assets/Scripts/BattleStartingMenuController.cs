@@ -94,6 +94,7 @@ public class BattleStartingMenuController : MenuController
 
 	public void Continue ()
 	{
+		if (battleLoading) return;
 		battleLoading = true;
         videoAdsAllowed = true;
 		Dir.sic.HideArmyPointer ();

@@ -60,7 +60,7 @@ public class PickupTextController : MonoBehaviour
 
 	void Update ()
 	{
-		if (followDeadSoldier || targetSoldier && !targetSoldier.IsDead() && !targetSoldier.IsFainted()) {
+		if (targetSoldier && (followDeadSoldier || !targetSoldier.IsDead() && !targetSoldier.IsFainted())) {
 			transform.position = targetSoldier.GetShadowPosition();
 		}
 	}

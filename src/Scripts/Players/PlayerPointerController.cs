@@ -15,6 +15,7 @@ public class PlayerPointerController : MonoBehaviour
 
 	int healthValue = -1;
 	int bulletsValue = -1;
+	int magazineValue = -1;
 	int reloadingValue = -1;
 
 	void Start()
@@ -40,9 +41,10 @@ public class PlayerPointerController : MonoBehaviour
 	public void SetBulletsInMagazine(int bullets, int magazineSize){
 		reloadingValue = -1;
 		int newValue = bullets * magazineSize;
-		if(newValue == bulletsValue)
+		if(newValue == bulletsValue && magazineSize == magazineValue)
 			return;
 		bulletsValue = newValue;
+		magazineValue = magazineSize;
 
 		float newXscale = 0f;
 		if(bullets > magazineSize)

@@ -88,7 +88,7 @@ public class PlayerAnimatorControlNew : MonoBehaviour
 		}
 	}
 
-	private static Dictionary<AnimationClip, MecanimMoveAnimationNew> _clipToMoveAnimation = new Dictionary<AnimationClip, MecanimMoveAnimationNew>();
+	private Dictionary<AnimationClip, MecanimMoveAnimationNew> _clipToMoveAnimation = new Dictionary<AnimationClip, MecanimMoveAnimationNew>();
 	private MecanimMoveAnimationNew GetMoveAnimation(AnimationClip clip)
 	{
 		if (!_clipToMoveAnimation.ContainsKey(clip))

@@ -78,7 +78,7 @@ public class TouchScreenGestureReader : MonoBehaviour
 				if(GUIUtility.hotControl != 0) continue; // The touch reacts to an UI element
 
 				if(activeGestures.ContainsKey(touch.fingerId))
-					return;
+					continue;
 				GestureInfo gesture = new GestureInfo();
 				gesture.startTime = Time.time;
 				gesture.firstTouch = touch;
@@ -96,6 +96,7 @@ public class TouchScreenGestureReader : MonoBehaviour
 				HandleTouchEnded(touch);
 				break;
 			case TouchPhase.Canceled :
+				HandleTouchCanceled(touch);
 				break;
 			}
 		}

@@ -109,6 +109,11 @@ public class ExplosionAffector : MonoBehaviour {
 		{
 			GameObject currentPlayer = collider.gameObject;
             
+			if (handled.ContainsKey(currentPlayer))
+			{
+				continue;
+			}
+
 			//Vector towards the players echo--> behind cover objects dont get hit etc.
 			Vector3 vectorToPlayer = currentPlayer.transform.position - transform.position;
 			float distance = vectorToPlayer.magnitude;
@@ -137,6 +142,7 @@ public class ExplosionAffector : MonoBehaviour {
 		if (spawnBulletTypes.Length == 0)
 		{
 			Debug.LogError("OrdinaryBullet - " + this.name + " should spawn up to " + this.spawnBulletMaxCount + " bullets but no types assigned to SpawnBulletTypes");
+			return;
 		}
 	
 		for(int i = Random.Range(this.spawnBulletMinCount, this.spawnBulletMaxCount+1); i > 0; i--)

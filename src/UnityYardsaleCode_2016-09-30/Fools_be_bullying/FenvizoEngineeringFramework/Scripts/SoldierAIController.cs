@@ -134,7 +134,7 @@ public class SoldierAIController : MonoBehaviour
             }
         }
 
-        if (currentState != AIState.Attacking)
+        if (currentState != AIState.Attacking && currentState != AIState.Invoking)
         {
             currentState = AIState.Observing;
         }
@@ -328,13 +328,13 @@ public class SoldierAIController : MonoBehaviour
         // Also end attack if we have pursued for too long!
         if (Time.time > startTimeForPursuingTarget + maxAttackTargetPursueTime)
         {
-            if (currentAttackStrategy == AIAttackStrategy.CoverFire)
+            if (currentAttackStrategy == AIAttackStrategy.CoverFire && nextState == AIState.None)
             {
                 var shWait = Random.Range(minTimeShootDeadTarget, maxTimeShootDeadTarget);
                 nextState = AIState.Observing;
                 Invoke("StopAttack", shWait);
             }
-            else
+            else if (currentAttackStrategy != AIAttackStrategy.CoverFire)
             {
                 // Re-Strafe.
                 SelectAttackStrategy();
