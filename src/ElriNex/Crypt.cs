@@ -11,6 +11,7 @@ namespace ElriNex
 			ASCIIEncoding asciiEncoding = new ASCIIEncoding();
 			SHA1 sha1 = new SHA1CryptoServiceProvider();
 			byte[] array = sha1.ComputeHash(asciiEncoding.GetBytes(source));
+			sha1.Clear();
 			string text = BitConverter.ToString(array);
 			return text.Replace("-", string.Empty).ToLower();
 		}

@@ -343,7 +343,10 @@ namespace ElriNex
 				{
 					entry.playerId = newPlayerId;
 					entry.playerName = newName;
-					entry.appData["pn"] = newName;
+					if (entry.appData != null)
+					{
+						entry.appData["pn"] = newName;
+					}
 					num++;
 				}
 			}

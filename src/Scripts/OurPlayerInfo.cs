@@ -382,7 +382,7 @@ public class OurPlayerInfo : WebAccount {
 	}
 
 	public void AddUnlockedWeapon(int weaponId) {
-		if (UnlockedWeapons.Contains(weaponId)) return;
+		if (UnlockedWeapons != null && UnlockedWeapons.Contains(weaponId)) return;
 		int[] unlockedWeapons = new int[1 + (UnlockedWeapons == null ? 0 : UnlockedWeapons.Length)];
 		if (UnlockedWeapons != null && UnlockedWeapons.Length > 0)
 			Array.Copy(UnlockedWeapons, unlockedWeapons, UnlockedWeapons.Length);

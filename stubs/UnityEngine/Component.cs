@@ -49,6 +49,8 @@ namespace UnityEngine
         // As in Unity, only coroutines started by name are stopped by name, and none is started by name here.
         public void StopCoroutine(string methodName) { }
 
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
+
         public void Invoke(string methodName, float time)
         {
             EnginePlayer.invokes.Add(new EnginePlayer.Invocation { owner = this, methodName = methodName, time = Time.time + time });

@@ -242,6 +242,11 @@ public class MenuJobTests
 			Assert.Contains("1. Rival0   113", screen);
 			Assert.Contains("11. Bob   12", screen);
 			Assert.Contains("window QuickMatchMenuController", run.Do("click Continue", "wait 1", "screen"));
+
+			run.Do("click ShowTops", "wait 0.2");
+			MenuController tops = Dir.mm.topsMenu;
+			run.Do("click Continue", "wait 0.45"); // closed while still moving in: it moves out to the end
+			Assert.Equal(WindowController.WindowOperation.deactivating, tops.currentOperation);
 		}
 	}
 

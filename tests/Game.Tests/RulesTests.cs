@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using ElriNex;
@@ -47,6 +48,8 @@ public class RulesTests
         Assert.Equal(new[] { "c", "a", "b" }, list.Entries.Select(e => e.playerId));
         Assert.Equal(25f, list.GetBestScore("a"));
         Assert.Equal(2, list.GetBestRank("b"));
+        Assert.Equal(1, list.ChangePlayerIdentity("b", "b2", "Bea"));
+        Assert.Equal("Bea", list.GetName(2));
     }
 
     [Fact]
@@ -120,7 +123,8 @@ public class RulesTests
         Dictionary<string, object> noId = new Dictionary<string, object> { { "publicName", "X" } };
         Assert.Null(SerPack.UnpackPlayerInfo(noId, true));
         Assert.Equal("X", SerPack.UnpackPlayerInfo(noId, false).PublicName);
-        Assert.Null(SerPack.UnpackPlayerInfo(new Dictionary<string, object> { { "publicId", "a" } }, false));
+        Assert.Null(SerPack.UnpackPlayerInfo(new Dictionary<string, object> { { "publicId", "a" } }, true));
+        Assert.Equal("a", SerPack.UnpackPlayerInfo(new Dictionary<string, object> { { "publicId", "a" } }, false).PublicId);
         sent["updateTime"] = "yesterday";
         Assert.Null(SerPack.UnpackPlayerInfo(sent, true));
     }
@@ -217,7 +221,8 @@ public class RulesTests
     public void CollectionsGettersReadJsonValues()
     {
         Dictionary<string, object> data = ThroughJson(new Dictionary<string, object> {
-            { "n", 7 }, { "f", 2.5f }, { "uw", new List<object> { 1, 2 } }, { "d", new Dictionary<string, object>() }, { "b", true }, { "s", "x" } });
+            { "n", 7 }, { "f", 2.5f }, { "uw", new List<object> { 1, 2 } }, { "d", new Dictionary<string, object>() }, { "b", true }, { "s", "x" },
+            { "t", "1.5" }, { "z", null } });
         Assert.Equal(7, Collections.GetInt(data, "n"));
         Assert.Equal(7f, Collections.GetFloat(data, "n"));
         Assert.Equal(2.5f, Collections.GetFloat(data, "f"));
@@ -226,6 +231,12 @@ public class RulesTests
         Assert.True(Collections.GetBool(data, "b"));
         Assert.Equal("7", Collections.GetString(data, "n"));
         Assert.Null(Collections.GetInt(data, "missing"));
+        Assert.Null(Collections.GetInt(data, "z"));
+        Assert.Null(Collections.GetFloat(data, "z"));
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a device with decimal commas
+        try { Assert.Equal(1.5f, Collections.GetFloat(data, "t")); }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Null(Collections.GetArray<int>(null, "uw"));
         Assert.ThrowsAny<Exception>(() => Collections.GetBool(data, "s"));
         Assert.ThrowsAny<Exception>(() => Collections.GetDictionary<string, object>(data, "s"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -129,6 +130,48 @@ public class WebTests : IDisposable
         Assert.Equal("Hero", stored.name);
         Assert.Equal("500", stored.pubData["dms"].ToString());
         Assert.Equal(500, player.Diamonds);
+        Assert.False(player.HasChangesToServer());
+    }
+
+    // A credential move queued while the credentials request is on its way waits for the next sync.
+    [Fact]
+    public void CredentialMoveQueuedDuringASyncGoesWithTheNext()
+    {
+        OurPlayerInfo other = Register();
+        OurPlayerInfo player = Register();
+        bool updated = false;
+        am.PlayerUpdatedCallbacks += p => updated = true;
+        player.AddAddqCredential(SecretKeyCredential.Randomized);
+        am.SyncUpdatesToServer(player);
+        player.AddMvqAuthMethod(other, AuthMethod.SecretKey);
+        EnginePlayer.Run(2f);
+        Assert.True(updated);
+        Assert.NotNull(player.mvqAuthMethods);
+        Sync(player);
+        Assert.Null(player.mvqAuthMethods);
+    }
+
+    // Scores go to the server and come back with dot decimals, whatever the device's culture.
+    [Fact]
+    public void FractionalScoresKeepTheirValueOnADecimalCommaDevice()
+    {
+        OurPlayerInfo player = Register();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            ws.AddScore(player.ActiveSession.SessionId, new WebScore(player, "time", 1.5f), r => { });
+            EnginePlayer.Run(1f);
+            Assert.Equal("1.5", server.scores.Single().text);
+            ScoresFetchRequest fetched = null;
+            ws.GetScores(new List<WebScoresFilter> { new WebScoresFilter() }, r => fetched = r);
+            EnginePlayer.Run(1f);
+            Assert.Equal(1.5f, fetched.Scores.Single().score);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

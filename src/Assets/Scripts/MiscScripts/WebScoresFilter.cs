@@ -160,6 +160,7 @@ namespace ElriNex
 		public Vector3 latestMoveTarget;
 		[HideInInspector]
 		public WindowOperation currentOperation;
+		private Coroutine moveRoutine;
 		
 		public enum WindowOperation
 		{
@@ -222,7 +223,7 @@ namespace ElriNex
 				MoveObject.transform.position = from;
 			}
 			latestMoveTarget = to;
-			StartCoroutine(MoveWindowRoutine(from, to, windowRemainsActive, animationTime, localCoordinates, iTweenParams));
+			moveRoutine = StartCoroutine(MoveWindowRoutine(from, to, windowRemainsActive, animationTime, localCoordinates, iTweenParams));
 		}
 		
 		private IEnumerator MoveWindowRoutine(Vector3 fromPoint, Vector3 toPoint, bool windowRemainsActive, float animationTime, bool localCoordinates = true, Hashtable iTweenParams = null)
@@ -295,7 +296,7 @@ namespace ElriNex
 				currentOperation = WindowOperation.activating;
 				MoveObject.transform.localPosition = InactivatedTargetPosition;
 				latestMoveTarget = ActivatedTargetPosition;
-				StartCoroutine(MoveWindowRoutine(InactivatedTargetPosition, ActivatedTargetPosition, true, moveAnimationTime));
+				moveRoutine = StartCoroutine(MoveWindowRoutine(InactivatedTargetPosition, ActivatedTargetPosition, true, moveAnimationTime));
 			}
 		}
 		
@@ -305,10 +306,13 @@ namespace ElriNex
 			{
 				var moveObject = moveWindow == null ? transform : moveWindow.transform;
 				var position = moveObject.localPosition;
-				StopCoroutine("MoveWindowRoutine");
+				if (moveRoutine != null)
+				{
+					StopCoroutine(moveRoutine);
+				}
 				currentOperation = WindowOperation.deactivating;
 				latestMoveTarget = InactivatedTargetPosition;
-				StartCoroutine(MoveWindowRoutine(position, InactivatedTargetPosition, false, moveAnimationTime));
+				moveRoutine = StartCoroutine(MoveWindowRoutine(position, InactivatedTargetPosition, false, moveAnimationTime));
 			}
 		}
 		

@@ -294,7 +294,7 @@ namespace ElriNex
 					}
 					// Add score.
 					Dictionary<string, string> scoreNode = new Dictionary<string, string>();
-					scoreNode["s"] = score.score.ToString();
+					scoreNode["s"] = score.score.ToString(CultureInfo.InvariantCulture);
 					if (score.appData != null && score.appData.Count > 0) { scoreNode["d"] = Json.Serialize(score.appData); }
 					if (score.verifyData != null && score.verifyData.Count > 0) { scoreNode["vd"] = Json.Serialize(score.verifyData); }
 					if (score.performTime != null) { scoreNode["pt"] = score.performTime.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); }
@@ -425,8 +425,8 @@ namespace ElriNex
 				if(filter.limit != 0) { filterNode["limit"] = "" + filter.limit; }
 				if (filter.maxPTime != null) { filterNode["maxpt"] = filter.maxPTime.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); }
 				if (filter.minPTime != null) { filterNode["minpt"] = filter.minPTime.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); }
-				if (filter.maxScore != null) { filterNode["maxs"] = "" + filter.maxScore; }
-				if (filter.minScore != null) { filterNode["mins"] = "" + filter.minScore; }
+				if (filter.maxScore != null) { filterNode["maxs"] = filter.maxScore.Value.ToString(CultureInfo.InvariantCulture); }
+				if (filter.minScore != null) { filterNode["mins"] = filter.minScore.Value.ToString(CultureInfo.InvariantCulture); }
 				filterNodes.Add(filterNode);
 			}
 			// Prepare form and calculate SHA checksum.
@@ -542,7 +542,7 @@ namespace ElriNex
 							yield break;
 						}
 					}
-					ok = float.TryParse((string) scoreStr, out score);
+					ok = float.TryParse((string) scoreStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out score);
 					if (!ok)
 					{
 						Debug.LogError("ScoresFetchRequest::HandleRequest - could not parse float score from s '" + scoreStr + "' in JSON object at index " + objectIndex + ". JSON Response: " + response);
@@ -554,7 +554,7 @@ namespace ElriNex
 					if (string.IsNullOrEmpty((string) perfTimeStr)) { perfTime = System.DateTime.Now; }
 					else
 					{
-						ok = DateTime.TryParseExact((string) perfTimeStr, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out perfTime);
+						ok = DateTime.TryParseExact((string) perfTimeStr, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out perfTime);
 						if (!ok)
 						{
 							Debug.LogError("ScoresFetchRequest::HandleRequest - could not parse perform time from pt '" + perfTimeStr + "' in JSON object at index " + objectIndex + ". JSON Response: " + response);

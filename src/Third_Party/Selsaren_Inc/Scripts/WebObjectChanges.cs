@@ -272,7 +272,7 @@ namespace ElriNex
 			}
 			float floatOther;
 			if (other is string) {
-				if (float.TryParse((string) other, out floatOther))
+				if (float.TryParse((string) other, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out floatOther))
 					return floatOther == floatA;
 				else
 					return false; // Probably bogus string.
@@ -294,7 +294,7 @@ namespace ElriNex
 			}
 			double doubleOther;
 			if (other is string) {
-				if (double.TryParse((string) other, out doubleOther))
+				if (double.TryParse((string) other, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out doubleOther))
 					return doubleOther == doubleA;
 				else
 					return false; // Probably bogus data.
@@ -309,7 +309,7 @@ namespace ElriNex
 				return true;
 			if (a == null || b == null)
 				return false;
-			if (a.GetType() == b.GetType())
+			if (a.GetType() == b.GetType() && !(a is System.Collections.ICollection))
 				return a.Equals(b);
 			if (a is int || b is int)
 				if (SerializedIntEquals(a, b))

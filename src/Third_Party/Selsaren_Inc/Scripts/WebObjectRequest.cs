@@ -78,9 +78,11 @@ namespace ElriNex
 			WebObjects.WebObjectRequestCallback callback,
 			object localObjref)
 		{
-			localObject.ManageACLAdd(session.AccountId);
+			if (localObject != null && session != null) {
+				localObject.ManageACLAdd(session.AccountId);
+			}
 			this.LocalObject = localObject;
-			this.SyncState = new WebObject(localObject);
+			this.SyncState = localObject == null ? null : new WebObject(localObject);
 			this.Session = session;
 			this.Callback = callback;
 			this.LocalObjref = localObjref;

@@ -55,14 +55,20 @@ public void SetState(AccountCore o)
 
 	if (o.pubData != null)
 		pubData = new Dictionary<string,object>(o.pubData);
+	else
+		pubData = null;
 		
 	if (o.privData != null)
 		privData = new Dictionary<string,object>(o.privData);
+	else
+		privData = null;
 
 	ServerUpdateTime = o.ServerUpdateTime;
 
 	if (o.lastSyncState != null) {
 		lastSyncState = new AccountCore(o.lastSyncState);
+	} else {
+		lastSyncState = null;
 	}
 }
 

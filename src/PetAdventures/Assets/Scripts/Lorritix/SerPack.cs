@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using MiniJSON;
 using ElriNex;
@@ -79,13 +80,13 @@ namespace ElriNex
                 newPlayerId = (string)playerDict["publicId"];
             }
 
-            if (!playerDict.ContainsKey("publicName"))
+            if (fromServer && !playerDict.ContainsKey("publicName"))
             {
                 Debug.LogError("PlayerRequest::UnpackPlayer - player dictionary did not contain publicName");
                 return null;
             }
 
-            string newPlayerName = (string)playerDict["publicName"];
+            string newPlayerName = playerDict.ContainsKey("publicName") ? (string)playerDict["publicName"] : null;
 
             AccountCore newPlayer = new AccountCore(newPlayerId, newPlayerName, null);
 
@@ -679,7 +680,7 @@ namespace ElriNex
             Dictionary<string, object> packed = new Dictionary<string, object>();
 
             // Score is serialized as a string to send to the web service.
-            packed["s"] = score.score.ToString();
+            packed["s"] = score.score.ToString(CultureInfo.InvariantCulture);
 
             // Score type, player id and name are omitted from when sent to the server
             if (!forServer)
@@ -714,7 +715,7 @@ namespace ElriNex
 
             if (packed.ContainsKey("s"))
             {
-                bool parseSucceeded = float.TryParse((string) packed["s"], out unpacked.score);
+                bool parseSucceeded = float.TryParse((string) packed["s"], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out unpacked.score);
                 if (!parseSucceeded)
                 {
                     Debug.LogError("SerPack::UnpackWebScore - could not parse score from s '" + (string) packed["s"] + "'.");

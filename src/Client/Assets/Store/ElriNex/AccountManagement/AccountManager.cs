@@ -294,7 +294,7 @@ namespace ElriNex
 					Collections.AddRange(player.effectiveCredentials, addqCredentials);
 					Collections.RemoveAll(player.addqCredentials, addqCredentials);
 				}
-				if(player.mvqAuthMethods != null && player.mvqAuthMethods.Count > 0) {
+				if(mvqAuthMethods != null && player.mvqAuthMethods != null && player.mvqAuthMethods.Count > 0) {
 					foreach(KeyValuePair<WebAccount, List<AuthMethod>> sourceAccount in mvqAuthMethods) {
 						WebAccount acc = sourceAccount.Key;
 						List<AuthMethod> authMethods = sourceAccount.Value;
@@ -496,7 +496,7 @@ namespace ElriNex
 			// trying to login to a different social network account?
 			if(alreadyExistingId == someId) {
 				localPlayer.AddEffectiveCredential(cred);
-				CredAddedCallbacks(localPlayer, cred);
+				if(CredAddedCallbacks != null) { CredAddedCallbacks(localPlayer, cred); }
 			} else if(string.IsNullOrEmpty(alreadyExistingId)) {
 				WebAccounts.AccountRequestCallback credHandler = AddCredCallback;
 				CredentialAddRequest request = WebAccountsApi.AddCredential(localPlayer, localPlayer.session, cred, credHandler);
@@ -584,7 +584,8 @@ namespace ElriNex
 						Debug.LogError("AccountManager::HandleReservedSomeCredential - FATAL: "+localPlayer+" could be swapped or combined with with "+remotePlayer+" after login with credential "+cred+" but AnotherPlayerCallbacks haven't been registered!");
 					}
 					break;
-				case WebApiRequest.RequestResult.ServerError:
+				default:
+					Debug.LogError("AccountManager::HandleReservedSomeCredential - login with reserved credential "+cred+" failed with result "+loginreq.Result+" and server error "+loginreq.ServerError+". The credential was not added to "+localPlayer+".");
 					break;
 			}
 		}

@@ -410,7 +410,10 @@ namespace ElriNex
 			if(retVal is double)
 				return (float)(double)retVal;
 			
-			object	convVal	= System.Convert.ChangeType(retVal, typeof(float));
+			if(retVal == null)
+				return null;
+			
+			object	convVal	= System.Convert.ChangeType(retVal, typeof(float), CultureInfo.InvariantCulture);
 			return (float)convVal;
 		}
 		
@@ -429,6 +432,9 @@ namespace ElriNex
 			
 			if(retVal is long)
 				return (int)(long)retVal;
+			
+			if(retVal == null)
+				return null;
 			
 			object	convVal	= System.Convert.ChangeType(retVal, typeof(int));
 			return (int)convVal;
@@ -463,6 +469,9 @@ namespace ElriNex
 			
 			if(retVal is bool)
 				return (bool)retVal;
+			
+			if(retVal == null)
+				return null;
 			
 			throw new System.Exception("Collections::GetBool - found " +retVal+ " with key '" +key+ "' but it is " +retVal.GetType().Name+ ". Will not convert to bool.");
 		}

@@ -189,6 +189,7 @@ namespace ElriNex
 					
 					
 					
+					this.SyncState = new AccountCore(this.LocalAccount);
 					this.Retry();
 					yield break;
 				}

@@ -318,6 +318,13 @@ namespace ElriNex
 				InvokeCallback();
 				return;
 			}
+			if (Cred == null)
+			{
+				Debug.LogError("AccountCreateRequest::MakeRequest - Client Error: provided credential is null!");
+				Result = RequestResult.ClientError;
+				InvokeCallback();
+				return;
+			}
 			
 			var acw = Singleton<WebAccounts>.Instance;
 			string url = acw.ServerEndPoint + "?gid=" + acw.appId + "&ver=" + acw.appVersion + "&action=create";
