@@ -244,7 +244,7 @@ public class MenuJobTests
 			Assert.Contains("window QuickMatchMenuController", run.Do("click Continue", "wait 1", "screen"));
 
 			run.Do("click ShowTops", "wait 0.2");
-			MenuController tops = Dir.mm.topsMenu;
+			tops = (TopsMenuController) Dir.mm.topsMenu;
 			run.Do("click Continue", "wait 0.45"); // closed while still moving in: it moves out to the end
 			Assert.Equal(WindowController.WindowOperation.deactivating, tops.currentOperation);
 		}
