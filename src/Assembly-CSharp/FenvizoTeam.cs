@@ -99,10 +99,11 @@ public class FenvizoTeam : MonoBehaviour {
 					if(army.GetCurrentArea() == null || army.GetCurrentArea().name != "QuickMatch"){
 						nextNumber = armies[army];
 						retArmy = army;
-						if(nonAssignedTimecheck && army.NonAssignedDayTime() > 0f){
-							retArmyNoWaste = retArmy;
-						}
 					}
+				}
+				if(nonAssignedTimecheck && army.NonAssignedDayTime() > 0f && (retArmyNoWaste == null || armies[army] < armies[retArmyNoWaste]) &&
+						(army.GetCurrentArea() == null || army.GetCurrentArea().name != "QuickMatch")){
+					retArmyNoWaste = army;
 				}
 			}
 		}
@@ -272,6 +273,7 @@ public class FenvizoTeam : MonoBehaviour {
 			killsTotalDestroyedArmies += army.killsTotal;
 			casualtiesTotalDestroyedArmies += army.casualtiesTotal;
 			Destroy(army.gameObject);
+			armies.Remove(army);
 		}else{
 			Debug.LogWarning("FenvizoTeam::DestroyArmy - armies did not contain " +
 					army.gameObject.name + ", not destroying!");

@@ -59,6 +59,7 @@ public class FenvizoMap : Singleton<FenvizoMap> {
         Transform mapCubeTransform = transform.FindChild("MapCube");
         if (mapCubeTransform == null) {
             Debug.LogError("FenvizoMap::Init - MapCube gameobject not found.");
+            return;
         } else {
             this.mapCube = mapCubeTransform.gameObject;
         }
@@ -67,15 +68,16 @@ public class FenvizoMap : Singleton<FenvizoMap> {
         TextAsset textasset = Resources.Load(this.mapResourceTextureName) as TextAsset;
         if (textasset == null) {
             Debug.LogError("FenvizoMap::Init - could not load map texture data from resource file " + this.mapResourceTextureName);
+            return;
         }
         mapResourceTexture = new Texture2D(this.mapResourceTextureWidth, this.mapResourceTextureHeight, GameManager.GetResourceTextureFormat(), false /* no mipmaps */);
-        mapResourceTexture.LoadImage(textasset.bytes);
+        bool loaded = mapResourceTexture.LoadImage(textasset.bytes);
         mapResourceTexture.name = "FenvizoMap-" + mapResourceTextureName;
 
         Renderer rend = mapCube.GetComponent<Renderer>();
         rend.material.mainTexture = mapResourceTexture;
 
-        if (mapResourceTexture == null) {
+        if (!loaded) {
             Debug.LogError("FenvizoMap::Init - could not load map texture data from resource file " + this.mapResourceTextureName);
         }
     }

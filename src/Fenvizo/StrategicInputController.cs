@@ -713,6 +713,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 			int maxAffordableSoldiers = (int)(target.team.gold / costSoldier);
 			int maxBuyable = maxAffordableSoldiers < availableSoldiers ? maxAffordableSoldiers : availableSoldiers;
 			if (maxBuyable > 0) {
+				GUI.SetNextControlName ("Button" + ++guiButtons);
 				if (GUI.Button (new Rect (10, y, boxWidth - 20, buttonHeight), "Hire Soldiers")) {
 					defaultButton = string.Empty;
 					selectedButton = 1;
@@ -723,6 +724,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 		}
 
         if (target.NonAssignedDayTime () > 0f) {
+            GUI.SetNextControlName("Button" + ++guiButtons);
             if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), "Train")) {
 				defaultButton = string.Empty;
 				selectedButton = -1;
@@ -737,6 +739,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 
 		if (target.CanReorganize ()) {
 			if (target.SoldierCount >= 2) {
+				GUI.SetNextControlName ("Button" + ++guiButtons);
 				if (GUI.Button (new Rect (10, y, boxWidth - 20, buttonHeight), "Split Army")) {
 					defaultButton = string.Empty;
 					selectedButton = -1;
@@ -746,6 +749,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 			}
 			if (target.GetMergeAlternatives ().Count > 0) {
                 
+				GUI.SetNextControlName ("Button" + ++guiButtons);
 				if (GUI.Button (new Rect (10, y, boxWidth - 20, buttonHeight), "Merge")) {
 					defaultButton = string.Empty;
 					selectedButton = -1;
@@ -763,6 +767,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 			travelButtonText = "Close";
 			defaultButton = "NextArmy";
 		}
+		GUI.SetNextControlName("Button" + ++guiButtons);
 		if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), travelButtonText)) {
 			if (travelButtonText != "Close") {
 				defaultButton = string.Empty;
@@ -806,6 +811,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 				y += innerSpacing;
 				int halfOfTroops = target.SoldierCount / 2;
                 if (halfOfTroops >= 1) {
+                    GUI.SetNextControlName("Button" + ++guiButtons);
                     if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), target.SoldierCount - halfOfTroops + " to " + halfOfTroops)) {
 						defaultButton = string.Empty;
 						selectedButton = -1;
@@ -816,6 +822,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 				}
 				halfOfTroops = target.SoldierCount / 4;
                 if (halfOfTroops >= 1) {
+                    GUI.SetNextControlName("Button" + ++guiButtons);
                     if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), target.SoldierCount - halfOfTroops + " to " + halfOfTroops)) {
 						defaultButton = string.Empty;
 						selectedButton = -1;
@@ -826,6 +833,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 				}
 				halfOfTroops = target.SoldierCount / 8;
                 if (halfOfTroops >= 1) {
+                    GUI.SetNextControlName("Button" + ++guiButtons);
                     if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), target.SoldierCount - halfOfTroops + " to " + halfOfTroops)) {
 						defaultButton = string.Empty;
 						selectedButton = -1;
@@ -835,6 +843,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 					y += buttonHeight + innerSpacing;
 				}
 
+				GUI.SetNextControlName ("Button" + ++guiButtons);
 				if (GUI.Button (new Rect (10, y, boxWidth - 20, buttonHeight), "Back")) {
 					defaultButton = string.Empty;
 					selectedButton = 1;
@@ -877,6 +886,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 				y += innerSpacing;
                 int numberOfMergeAlternatives = 0;
 				foreach (FenvizoArmy alternateArmy in target.GetMergeAlternatives ()) {
+					GUI.SetNextControlName ("Button" + ++guiButtons);
 					if (GUI.Button (new Rect (10, y, boxWidth - 20, buttonHeight), "With Army " + target.team.armies [alternateArmy])) {
 						defaultButton = string.Empty;
 						selectedButton = -1;
@@ -891,6 +901,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
                         break;
                     }
 				}
+				GUI.SetNextControlName ("Button" + ++guiButtons);
 				if (GUI.Button (new Rect (10, y, boxWidth - 20, buttonHeight), "Back")) {
 					defaultButton = string.Empty;
 					selectedButton = 1;
@@ -974,6 +985,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
             y += fontSize + innerSpacing;
 
 			y += 2 * innerSpacing;
+            GUI.SetNextControlName("Button" + ++guiButtons);
             if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), travelText)) {
 				defaultButton = string.Empty;
 				selectedButton = -1;
@@ -983,6 +995,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
             }
 			y += buttonHeight + innerSpacing;
 
+			GUI.SetNextControlName ("Button" + ++guiButtons);
 			if (GUI.Button (new Rect (10, y, boxWidth - 20, buttonHeight), "Back")) {
 				defaultButton = string.Empty;
 				selectedButton = 1;
@@ -1029,8 +1042,10 @@ public class StrategicInputController : Singleton<StrategicInputController> {
                 if (!destination.canBeAttacked) continue;
 
                 string areaText = destination.name;
+                GUI.SetNextControlName("Button" + ++guiButtons);
                 if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), areaText)) {
                     defaultButton = string.Empty;
+                    selectedButton = guiButtons;
                     observedArea = destination;
                     armyControlMode = ArmyControlMode.Traveling;
                 }
@@ -1045,6 +1060,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
             observedArea = null;
         }
 
+		GUI.SetNextControlName("Button" + ++guiButtons);
 		if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), "Back")) {
 			defaultButton = string.Empty;
 			selectedButton = 1;
@@ -1090,6 +1106,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
                     if (soldierAmountToBeBought <= 0)
                         break;
 
+                    GUI.SetNextControlName("Button" + ++guiButtons);
                     if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), soldierAmountToBeBought + " for " + Mathf.RoundToInt(costSoldier * soldierAmountToBeBought) + " gold")) {
 						defaultButton = string.Empty;
 						selectedButton = 1;
@@ -1105,6 +1122,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 				armyControlMode = ArmyControlMode.Default;
 			}
 
+			GUI.SetNextControlName ("Button" + ++guiButtons);
 			if (GUI.Button (new Rect (10, y, boxWidth - 20, buttonHeight), "Back")) {
 				defaultButton = string.Empty;
 				selectedButton = 1;
@@ -1208,7 +1226,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
             args.Add("onupdate", "ArmyControlMenuPositionUpdated");
             args.Add("from", 0f);
             args.Add("to", 1f);
-            args.Add("time", armyControlMenuMoveTime);
+            args.Add("time", totalTime);
             args.Add("easetype", "easeOutQuad");
             args.Add("oncompletetarget", gameObject);
             args.Add("oncomplete", "ArmyControlMenuMoveAnimationCompleted");
@@ -1556,7 +1574,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
     }
 
     public static Vector3 ScreenPointToWorldPointOnPlane(Vector3 screenPoint, Plane plane, Camera camera) {
-        Ray ray = Dir.Cam.ScreenPointToRay(screenPoint);
+        Ray ray = camera.ScreenPointToRay(screenPoint);
         return PlaneRayIntersection(plane, ray);
     }
 

@@ -40,6 +40,7 @@ namespace UnityEngine
         public static void BeginGroup(Rect position) { }
         public static void EndGroup() { }
         public static void FocusControl(string name) { }
+        public static void SetNextControlName(string name) { }
     }
 
     public static class GUIUtility

@@ -76,6 +76,13 @@ public class CampaignTests
 				Assert.Equal(area.presentArmies[0].team, Dir.map.GetAreaOwner(area));
 			}
 
+			// The travel-to menu of an army chosen with Next army: the destination pressed is the one the army is sent to.
+			run.Do("click NextArmy", "wait 1");
+			Dir.sic.armyControlMode = StrategicInputController.ArmyControlMode.TravelTo;
+			string destination = Regex.Match(run.Do("wait 1", "screen"), "Travel To \\| \\[([^\\]]+)\\] \\| \\[").Groups[1].Value;
+			Assert.Matches("\\[(To|Attack) " + destination + "\\]", run.Do("click " + destination, "wait 1", "screen"));
+			run.Do("click Back", "wait 1");
+
 			FenvizoArmy first = ardalean.armies.First(a => a.Value == 1).Key;
 			StrategicArea echtiadel = Dir.map.GetArea("Echtiadel");
 			Assert.Contains("[Attack Echtiadel]", run.Do("tap ArdaleanArmy1", "wait 1", "tap Echtiadel", "wait 1", "screen"));
@@ -131,6 +138,11 @@ public class CampaignTests
 			Assert.Equal(new[] { 1, 2, 3 }, Dir.gm.teamArdalean.armies.Values.OrderBy(n => n));
 			Assert.Equal(80, Dir.gm.teamArdalean.GetSoldierCount());
 			Assert.Contains("\"dayNumber\":1,", PlayerPrefs.GetString("Campaign"));
+
+			// Restarted again in the same frame: the destroyed armies leave their numbers and soldiers at once.
+			Dir.cm.InitCampaign(false);
+			Assert.Equal(new[] { 1, 2, 3 }, Dir.gm.teamArdalean.armies.Values.OrderBy(n => n));
+			Assert.Equal(80, Dir.gm.teamArdalean.GetSoldierCount());
 		}
 	}
 
@@ -171,6 +183,11 @@ public class CampaignTests
 			GameRun again = new GameRun(run.Server, run.Prefs);
 			again.Do("wait 1", "key Escape", "wait 6");
 			Assert.Equal(saved, Campaign());
+
+			// A saved route between areas that the map does not join is not entered.
+			FenvizoArmy army = Dir.gm.teamArdalean.armies.Keys.First(a => a.GetCurrentArea() != null);
+			army.SetTravelLocation(army.GetCurrentArea(), Dir.map.GetArea("Vorckin"), 0.5f);
+			Assert.Null(army.GetCurrentRoute());
 		}
 	}
 

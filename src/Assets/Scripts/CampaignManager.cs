@@ -67,7 +67,7 @@ public class CampaignManager : Singleton<CampaignManager> {
   public void InitTriggers() {
     // Destroy any triggers
     foreach (FenvizoCampaignTrigger t in currentTriggers) {
-      Destroy(t);
+      Destroy(t.gameObject);
     }
 
     currentTriggers.Clear();
@@ -452,7 +452,7 @@ public class CampaignManager : Singleton<CampaignManager> {
   }
 
   private void GiveLoot(FenvizoArmy winningArmy, FenvizoArmy losingArmy) {
-    winningArmy.team.gold += GetGoldRewardFromBattle() + GetSurvivalBonusGoldRewardFromBattle();
+    winningArmy.team.gold += GetGoldRewardFromBattle() + (winningArmy.team == playersTeam ? GetSurvivalBonusGoldRewardFromBattle() : 0f);
     if (winningArmy.team == playersTeam) {
       Dir.Player.Diamonds += GetDiamondRewardFromBattle(adjustScore : true) + GetLevelUpBonusDiamondRewardFromBattle();
     }
@@ -630,19 +630,19 @@ public class CampaignManager : Singleton<CampaignManager> {
           {
               chedirreanPointsFromCurrentMap += t.chedirreanConquerSuccessIndicator;
           }
+      }
 
-          if (playersTeam == Singleton<GameManager>.Instance.teamArdalean)
-          {
-              playersConquerPerformancePoints += ardaleanPointsFromCurrentMap;
-              playersConquerPerformancePoints -= chedirreanPointsFromCurrentMap;
-              currentConquerPerformance = ardaleanPointsFromCurrentMap - chedirreanPointsFromCurrentMap;
-          }
-          else
-          {
-              playersConquerPerformancePoints -= ardaleanPointsFromCurrentMap;
-              playersConquerPerformancePoints += chedirreanPointsFromCurrentMap;
-              currentConquerPerformance = chedirreanPointsFromCurrentMap - ardaleanPointsFromCurrentMap;
-          }
+      if (playersTeam == Singleton<GameManager>.Instance.teamArdalean)
+      {
+          playersConquerPerformancePoints += ardaleanPointsFromCurrentMap;
+          playersConquerPerformancePoints -= chedirreanPointsFromCurrentMap;
+          currentConquerPerformance = ardaleanPointsFromCurrentMap - chedirreanPointsFromCurrentMap;
+      }
+      else
+      {
+          playersConquerPerformancePoints -= ardaleanPointsFromCurrentMap;
+          playersConquerPerformancePoints += chedirreanPointsFromCurrentMap;
+          currentConquerPerformance = chedirreanPointsFromCurrentMap - ardaleanPointsFromCurrentMap;
       }
 
       // Resolvse mission triggering precedences

@@ -93,7 +93,7 @@ public class FenvizoArmy : MonoBehaviour
 				Debug.LogError("FenvizoArmy::ShowArmyNumber - called with true value for " + name + " while strategicPresentation is null");
 				return;
 			}
-			strategicPresentation.ShowArmyNumber = value;
+			if (strategicPresentation != null) strategicPresentation.ShowArmyNumber = value;
 		}
 	}
 
@@ -248,7 +248,7 @@ public class FenvizoArmy : MonoBehaviour
 
         if (strategicPresentation != null)
         {
-            Destroy(strategicPresentation);
+            Destroy(strategicPresentation.gameObject);
         }
 
         // assume we don't need to care about soldiers
@@ -598,6 +598,7 @@ public class FenvizoArmy : MonoBehaviour
 			int attempt = 0;
 			while (attempt < 10) { // ensure no endless loops
 				selpos = new Vector3 (satp.x + randX, 0.0f, satp.z + randZ);
+				weaponBoxInstance.transform.position = selpos;
 				BoxCollider boxCollider = weaponBoxInstance.GetComponentInChildren<BoxCollider> ();
 				Bounds bounds = boxCollider.bounds;
 				bool boxIntersects = false;
@@ -611,6 +612,8 @@ public class FenvizoArmy : MonoBehaviour
 				if (!boxIntersects) {
 					break;
 				}
+				randX = UnityEngine.Random.Range (-extents.x, extents.x);
+				randZ = UnityEngine.Random.Range (-extents.z, extents.z);
 				++attempt;
 			}
 
@@ -799,6 +802,7 @@ public class FenvizoArmy : MonoBehaviour
         currentTravelingRoute = Dir.map.GetDirectRoute(fromArea, toArea);
 		if (currentTravelingRoute == null) {
 			Debug.LogWarning("FenvizoArmy::SetTravelLocation - no route from " + fromArea.name + " to " + toArea.name);
+			return;
 		}
         currentTravelingRoute.Enter(this);
         currentRouteTraveled = travelDone;
@@ -1497,6 +1501,7 @@ public class FenvizoArmy : MonoBehaviour
             Debug.LogWarning("FenvizoArmy::HireSoldiers - " + team.teamName + "/" + team.armies[this] + " was given order to hire " + amount + " but only " + soldierMaxHire + " fits.");
             amount = soldierMaxHire;
         }
+        amount = Mathf.Min(amount, (int)(team.gold / (GetCostOfHiredSoldier() * (1.0f - team.goldExpenseDiscountFactor))));
         
 		if (NonAssignedDayTime() < hiringTaskCost) {
 			Debug.LogError("FenvizoArmy:HireSoldiers - can't hire soldiers as we don't have enough unassigned daytime left");
@@ -1604,7 +1609,6 @@ public class FenvizoArmy : MonoBehaviour
 
     public void MergeWithArmy(FenvizoArmy otherArmy, bool ensureTaskTime = true)
     {
-        otherArmy.DisableStrategicPresentation();
         if (ensureTaskTime) {
             if (NonAssignedDayTime() < reorganizingTaskCost || otherArmy.NonAssignedDayTime() < reorganizingTaskCost) {
                 Debug.LogWarning("FenvizoArmy::MergeWithArmy - reorganizing requires " + reorganizingTaskCost + " days from both but " + team.teamName + "/" + team.armies[this] + " has " + NonAssignedDayTime() + " and " + team.armies[otherArmy] + " has " + otherArmy.NonAssignedDayTime() + ". Returning.");
@@ -1617,6 +1621,7 @@ public class FenvizoArmy : MonoBehaviour
             return;
         }
 
+        otherArmy.DisableStrategicPresentation();
         for (int i = 0; i < otherArmy.SoldierCount; ++i) {
             FenvizoSoldier soldier = otherArmy.soldiers[i];
             soldiers.Add(soldier);
@@ -1646,7 +1651,7 @@ public class FenvizoArmy : MonoBehaviour
 		// add here the task usage to this division!
 		float time = Mathf.Min(reorganizingTaskCost, NonAssignedDayTime());
 		if (time > 0.0f) {
-			AddTask(FenvizoArmyTask.TaskType.Reorganizing, reorganizingTaskCost, false, true);
+			AddTask(FenvizoArmyTask.TaskType.Reorganizing, time, false, true);
 		}
     }
 

@@ -477,6 +477,7 @@ public class FenvizoTeamAI : MonoBehaviour
                 army.finalDestination = best.area.area;
                 best.area.ownArmiesComingHere.Add(army);
                 orderedArmies.Add(army.actualArmy);
+                needs[best.area.area] -= army.soldiers;
             }
         }
     }
