@@ -87,9 +87,9 @@ namespace ElriNex
 			}
 			set
 			{
-				DateTime? scoresKeepStart = _scoresKeepStart;
+				DateTime? oldStart = _scoresKeepStart;
 				_scoresKeepStart = value;
-				if (value.HasValue && (!scoresKeepStart.HasValue || scoresKeepStart.Value < value.Value))
+				if (value.HasValue && (!oldStart.HasValue || oldStart.Value < value.Value))
 				{
 					ReAddEntries();
 				}
@@ -104,9 +104,9 @@ namespace ElriNex
 			}
 			set
 			{
-				DateTime? scoresKeepEnd = _scoresKeepEnd;
+				DateTime? oldEnd = _scoresKeepEnd;
 				_scoresKeepEnd = value;
-				if (value.HasValue && (!scoresKeepEnd.HasValue || scoresKeepEnd.Value > value.Value))
+				if (value.HasValue && (!oldEnd.HasValue || oldEnd.Value > value.Value))
 				{
 					ReAddEntries();
 				}
@@ -164,9 +164,9 @@ namespace ElriNex
 			{
 				return;
 			}
-			List<WebScore> list = Entries;
+			List<WebScore> oldEntries = Entries;
 			Entries = new List<WebScore>();
-			foreach (WebScore item in list)
+			foreach (WebScore item in oldEntries)
 			{
 				Add(item);
 			}
@@ -211,14 +211,14 @@ namespace ElriNex
 
 		public int? GetBestRank(string playerId)
 		{
-			int num = 0;
+			int rank = 0;
 			foreach (WebScore entry in Entries)
 			{
 				if (entry.playerId.CompareTo(playerId) == 0)
 				{
-					return num;
+					return rank;
 				}
-				num++;
+				rank++;
 			}
 			return null;
 		}
@@ -336,7 +336,7 @@ namespace ElriNex
 				Debug.LogError("HighScoreList::ChangePlayerIdentity - called with null newName");
 				return 0;
 			}
-			int num = 0;
+			int changed = 0;
 			foreach (WebScore entry in Entries)
 			{
 				if (entry.playerId.CompareTo(oldPlayerId) == 0)
@@ -347,14 +347,14 @@ namespace ElriNex
 					{
 						entry.appData["pn"] = newName;
 					}
-					num++;
+					changed++;
 				}
 			}
-			if (num > 0 && ListType == HighScoreListType.RankingList)
+			if (changed > 0 && ListType == HighScoreListType.RankingList)
 			{
 				ReAddEntries();
 			}
-			return num;
+			return changed;
 		}
 
 		public int? Add(AccountCore player, string scoreType, float score, DateTime? performTime = null, Dictionary<string, object> appData = null)
@@ -396,8 +396,7 @@ namespace ElriNex
 			DateTime? performTime = newEntry.performTime;
 			if (performTime.HasValue)
 			{
-				DateTime? performTime2 = newEntry.performTime;
-				dateTime = performTime2.Value;
+				dateTime = performTime.Value;
 			}
 			if (ScoresKeepStart.HasValue && dateTime < ScoresKeepStart.Value)
 			{
@@ -407,7 +406,7 @@ namespace ElriNex
 			{
 				return null;
 			}
-			int? num = null;
+			int? index = null;
 			for (int i = 0; i < Entries.Count; i++)
 			{
 				WebScore webScore = Entries[i];
@@ -415,7 +414,7 @@ namespace ElriNex
 				{
 					if (webScore.score < newEntry.score)
 					{
-						num = i;
+						index = i;
 						break;
 					}
 					if (webScore.score >= newEntry.score && webScore.playerId.CompareTo(newEntry.playerId) == 0 && ListType == HighScoreListType.RankingList)
@@ -427,7 +426,7 @@ namespace ElriNex
 				{
 					if (webScore.score > newEntry.score)
 					{
-						num = i;
+						index = i;
 						break;
 					}
 					if (webScore.score <= newEntry.score && webScore.playerId.CompareTo(newEntry.playerId) == 0 && ListType == HighScoreListType.RankingList)
@@ -436,18 +435,18 @@ namespace ElriNex
 					}
 				}
 			}
-			if (!num.HasValue && (MaxEntries == 0 || Entries.Count < MaxEntries))
+			if (!index.HasValue && (MaxEntries == 0 || Entries.Count < MaxEntries))
 			{
-				num = Entries.Count;
+				index = Entries.Count;
 			}
-			if (!num.HasValue)
+			if (!index.HasValue)
 			{
 				return null;
 			}
-			Entries.Insert(num.Value, newEntry);
+			Entries.Insert(index.Value, newEntry);
 			if (ListType == HighScoreListType.RankingList)
 			{
-				for (int j = num.Value + 1; j < Entries.Count; j++)
+				for (int j = index.Value + 1; j < Entries.Count; j++)
 				{
 					if (Entries[j].playerId.CompareTo(newEntry.playerId) == 0)
 					{
@@ -459,7 +458,7 @@ namespace ElriNex
 			{
 				Entries.RemoveRange(MaxEntries, Entries.Count - MaxEntries);
 			}
-			return num;
+			return index;
 		}
 
 		public bool IsPlayersBestScore(string playerId, float score)
@@ -512,26 +511,26 @@ namespace ElriNex
 
 		public int? GetWouldBeIndex(float score)
 		{
-			int num = 0;
-			for (num = 0; num < Entries.Count; num++)
+			int index = 0;
+			for (index = 0; index < Entries.Count; index++)
 			{
 				if (_ordering == SortOrder.Descending)
 				{
-					if (Entries[num].score < score)
+					if (Entries[index].score < score)
 					{
-						return num;
+						return index;
 					}
 				}
-				else if (Entries[num].score > score)
+				else if (Entries[index].score > score)
 				{
-					return num;
+					return index;
 				}
 			}
 			if (MaxEntries > 0 && Entries.Count >= MaxEntries)
 			{
 				return null;
 			}
-			return num;
+			return index;
 		}
 
 		public WebScore GetNextBetter(float score)
