@@ -39,57 +39,57 @@ namespace ElriNex
 		public static float GetY(Vector2[] orderedPath, float x)
 		{
 			searchVector2.x = x;
-			int num = Array.BinarySearch(orderedPath, searchVector2, Vector2xComparer);
-			if (num < 0)
+			int index = Array.BinarySearch(orderedPath, searchVector2, Vector2xComparer);
+			if (index < 0)
 			{
-				num = ~num;
-				if (num == 0)
+				index = ~index;
+				if (index == 0)
 				{
 					return 0f;
 				}
-				if (num == orderedPath.Length)
+				if (index == orderedPath.Length)
 				{
 					return 0f;
 				}
-				Vector2 vector = orderedPath[num];
-				Vector2 vector2 = orderedPath[num - 1];
-				return Mathf.Lerp(vector2.y, vector.y, (x - vector2.x) / (vector.x - vector2.x));
+				Vector2 after = orderedPath[index];
+				Vector2 before = orderedPath[index - 1];
+				return Mathf.Lerp(before.y, after.y, (x - before.x) / (after.x - before.x));
 			}
-			return orderedPath[num].y;
+			return orderedPath[index].y;
 		}
 
 		public static float GetTangentAngle(Vector2[] orderedPath, float x)
 		{
 			searchVector2.x = x;
-			int num = Array.BinarySearch(orderedPath, searchVector2, Vector2xComparer);
-			Vector2 vector;
-			Vector2 vector2;
-			if (num < 0)
+			int index = Array.BinarySearch(orderedPath, searchVector2, Vector2xComparer);
+			Vector2 start;
+			Vector2 end;
+			if (index < 0)
 			{
-				num = ~num;
-				if (num == 0)
+				index = ~index;
+				if (index == 0)
 				{
 					return 0f;
 				}
-				if (num == orderedPath.Length)
+				if (index == orderedPath.Length)
 				{
 					return 0f;
 				}
-				vector = orderedPath[num - 1];
-				vector2 = orderedPath[num];
+				start = orderedPath[index - 1];
+				end = orderedPath[index];
 			}
-			else if (num < orderedPath.Length - 1)
+			else if (index < orderedPath.Length - 1)
 			{
-				vector = orderedPath[num];
-				vector2 = orderedPath[num + 1];
+				start = orderedPath[index];
+				end = orderedPath[index + 1];
 			}
 			else
 			{
-				vector = orderedPath[num - 1];
-				vector2 = orderedPath[num];
+				start = orderedPath[index - 1];
+				end = orderedPath[index];
 			}
-			Vector2 vector3 = vector2 - vector;
-			return Mathf.Atan2(vector3.y, vector3.x);
+			Vector2 direction = end - start;
+			return Mathf.Atan2(direction.y, direction.x);
 		}
 	}
 }
