@@ -4,15 +4,14 @@ namespace ElriNex
 	{
 		public static string ResolveCountryCode(string locationName)
 		{
-			int num = 0;
-			foreach (string text in CountryArrays.Names)
+			int index = 0;
+			foreach (string name in CountryArrays.Names)
 			{
-				if (locationName.Contains(text))
+				if (locationName.Contains(name))
 				{
-					string result = CountryArrays.Abbreviations[num];
-					return result;
+					return CountryArrays.Abbreviations[index];
 				}
-				num++;
+				index++;
 			}
 			return null;
 		}
