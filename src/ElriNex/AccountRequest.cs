@@ -620,11 +620,11 @@ namespace ElriNex
 			{
 				form.AddField("fd", "1");
 			}
-			string serializedToken = MiniJSON.Json.Serialize(WebPlayerFilter.PackPlayerFilters(Filters));
-			form.AddField("filters", serializedToken);
+			string serializedFilters = MiniJSON.Json.Serialize(WebPlayerFilter.PackPlayerFilters(Filters));
+			form.AddField("filters", serializedFilters);
 			if (!string.IsNullOrEmpty(acw.osInfo))
 				form.AddField("os", acw.osInfo);
-			string checksum = Crypt.sha1(acw.appKey + ":" + serializedToken);
+			string checksum = Crypt.sha1(acw.appKey + ":" + serializedFilters);
 			form.AddField("cs", checksum);
 			
 			WWWRequest = new WWW(url, form);

@@ -166,8 +166,7 @@ namespace ElriNex
 					PubDataDel("fbf_rt");
 				else
 				{
-					var v = Times.FormatUTCDateTime(value.Value);
-					PubDataSet("fbf_rt", v);
+					PubDataSet("fbf_rt", Times.FormatUTCDateTime(value.Value));
 				}
 			}
 		}
@@ -774,11 +773,11 @@ namespace ElriNex
 				Result = RequestResult.RequestError;
 				return false;
 			}
-			string t = WWWRequest.text;
-			responseObject = MiniJSON.Json.Deserialize(t) as Dictionary<string,object>;
+			string response = WWWRequest.text;
+			responseObject = MiniJSON.Json.Deserialize(response) as Dictionary<string,object>;
 			if(responseObject == null)
 			{
-				Debug.LogError("WebApiRequest::ParseResponseObject - MiniJSON could not parse Dictionary<string,object> from response '" + t + "'");
+				Debug.LogError("WebApiRequest::ParseResponseObject - MiniJSON could not parse Dictionary<string,object> from response '" + response + "'");
 				Result = RequestResult.InvalidResponse;
 				return false;
 			}

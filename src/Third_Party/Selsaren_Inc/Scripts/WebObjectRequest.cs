@@ -50,8 +50,6 @@ namespace ElriNex
 				return false;
 			}
 
-			DateTime? lastUpdateTime = localObj.ServerUpdateTime;
-
 			WebObjectChanges localChanges = localObj.lastSyncState.ChangesTo(localObj);
 			if (localChanges == null) {
 				localObj.ApplyServerState(serverObj);
