@@ -208,7 +208,7 @@ namespace ElriNex
         {
             if (!packed.ContainsKey("M"))
                 Debug.LogError("SerPack::UnpackCredential - packed format " + Strings.JoinDict<string,object>(",", packed) + " didn't contain method.");
-            AuthMethod method = (AuthMethod) (int) (long) packed["M"];
+            AuthMethod method = (AuthMethod) (long) packed["M"];
             string id = null;
             string key = null;
 
@@ -339,8 +339,7 @@ namespace ElriNex
             List<AuthMethod> unpacked = new List<AuthMethod>();
             foreach (object o in packed)
             {
-                int i = (int) (long) o;
-                unpacked.Add((AuthMethod) i);
+                unpacked.Add((AuthMethod) (long) o);
             }
 
             return unpacked;
@@ -611,9 +610,9 @@ namespace ElriNex
             if (packed.ContainsKey("name"))
                 newList.listName = (string) packed["name"];
             if (packed.ContainsKey("Ordering"))
-                newList.Ordering = (HighScoreList.SortOrder) (int)(long)packed["Ordering"];
+                newList.Ordering = (HighScoreList.SortOrder) (long) packed["Ordering"];
             if (packed.ContainsKey("ListType"))
-                newList.ListType = (HighScoreListType) (int) (long) packed["ListType"];
+                newList.ListType = (HighScoreListType) (long) packed["ListType"];
             if (packed.ContainsKey("MaxEntries"))
                 newList.MaxEntries = (int) (long) packed["MaxEntries"];
             if (packed.ContainsKey("ScoresKeepStart"))

@@ -345,7 +345,7 @@ namespace ElriNex
 			}
 			if (responseObject.ContainsKey("Error"))
 			{
-				this.ServerError = (ServerErrorCode) Enum.ToObject(typeof(ServerErrorCode), (int) (long) responseObject["Error"]);
+				this.ServerError = (ServerErrorCode) (long) responseObject["Error"];
 				this.Result = RequestResult.ServerError;
 				this.callback(this);
 				yield break;
@@ -471,7 +471,7 @@ namespace ElriNex
 			}
 			if (responseObject.ContainsKey("Error"))
 			{
-				this.ServerError = (ServerErrorCode) Enum.ToObject(typeof(ServerErrorCode), (int) (long) responseObject["Error"]);
+				this.ServerError = (ServerErrorCode) (long) responseObject["Error"];
 				this.Result = RequestResult.ServerError;
 				this.callback(this);
 				yield break;
