@@ -374,30 +374,25 @@ bool SerializedEquals (object a, object b)
 	
 	if (a is System.Array && b is System.Array)
 	{
-		bool result = ElriNex.Collections.SameContents((System.Array)a, (System.Array)b);
-		return result;
+		return ElriNex.Collections.SameContents((System.Array)a, (System.Array)b);
 	} 
 	else if (a is IList<object> && b is IList<object>)
 	{
-		bool result = ElriNex.Collections.SameContents((IList<object>)a, (IList<object>)b);
-		return result;
+		return ElriNex.Collections.SameContents((IList<object>)a, (IList<object>)b);
 	}
 	else if (a is Dictionary<string,object> && b is Dictionary<string,object>) 
 	{
-		bool result = ElriNex.Collections.SameContents((Dictionary<string,object>)a, (Dictionary<string,object>)b);
-		return result;
+		return ElriNex.Collections.SameContents((Dictionary<string,object>)a, (Dictionary<string,object>)b);
 	} 
 	else if (a.GetType () == b.GetType ())
 	{
-		var eq = a.Equals (b);
-		return eq;
+		return a.Equals (b);
 	}
 	else // Different types: try converting b to a's type
 	{
 		try{
 			var bConv = System.Convert.ChangeType(b, a.GetType());
-			var eq = a.Equals(bConv);
-			return eq;
+			return a.Equals(bConv);
 		} catch(System.Exception ) {}
 	}
 	return false;
