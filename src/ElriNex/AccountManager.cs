@@ -67,7 +67,7 @@ namespace ElriNex
 		public void RegisterAccount( WebAccount localPlayer ) {
 			if( !string.IsNullOrEmpty(localPlayer.PublicId) ) localPlayer.PublicId = null; // make sure new player gets a new public ID
 			Credential secretKeyCred = SecretKeyCredential.Randomized; // generate a new randomized secret key cred
-			AccountCreateRequest req = WebAccountsApi.CreateAccount( localPlayer, secretKeyCred, CreatePlayerCallback );
+			WebAccountsApi.CreateAccount( localPlayer, secretKeyCred, CreatePlayerCallback );
 		}
 		//
 
@@ -112,7 +112,7 @@ namespace ElriNex
 		/// <param name="localPlayer">Local player.</param>
 		/// <param name="cred">Cred.</param>
 		public void LoginPlayer( WebAccount localPlayer, Credential cred ) {
-			LoginRequest request = WebAccountsApi.Login(localPlayer, cred, LoginRequestHandler);
+			WebAccountsApi.Login(localPlayer, cred, LoginRequestHandler);
 		}
 		//
 
@@ -122,7 +122,7 @@ namespace ElriNex
 		/// <param name="localPlayer">Local player.</param>
 		/// <param name="cred">Cred.</param>
 		public void RemoveCred( WebAccount localPlayer, Credential cred ) {
-			CredentialRemoveRequest request = WebAccountsApi.RemoveCredential(localPlayer, localPlayer.session, cred, RemoveCredCallback);
+			WebAccountsApi.RemoveCredential(localPlayer, localPlayer.session, cred, RemoveCredCallback);
 		}
 		//
 
@@ -349,8 +349,6 @@ namespace ElriNex
 
 				} 
 
-				int removedCreds = (manageRequest.RemoveCredentials == null ? 0 : manageRequest.RemoveCredentials.Count);
-				int addedCreds = (manageRequest.AddCredentials == null ? 0 : manageRequest.AddCredentials.Count);
 				// update callbacks on credentials manage request handled
 				if(PlayerUpdatedCallbacks != null) { PlayerUpdatedCallbacks(player); }
 			}
@@ -402,7 +400,6 @@ namespace ElriNex
 						case WebApiRequest.ServerErrorCode.ConcurrentChange:
 							break;
 						case WebApiRequest.ServerErrorCode.InvalidCredentials:
-							WebAccount player = (WebAccount)request.LocalAccount;
 							break;
 					}
 					if(LoginFailedCallbacks != null) { LoginFailedCallbacks(request); }
@@ -477,29 +474,28 @@ namespace ElriNex
 		}
 		//
 
-		public void OnSocialLogin(WebAccount localPlayer, AuthMethod authMethod, string someId, string authToken) {
+		public void OnSocialLogin(WebAccount localPlayer, AuthMethod authMethod, string socialId, string authToken) {
 			Credential cred = null;
 			string alreadyExistingId = null;
 			if(authMethod == AuthMethod.Facebook) {
-				cred = new FBCredential(someId, authToken);
+				cred = new FBCredential(socialId, authToken);
 				alreadyExistingId = localPlayer.fbId;
 			} else if(authMethod == AuthMethod.GameCenter) {
-				cred = new GCCredential(someId, authToken);
+				cred = new GCCredential(socialId, authToken);
 				alreadyExistingId = localPlayer.gcId;
 			} else if(authMethod == AuthMethod.GooglePlayGames) {
-				cred = new GPGCredential(someId, authToken);
+				cred = new GPGCredential(socialId, authToken);
 				alreadyExistingId = localPlayer.gpgId;
 			} else {
 				Debug.LogError("AccountManager::OnSocialLogin - not implemented for auth method "+authMethod);
 				return;
 			}
 			// trying to login to a different social network account?
-			if(alreadyExistingId == someId) {
+			if(alreadyExistingId == socialId) {
 				localPlayer.AddEffectiveCredential(cred);
 				if(CredAddedCallbacks != null) { CredAddedCallbacks(localPlayer, cred); }
 			} else if(string.IsNullOrEmpty(alreadyExistingId)) {
-				WebAccounts.AccountRequestCallback credHandler = AddCredCallback;
-				CredentialAddRequest request = WebAccountsApi.AddCredential(localPlayer, localPlayer.session, cred, credHandler);
+				WebAccountsApi.AddCredential(localPlayer, localPlayer.session, cred, AddCredCallback);
 			} else if(WrongSomeCredCallbacks != null) {
 				WrongSomeCredCallbacks(localPlayer, cred);
 			} else {
