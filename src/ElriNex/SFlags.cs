@@ -8,9 +8,9 @@ namespace ElriNex
     /// as bit fields.  Always string together SFlags methods
     /// like so :
     /// 
-    ///var setTant = SFlags.Raise( SFlags.Raise( 0, 19), 10);
+    ///var flags = SFlags.Raise( SFlags.Raise( 0, 19), 10);
     ///
-    /// setTant is now an integer with the 20th and 11th least significant bits up.
+    /// flags is now an integer with the 20th and 11th least significant bits up.
     ///
     /// </summary>
     public static class SFlags

@@ -329,7 +329,7 @@ public class OurPlayerInfo : WebAccount {
 		weapons.AddRange(peerProgress.UnlockedWeapons, true); 
 		UnlockedWeapons = weapons.AsArray();
 
-		//step 4, track state
+		//track state
 		ServerUpdateTime = peerState.ServerUpdateTime;
 		lastSyncState = peerState;
 
