@@ -49,13 +49,13 @@ public class FenvizoTeam : MonoBehaviour {
 		}
 		int retNumber = 1;
 		while(true){
-			bool free = false;
+			bool taken = false;
 			foreach(FenvizoArmy army in armies.Keys){
 				if(armies[army] == retNumber){
-					free = true;
+					taken = true;
 				}
 			}
-			if(!free){
+			if(!taken){
 				return retNumber;
 			}
 			retNumber++;
@@ -126,19 +126,18 @@ public class FenvizoTeam : MonoBehaviour {
 	// param reserveNumber may be 0
 	// in which case it gets the lowest free
 	public FenvizoArmy CreateArmy(int reserveNumber = 0){
-		FenvizoArmy randomArmy =
-			(FenvizoArmy)Instantiate(armyPrefab);
-		randomArmy.RegisterCallbacks();
-		randomArmy.team = this;
+		FenvizoArmy army = Instantiate(armyPrefab);
+		army.RegisterCallbacks();
+		army.team = this;
 		if(reserveNumber == 0){
 			reserveNumber = GetLowestFreeArmyNumber();
-			armies[randomArmy] = reserveNumber;
+			armies[army] = reserveNumber;
 		}else{
-			armies[randomArmy] = reserveNumber;
+			armies[army] = reserveNumber;
 		}
-		randomArmy.EnableStrategicPresentation();
-		randomArmy.gameObject.name = teamName + "Army" + reserveNumber;
-		return randomArmy;
+		army.EnableStrategicPresentation();
+		army.gameObject.name = teamName + "Army" + reserveNumber;
+		return army;
 	}
 	
 	public void InitSelfAsArdalean(){
