@@ -276,17 +276,17 @@ public class FenvizoArmy : MonoBehaviour
         if (playersSoldier != null && playersSoldier.IsDead()) {
             playersSoldier = null;
         }
-        List<FenvizoSoldier> tmp = new List<FenvizoSoldier>(); // live soldiers here
+        List<FenvizoSoldier> survivors = new List<FenvizoSoldier>(); // live soldiers here
         for (int i = 0; i < SoldierCount; ++i) {
             if (soldiers[i].IsDead()) {
                 Destroy(soldiers[i].gameObject);
             } else {
-                tmp.Add(soldiers[i]);
+                survivors.Add(soldiers[i]);
                 soldiers[i].AfterBattleCleanUp(false);
             }
         }
-        soldiers = tmp;
-        liveSoldiers = tmp.Count;
+        soldiers = survivors;
+        liveSoldiers = survivors.Count;
     }
 
     public void AddSoldiers(int count, List<Weapon> availableWeapons = null) {
@@ -436,13 +436,13 @@ public class FenvizoArmy : MonoBehaviour
         Vector3 extents = area.bounds.extents;
         float randX = UnityEngine.Random.Range(-extents.x, extents.x);
         float randZ = UnityEngine.Random.Range(-extents.z, extents.z);
-        Vector3 satp = selectedSpawnArea.transform.position;
-        Vector3 selpos = new Vector3(satp.x + randX, soldier.spawnYOffset, satp.z + randZ);
+        Vector3 spawnAreaPos = selectedSpawnArea.transform.position;
+        Vector3 spawnPos = new Vector3(spawnAreaPos.x + randX, soldier.spawnYOffset, spawnAreaPos.z + randZ);
         
         GameObject respawnEffect = null;
 
 		if (makeRespawnEffect == true && respawnEffectPrefab != null) {
-	        respawnEffect = Instantiate(respawnEffectPrefab, selpos, Quaternion.identity) as GameObject;
+	        respawnEffect = Instantiate(respawnEffectPrefab, spawnPos, Quaternion.identity) as GameObject;
 	        yield return new WaitForSeconds(1.0f);
 		}
 
@@ -450,7 +450,7 @@ public class FenvizoArmy : MonoBehaviour
             yield break;
         }
 
-        soldier.transform.position = selpos;
+        soldier.transform.position = spawnPos;
 
         List<Weapon> availableWeapons = team.weapons;
         if (Dir.gm.CurrentMode == GameManager.GameMode.QuickGameBattle && team != Dir.cm.playersTeam) {
@@ -589,16 +589,16 @@ public class FenvizoArmy : MonoBehaviour
 			Vector3 extents = area.bounds.extents;
 			float randX = UnityEngine.Random.Range (-extents.x, extents.x);
 			float randZ = UnityEngine.Random.Range (-extents.z, extents.z);
-			Vector3 satp = spawnArea.transform.position;
-			Vector3 selpos = Vector3.zero;
+			Vector3 spawnAreaPos = spawnArea.transform.position;
+			Vector3 spawnPos = Vector3.zero;
 
 			WeaponBox weaponBoxInstance = Instantiate (box, Vector3.zero, Quaternion.identity) as WeaponBox;
 
 			// make sure boxes won't spawn on top of each other
 			int attempt = 0;
 			while (attempt < 10) { // ensure no endless loops
-				selpos = new Vector3 (satp.x + randX, 0.0f, satp.z + randZ);
-				weaponBoxInstance.transform.position = selpos;
+				spawnPos = new Vector3 (spawnAreaPos.x + randX, 0.0f, spawnAreaPos.z + randZ);
+				weaponBoxInstance.transform.position = spawnPos;
 				BoxCollider boxCollider = weaponBoxInstance.GetComponentInChildren<BoxCollider> ();
 				Bounds bounds = boxCollider.bounds;
 				bool boxIntersects = false;
@@ -622,14 +622,14 @@ public class FenvizoArmy : MonoBehaviour
 			GameObject respawnEffect = null;
 
 			if (makeRespawnEffect == true && boxSpawnEffectPrefab != null) {
-				respawnEffect = Instantiate (boxSpawnEffectPrefab, selpos, Quaternion.identity) as GameObject;
+				respawnEffect = Instantiate (boxSpawnEffectPrefab, spawnPos, Quaternion.identity) as GameObject;
 			}
 
 			if (GameManager.Instance.IsBattleDone ()) {
 				yield break;
 			}
 
-			weaponBoxInstance.transform.position = selpos; // assign the correct position before activating
+			weaponBoxInstance.transform.position = spawnPos; // assign the correct position before activating
 			weaponBoxInstance.gameObject.SetActive (true);
 			weaponBoxes.Add (weaponBoxInstance);
 			weaponBoxInstance.CollectEvent += WeaponBoxCollectedListener;
@@ -653,16 +653,16 @@ public class FenvizoArmy : MonoBehaviour
 
     void WeaponBoxCollectedListener(WeaponBox wb, FenvizoSoldier soldier)
     {
-        bool removed = weaponBoxes.Remove(wb);
-		float inverval = UnityEngine.Random.Range(2.0f, 10.0f);
-        Invoke("AddWeaponBox", inverval);
+        weaponBoxes.Remove(wb);
+		float interval = UnityEngine.Random.Range(2.0f, 10.0f);
+        Invoke("AddWeaponBox", interval);
     }
 
     public void EnableStrategicPresentation()
     {
         if (strategicPresentation == null)
         {
-            strategicPresentation = Instantiate(strategicPresentationPrefab) as ArmyStrategicPresentation;
+            strategicPresentation = Instantiate(strategicPresentationPrefab);
             strategicPresentation.gameObject.name = gameObject.name + "_Presentation";
             strategicPresentation.transform.parent = Dir.sic.transform; // use regions pivot so resizes are scaled
             strategicPresentation.Army = this;
@@ -903,12 +903,12 @@ public class FenvizoArmy : MonoBehaviour
 
     public float NonAssignedDayTime()
     {
-        float nonassignedtime = 0.0f;
+        float assignedTime = 0.0f;
         foreach (FenvizoArmyTask t in assignedTasks)
         {
-            nonassignedtime += t.proportionTime;
+            assignedTime += t.proportionTime;
         }
-        return (1.0f - nonassignedtime);
+        return (1.0f - assignedTime);
     }
 	
 	public void AddTask(FenvizoArmyTask.TaskType taskType, float proportionTime, bool isPersistentTask = false, bool isDone = false, GameObject taskTarget = null)
@@ -955,7 +955,6 @@ public class FenvizoArmy : MonoBehaviour
 					todaysTotalTravelDistance = todaysDoneTravelDistance; // overwrite todays travel distance to calculate correctly on next frame
 				}
 
-				StrategicArea from = currentTravelingRoute.toArea == currentTravelingTarget ? currentTravelingRoute.fromArea : currentTravelingRoute.toArea;
 				Vector3 fromPos = currentTravelStartPos;
 				Vector3 toPos = currentTravelingTarget.gameObject.transform.position;
 				toPos.x += currentTravelingTarget.presentArmies.Count * armySpacing;
@@ -980,14 +979,14 @@ public class FenvizoArmy : MonoBehaviour
                     } else {
 						float dist = (otherArmy.transform.position - transform.position).magnitude;
 						if (dist < armySpacing) {
-							Vector3 opos = gameObject.transform.position;
+							Vector3 pos = gameObject.transform.position;
 							if (currentTravelingRoute.presentArmies.IndexOf(otherArmy) < currentTravelingRoute.presentArmies.IndexOf(this)) // one on one
 							{
-								opos += normal * Mathf.Lerp(armySpacing/2.0f, 0.0f, dist/armySpacing);
+								pos += normal * Mathf.Lerp(armySpacing/2.0f, 0.0f, dist/armySpacing);
 							} else {
-								opos -= normal * Mathf.Lerp(armySpacing/2.0f, 0.0f, dist/armySpacing);
+								pos -= normal * Mathf.Lerp(armySpacing/2.0f, 0.0f, dist/armySpacing);
 							}
-							gameObject.transform.position = opos;							
+							gameObject.transform.position = pos;							
 						}
 						
                         float routeOtherTraveled = (otherArmy.currentTravelingTarget == currentTravelingRoute.toArea) ? otherArmy.currentRouteTraveled : 1.0f - otherArmy.currentRouteTraveled;
@@ -1114,9 +1113,9 @@ public class FenvizoArmy : MonoBehaviour
 		assignedTasks = remainingTasks;
 
 		if (taskDeleted == true) {
-			foreach (FenvizoArmyTask et in assignedTasks) {
-				if (et.taskType == FenvizoArmyTask.TaskType.Travel) {
-					et.proportionTime += NonAssignedDayTime();
+			foreach (FenvizoArmyTask task in assignedTasks) {
+				if (task.taskType == FenvizoArmyTask.TaskType.Travel) {
+					task.proportionTime += NonAssignedDayTime();
 				}
 			}
 		}
@@ -1206,9 +1205,9 @@ public class FenvizoArmy : MonoBehaviour
             {
                 return 0.0f;
             }
-            StrategicRoute tmpRoute = GetRouteTo(toArea);
-			if (tmpRoute) {
-				return tmpRoute.routeCost;
+            StrategicRoute route = GetRouteTo(toArea);
+			if (route) {
+				return route.routeCost;
 
             }
 			Debug.LogError("FenvizoArmy:GetCurrentRouteCost - no direct route between " + currentArea.name + " and " + toArea.name + ", returning null.");
@@ -1366,9 +1365,9 @@ public class FenvizoArmy : MonoBehaviour
     public float GetTotalGoldSalary()
     {
         float goldCost = armyDailySalary + SoldierCount * soldierDailySalary;
-        float cfac = GetProviderConnectionCostFactor(); // percentage from previous is 0.0f - 1.00f so we add one
+        float connectionCostFactor = GetProviderConnectionCostFactor(); // percentage from previous is 0.0f - 1.00f so we add one
 
-        goldCost = goldCost * (1.0f + cfac);
+        goldCost = goldCost * (1.0f + connectionCostFactor);
 
         float skillFactor = GetAverageSkill(); // 0-1
         goldCost = goldCost + (SoldierCount * skillFactor * skillMaxSalaryExtra);
@@ -1428,19 +1427,19 @@ public class FenvizoArmy : MonoBehaviour
     }
 
     public float GetCostOfHiredSoldier() {
-        int closestHireableSoldiers = 0;
+        int hireableSoldiers = 0;
         float sum = 0.0f;
         foreach (StrategicArea provider in connectionsToProviderAreas.Keys) {
             MultiStepRoute route = connectionsToProviderAreas[provider];
             int availableSoldiers = GetCountOfAvailableSoldiers(provider);
             if (availableSoldiers > 0) {
-                closestHireableSoldiers += availableSoldiers;
+                hireableSoldiers += availableSoldiers;
                 float candidateCost = (baseSoldierHireCost + soldierHireRouteCost * route.GetRouteCost()) * availableSoldiers;
                 sum += candidateCost;
             }
         }
-        if (closestHireableSoldiers == 0) return 0.0f;
-        return sum / (float)closestHireableSoldiers;
+        if (hireableSoldiers == 0) return 0.0f;
+        return sum / hireableSoldiers;
     }
 
     public int GetCountOfAvailableSoldiers(StrategicArea provider)
