@@ -809,35 +809,35 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 			if (target.SoldierCount >= 2) {
 				
 				y += innerSpacing;
-				int halfOfTroops = target.SoldierCount / 2;
-                if (halfOfTroops >= 1) {
+				int detachedSoldiers = target.SoldierCount / 2;
+                if (detachedSoldiers >= 1) {
                     GUI.SetNextControlName("Button" + ++guiButtons);
-                    if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), target.SoldierCount - halfOfTroops + " to " + halfOfTroops)) {
+                    if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), target.SoldierCount - detachedSoldiers + " to " + detachedSoldiers)) {
 						defaultButton = string.Empty;
 						selectedButton = -1;
-						FenvizoArmy newArmy = target.DetachSoldiers(halfOfTroops, true);
+						target.DetachSoldiers(detachedSoldiers, true);
 						target.PlayAgreeSound();
 					}
 					y += buttonHeight + innerSpacing;
 				}
-				halfOfTroops = target.SoldierCount / 4;
-                if (halfOfTroops >= 1) {
+				detachedSoldiers = target.SoldierCount / 4;
+                if (detachedSoldiers >= 1) {
                     GUI.SetNextControlName("Button" + ++guiButtons);
-                    if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), target.SoldierCount - halfOfTroops + " to " + halfOfTroops)) {
+                    if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), target.SoldierCount - detachedSoldiers + " to " + detachedSoldiers)) {
 						defaultButton = string.Empty;
 						selectedButton = -1;
-						FenvizoArmy newArmy = target.DetachSoldiers(halfOfTroops, true);
+						target.DetachSoldiers(detachedSoldiers, true);
 						target.PlayAgreeSound();
 					}
 					y += buttonHeight + innerSpacing;
 				}
-				halfOfTroops = target.SoldierCount / 8;
-                if (halfOfTroops >= 1) {
+				detachedSoldiers = target.SoldierCount / 8;
+                if (detachedSoldiers >= 1) {
                     GUI.SetNextControlName("Button" + ++guiButtons);
-                    if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), target.SoldierCount - halfOfTroops + " to " + halfOfTroops)) {
+                    if (GUI.Button(new Rect(10, y, boxWidth - 20, buttonHeight), target.SoldierCount - detachedSoldiers + " to " + detachedSoldiers)) {
 						defaultButton = string.Empty;
 						selectedButton = -1;
-						FenvizoArmy newArmy = target.DetachSoldiers(halfOfTroops, true);
+						target.DetachSoldiers(detachedSoldiers, true);
 						target.PlayAgreeSound();
 					}
 					y += buttonHeight + innerSpacing;
