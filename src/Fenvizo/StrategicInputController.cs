@@ -193,7 +193,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
     }
 
     public void Init() {
-        armyPointer = (GameObject)Instantiate(armyPointerPrefab);
+        armyPointer = Instantiate(armyPointerPrefab);
         armyPointer.transform.parent = this.transform;
         Transform armyPointerPlane = armyPointer.transform.Find("Plane");
         float planeSize = 10;
@@ -491,7 +491,6 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 
         if (!Dir.mm.IsMenuEnabled(Dir.mm.battleStartingMenu)) {
 
-            int doBtnW = (int)(200.0f * largeMultiplier);
             int doBtnH = (int)(40.0f * largeMultiplier);
 
             Color savedColor = GUI.backgroundColor;
@@ -515,16 +514,16 @@ public class StrategicInputController : Singleton<StrategicInputController> {
                     centerTextEnableTime = Time.time;
                 }
 
-                float ratioextra = Mathf.Min(Mathf.Abs(Time.time - centerTextEnableTime), Mathf.Abs(Time.time - (centerTextEnableTime + 5f)), 1f);
+                float centerTextAlpha = Mathf.Min(Mathf.Abs(Time.time - centerTextEnableTime), Mathf.Abs(Time.time - (centerTextEnableTime + 5f)), 1f);
 
                 GUIStyle centerAlignedText = GUI.skin.GetStyle("Label");
                 centerAlignedText.alignment = TextAnchor.MiddleCenter;
 
                 Color previousColor = GUI.color;
 
-                GUI.color = new Color(diamondTextShadowColor.r, diamondTextShadowColor.g, diamondTextShadowColor.b, ratioextra);
+                GUI.color = new Color(diamondTextShadowColor.r, diamondTextShadowColor.g, diamondTextShadowColor.b, centerTextAlpha);
                 GUI.Label(new Rect(1, (Screen.height / 2) + 1, Screen.width, doBtnH), centerText, centerAlignedText);
-                GUI.color = new Color(color.r, color.g, color.b, ratioextra);
+                GUI.color = new Color(color.r, color.g, color.b, centerTextAlpha);
 				GUI.Label(new Rect(0, (Screen.height / 2), Screen.width, doBtnH), centerText, centerAlignedText);
 
                 centerAlignedText.alignment = TextAnchor.UpperCenter;
@@ -614,7 +613,7 @@ public class StrategicInputController : Singleton<StrategicInputController> {
         GUI.skin = menuSkin;
 
         GUIStyle normalText = GUI.skin.GetStyle("Label");
-        TextAnchor small = normalText.alignment;
+        TextAnchor savedAlignment = normalText.alignment;
         normalText.alignment = TextAnchor.UpperCenter;
 
 
@@ -624,14 +623,14 @@ public class StrategicInputController : Singleton<StrategicInputController> {
         GUI.Label(new Rect(0, Screen.height / 2, Screen.width, Screen.height / 2), "Processing Day Change...", normalText);
 
         normalText.fontSize = fontSize;
-        normalText.alignment = small;
+        normalText.alignment = savedAlignment;
         GUI.skin = savedGUI;
     }
 
     public void AddInformedTrigger(FenvizoCampaignTrigger trigger) {
         informedTriggers.Add(trigger);
 
-		GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Trigger:" + trigger.name, (float) Dir.cm.dayNumber);
+		GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Trigger:" + trigger.name, Dir.cm.dayNumber);
     }
 
     public void ClearInformedTriggers() {
@@ -665,7 +664,6 @@ public class StrategicInputController : Singleton<StrategicInputController> {
             return;
         } 
         string nameText = "Army " + Target.team.armies[Target] + " Commands";
-        int saveFontSize = normalText.fontSize;
         GUI.Box(new Rect(0, 0, boxWidth, boxHeight), nameText);
 
 
@@ -1170,15 +1168,15 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 
 
         if (menuXdiff == null) {
-            float pp = armyPointer.transform.position.y;
-            float target_y = Dir.Cam.transform.position.y - pp;
+            float pointerY = armyPointer.transform.position.y;
+            float heightAbovePointer = Dir.Cam.transform.position.y - pointerY;
 
-            Vector3 screenCenter = Dir.Cam.transform.position + Dir.Cam.transform.forward * target_y;
+            Vector3 screenCenter = Dir.Cam.transform.position + Dir.Cam.transform.forward * heightAbovePointer;
 
-            Vector3 temp = screenCenter - new Vector3(-1 * armyPointerSize, 0f, 0f);
-            Vector3 centerScreenPos = Dir.Cam.WorldToScreenPoint(temp);
-            Vector3 centerScreenPos2 = Dir.Cam.WorldToScreenPoint(screenCenter);
-            Vector3 screenDist = (centerScreenPos2 - centerScreenPos);
+            Vector3 besideScreenCenter = screenCenter - new Vector3(-1 * armyPointerSize, 0f, 0f);
+            Vector3 besideScreenPos = Dir.Cam.WorldToScreenPoint(besideScreenCenter);
+            Vector3 centerScreenPos = Dir.Cam.WorldToScreenPoint(screenCenter);
+            Vector3 screenDist = (centerScreenPos - besideScreenPos);
 
             menuXdiff = screenDist.magnitude * 0.55f + 5; 
         }
@@ -1186,14 +1184,12 @@ public class StrategicInputController : Singleton<StrategicInputController> {
         Vector3 inbetweenImaginedPos = new Vector3 (boxWidth + (float)menuXdiff, 0f, centerPos.z);
 		Vector3 inbetweenWorldPos = Dir.Cam.ScreenToWorldPoint (inbetweenImaginedPos);
 
-        bool first = false;
         if (menuAlignment == 0f) {
 			if (target.transform.position.x < inbetweenWorldPos.x) {
                 menuAlignment = 1f;
             } else {
                 menuAlignment = -1f;
             }
-            first = true;
         }
 
 		centerPos.x += menuAlignment * (boxWidth / 2f + (float)menuXdiff);
