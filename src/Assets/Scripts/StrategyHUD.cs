@@ -162,15 +162,15 @@ public class StrategyHUD : MenuController
 	}
 
 	void SetAssignedTasksText() {
-		FenvizoArmy sa = Dir.sic.Target;
+		FenvizoArmy army = Dir.sic.Target;
 
-		if(sa.assignedTasks.Count == 0) armyTasksText.text = string.Empty;
+		if(army.assignedTasks.Count == 0) armyTasksText.text = string.Empty;
 
 		string taskTextValue = string.Empty;
-		foreach(FenvizoArmyTask sat in sa.assignedTasks) {
-			string taskName = FenvizoArmyTask.TaskName[sat.taskType];
-			if(sat.taskType == FenvizoArmyTask.TaskType.Travel) {
-				taskName += " " + Mathf.Ceil(sa.TravelDaysLeft()) + " DAYS";
+		foreach(FenvizoArmyTask task in army.assignedTasks) {
+			string taskName = FenvizoArmyTask.TaskName[task.taskType];
+			if(task.taskType == FenvizoArmyTask.TaskType.Travel) {
+				taskName += " " + Mathf.Ceil(army.TravelDaysLeft()) + " DAYS";
 			}
 			if(!String.IsNullOrEmpty(taskTextValue)) {
 				taskTextValue += ", ";
