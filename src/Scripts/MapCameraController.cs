@@ -63,10 +63,10 @@ public class MapCameraController : Singleton<MapCameraController>
 		
 		if(inputController.Target != null)
 		{
-			Vector3 nc = inputController.Target.transform.position;
-			nc.y = cameraHeight;
-			cameraTransform.position = nc;
-			lastCameraPosition = nc;
+			Vector3 cameraPos = inputController.Target.transform.position;
+			cameraPos.y = cameraHeight;
+			cameraTransform.position = cameraPos;
+			lastCameraPosition = cameraPos;
 			target = inputController.Target.transform;
 		}
 		
@@ -105,9 +105,8 @@ public class MapCameraController : Singleton<MapCameraController>
 				CheckCameraLimits ();
 				
 				if(lastCameraPosition != null){
-					var mov2d = (cameraTransform.position - lastCameraPosition.Value);
-					float moveDistance = mov2d.magnitude;
-					float speed = cameraVelocity.magnitude;
+					var movement = (cameraTransform.position - lastCameraPosition.Value);
+					float moveDistance = movement.magnitude;
 					
 					if(moveDistance < 0.05f && Time.time - focusingStartTime > 0.10f)
 					{
@@ -189,8 +188,8 @@ public class MapCameraController : Singleton<MapCameraController>
 		}
 	}
 
-	public static Vector3 ScreenPointToWorldPointOnPlane(Vector3 screenPoint, Plane plane, Camera rcamera){
-		var ray = rcamera.ScreenPointToRay (screenPoint);
+	public static Vector3 ScreenPointToWorldPointOnPlane(Vector3 screenPoint, Plane plane, Camera camera){
+		var ray = camera.ScreenPointToRay (screenPoint);
 		return PlaneRayIntersection (plane, ray);
 	}
 	
