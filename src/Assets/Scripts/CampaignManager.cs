@@ -58,7 +58,7 @@ public class CampaignManager : Singleton<CampaignManager> {
   }
   
   public FenvizoCampaignTrigger CreateNewTrigger() {
-    FenvizoCampaignTrigger trigger = (FenvizoCampaignTrigger) Instantiate(emptyTriggerPrefab);
+    FenvizoCampaignTrigger trigger = Instantiate(emptyTriggerPrefab);
     trigger.transform.parent = transform;
     return trigger;
   }
@@ -95,7 +95,7 @@ public class CampaignManager : Singleton<CampaignManager> {
     // Also collect them to dictionary for easy lookup; use trigger name as key.
     Dictionary<string, FenvizoCampaignTrigger> allTriggersByName = new Dictionary<string, FenvizoCampaignTrigger>();
     for (int i = 0; i < triggerPrefabs.Length; ++i) {
-      FenvizoCampaignTrigger t = (FenvizoCampaignTrigger) Instantiate(triggerPrefabs[i]);
+      FenvizoCampaignTrigger t = Instantiate(triggerPrefabs[i]);
       if (t == null) {
         Debug.LogError("CampaignManager::InitTriggers - could not instantiate copy of a trigger!");
         continue;
