@@ -233,8 +233,7 @@ public class FenvizoMap : Singleton<FenvizoMap> {
                                 ignoredAreas = new Dictionary<StrategicArea, bool>();
                             }
                             ignoredAreas[fromArea] = true;
-                            StrategicArea nextFromArea = area;
-                            MultiStepRoute restOfRoute = GetShortestRoute(nextFromArea, toArea, team: team, maxCost: maxCostLeft, ignoredAreas: new Dictionary<StrategicArea, bool>(ignoredAreas), areaOwners: areaOwners, debug: false);
+                            MultiStepRoute restOfRoute = GetShortestRoute(area, toArea, team: team, maxCost: maxCostLeft, ignoredAreas: new Dictionary<StrategicArea, bool>(ignoredAreas), areaOwners: areaOwners, debug: false);
                             if (restOfRoute != null) {
                                 msr = new MultiStepRoute(fromArea, toArea, route, restOfRoute);
                                 maxCost = msr.GetRouteCost();
