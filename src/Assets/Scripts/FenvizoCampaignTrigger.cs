@@ -135,11 +135,11 @@ public class FenvizoCampaignTrigger : MonoBehaviour {
         for (int i = 0;i < names.Length;i++) areas[i] = ResolveArea(names[i]);
     }
 
-    private StrategicArea ResolveArea(string aname) {
-        if (string.IsNullOrEmpty(aname)) return null;
-        StrategicArea area = Dir.map.GetArea(aname);
+    private StrategicArea ResolveArea(string areaName) {
+        if (string.IsNullOrEmpty(areaName)) return null;
+        StrategicArea area = Dir.map.GetArea(areaName);
         if(area == null)
-            Debug.LogError("FenvizoCampaignTrigger::ResolveArea - area name " + aname + " in trigger " + gameObject.name + " did not resolve.");
+            Debug.LogError("FenvizoCampaignTrigger::ResolveArea - area name " + areaName + " in trigger " + gameObject.name + " did not resolve.");
         return area;
     }
 
@@ -284,10 +284,10 @@ public class FenvizoCampaignTrigger : MonoBehaviour {
             int count = Random.Range(minAdd, maxAdd);
             while (count > 0) {
                 FenvizoArmy army = team.CreateArmy(0);
-                int army_count = Mathf.Min(count, army.maxSoldiers);
-                army.AddSoldiers(army_count, null);
+                int armySize = Mathf.Min(count, army.maxSoldiers);
+                army.AddSoldiers(armySize, null);
                 army.EnterArea(createAtArea.name);
-                count -= army_count;
+                count -= armySize;
                 if (travelTargetArea) army.SetTargetLocation(travelTargetArea.name);
             }
         }
