@@ -4,12 +4,12 @@ public class ArmyToAreaRoute
 {
     public StrategicArmyInfo army;
     public MultiStepRoute route;
-    public StrategicAreaEvaluation area;
+    public StrategicAreaEvaluation areaEvaluation;
 
-    public ArmyToAreaRoute(StrategicArmyInfo army, MultiStepRoute route, StrategicAreaEvaluation area)
+    public ArmyToAreaRoute(StrategicArmyInfo army, MultiStepRoute route, StrategicAreaEvaluation areaEvaluation)
     {
         this.army = army;
         this.route = route;
-        this.area = area;
+        this.areaEvaluation = areaEvaluation;
     }
 }

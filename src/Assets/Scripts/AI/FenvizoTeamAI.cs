@@ -474,10 +474,10 @@ public class FenvizoTeamAI : MonoBehaviour
             if (army.actualArmy.AssignableTravelTarget(nextArea))
             {
                 army.actualArmy.SetTargetLocation(nextArea.name);
-                army.finalDestination = best.area.area;
-                best.area.ownArmiesComingHere.Add(army);
+                army.finalDestination = best.areaEvaluation.area;
+                best.areaEvaluation.ownArmiesComingHere.Add(army);
                 orderedArmies.Add(army.actualArmy);
-                needs[best.area.area] -= army.soldiers;
+                needs[best.areaEvaluation.area] -= army.soldiers;
             }
         }
     }
