@@ -1438,8 +1438,8 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 
 				RaycastHit hit;
 				if (Physics.Raycast(inputRay, out hit, 1000f, armyLayerMask)) {
-					Collider armyPointerCollider = hit.collider;
-					FenvizoArmy army = armyPointerCollider.gameObject.GetComponent <FenvizoArmy>();
+					Collider armyCollider = hit.collider;
+					FenvizoArmy army = armyCollider.gameObject.GetComponent <FenvizoArmy>();
 					if (army && army.team == Dir.cm.playersTeam) {
 						if (army != Target) {
                             if (centerTextEnabled) {
@@ -1459,8 +1459,8 @@ public class StrategicInputController : Singleton<StrategicInputController> {
 					} 
 				}
                 if (!pointOccupied && Physics.Raycast(inputRay, out hit, 1000f, areaLayerMask)) {
-					Collider touchedPointerCollider = hit.collider;
-					Transform parent = touchedPointerCollider.transform.parent;
+					Collider areaCollider = hit.collider;
+					Transform parent = areaCollider.transform.parent;
 					StrategicArea area = parent.gameObject.GetComponent <StrategicArea>();
 					if (area) {
 
