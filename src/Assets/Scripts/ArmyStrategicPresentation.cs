@@ -43,18 +43,18 @@ public class ArmyStrategicPresentation : MonoBehaviour
 		curStyle.alignment = TextAnchor.UpperCenter;
 		curStyle.fontSize = nativeFontSize;
 		var soldiersLabel = Army.LiveSoldiers + string.Empty;
-		var aPos = transform.position;
-		aPos.z += soldiersLabelZRelativePosition;
-		var screenPos = Camera.main.WorldToScreenPoint(aPos);
+		var labelPos = transform.position;
+		labelPos.z += soldiersLabelZRelativePosition;
+		var screenPos = Camera.main.WorldToScreenPoint(labelPos);
 		screenPos.y = Screen.height - screenPos.y;
 		GUI.Label(new Rect(screenPos.x - 50, screenPos.y, 100, 50), soldiersLabel);
 		if (ShowArmyNumber)
 		{
 			var armyNumInTeam = Army.team.armies[Army];
 			var armyLabel = (Army.team == Dir.gm.teamArdalean ? "A" : "C") + armyNumInTeam;
-			aPos = transform.position;
-			aPos.z += armyLabelZRelativePosition;
-			screenPos = Camera.main.WorldToScreenPoint(aPos);
+			labelPos = transform.position;
+			labelPos.z += armyLabelZRelativePosition;
+			screenPos = Camera.main.WorldToScreenPoint(labelPos);
 			screenPos.y = Screen.height - screenPos.y - nativeFontSize;
 			GUI.Label(new Rect(screenPos.x - 60, screenPos.y, 120, 50), armyLabel);
 		}
