@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // Jobs 3, 4, 5 and 15 (quick match lobby, real-time battle, battle result, screenshot and share) run from the start menu
-// on typed commands; the battle rules of issue 4 (damage, magazine, pickups) and the quick match reward and cost formulas.
+// on typed commands; the battle rules (damage, magazine, pickups) and the quick match reward and cost formulas.
 public class BattleTests
 {
 	static readonly string[] Levels = { "BorderArea2", "IndustrialStreet1", "HighTechBase1", "ArdaleanForest1", "CountrySide2",
