@@ -261,13 +261,13 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
         }
 
 		if (playerPointerPrefab) {
-			playerPointer = (GameObject)Instantiate(playerPointerPrefab);
+			playerPointer = Instantiate(playerPointerPrefab);
 			playerPointer.transform.parent = this.transform;
 			playerPointerController = playerPointer.GetComponent<PlayerPointerController>();
 		}
 		
 		if (shootingPointerPrefab) {
-			shootingPointer = (GameObject)Instantiate(shootingPointerPrefab);
+			shootingPointer = Instantiate(shootingPointerPrefab);
 			shootingPointer.transform.parent = this.transform;
 			shootingPointerController = shootingPointer.GetComponent<AimPointer>();
 		} else {
@@ -277,7 +277,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
         if (GameManager.Instance.TouchControlsAvailable()) {
             if (joystickPrefab != null)
             {
-                joystickLeftGO = (GameObject)GameObject.Instantiate(joystickPrefab);
+                joystickLeftGO = GameObject.Instantiate(joystickPrefab);
                 GameObject.DontDestroyOnLoad(joystickLeftGO);
                 joystickLeftGO.transform.parent = transform;
                 joystickLeftGO.name = "Joystick Left";
@@ -310,7 +310,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
                 joystickLeft.UpdatePosition();
                 joystickLeftGO.SetActive(false);
 
-                joystickRightGO = (GameObject)GameObject.Instantiate(joystickPrefab);
+                joystickRightGO = GameObject.Instantiate(joystickPrefab);
                 GameObject.DontDestroyOnLoad(joystickRightGO);
                 joystickRightGO.transform.parent = transform;
                 joystickRightGO.name = "Joystick Right";
@@ -327,7 +327,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 
         } else {
     		if (cursorPrefab)
-    			cursorObject = ((GameObject)Instantiate(cursorPrefab)).transform;
+    			cursorObject = Instantiate(cursorPrefab).transform;
         }
 		
 		weaponButton = base.gameObject.GetComponentInChildren<WeaponButton>();
@@ -657,7 +657,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 		HighestSSKLastBattle = 0;
 		highestSSKSoldierRank = string.Empty;
 
-		walkPlob = (GameObject)Instantiate(walkPlobPrefab);
+		walkPlob = Instantiate(walkPlobPrefab);
 		WalkPlobController walkPlobController = walkPlob.GetComponent<WalkPlobController>();
 		if (walkPlobController != null) {
 			walkPlobController.Init();
@@ -1938,7 +1938,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 		// on kill flying text
 		GameObject flyingTextPrefab = enemyKillTextPrefab;
 		if (flyingTextPrefab) {
-			GameObject flyingText = (GameObject)UnityEngine.Object.Instantiate(flyingTextPrefab);
+			GameObject flyingText = UnityEngine.Object.Instantiate(flyingTextPrefab);
 			PickupTextController pickupText = flyingText.GetComponent<PickupTextController>();
 			pickupText.SetText("+1");
 			pickupText.StartAnimation(deadSoldier);
@@ -1959,7 +1959,7 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 	public void AddBattleDeath() {
 		BattleDeaths = BattleDeaths + 1;
 		if (diedTextPrefab) {
-			GameObject flyingText = (GameObject)UnityEngine.Object.Instantiate(diedTextPrefab);
+			GameObject flyingText = UnityEngine.Object.Instantiate(diedTextPrefab);
 			PickupTextController pickupText = flyingText.GetComponent<PickupTextController>();
 			pickupText.SetText("Died!");
 			pickupText.StartAnimation(targetSoldier);

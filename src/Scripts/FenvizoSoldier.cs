@@ -169,7 +169,7 @@ public class FenvizoSoldier : MonoBehaviour
         
         GameObject tempFigure = tempFigureTransform.gameObject;
         
-        GameObject instantiatedFigure = GameObject.Instantiate(tempFigure) as GameObject;  
+        GameObject instantiatedFigure = GameObject.Instantiate(tempFigure);  
         if (instantiatedFigure == null)
         {
             Debug.LogError("FenvizoSoldier::InstantiateSoldierFigure - CRITICAL: could not instantiate soldier figure");
@@ -1110,7 +1110,7 @@ public class FenvizoSoldier : MonoBehaviour
             return;
         }
 
-        ragdoll = Instantiate(ragdollPrefab) as GameObject;
+        ragdoll = Instantiate(ragdollPrefab);
         Transform ragdollPelvisTransform = ragdoll.transform.Find(ragdollRootName + "/Bip01/Bip01 Pelvis");
         ragdollPelvis = ragdollPelvisTransform ? ragdollPelvisTransform.gameObject : null;
         Transform ragdollRightHandTransform = ragdoll.transform.Find(ragdollRootName + "/Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 R Clavicle/Bip01 R UpperArm/Bip01 R Forearm/Bip01 R Hand/WeaponAttachPoint");

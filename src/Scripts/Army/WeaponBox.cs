@@ -43,7 +43,7 @@ public class WeaponBox : MonoBehaviour
 
 		if (soldier == Dir.ic.Target && Dir.ic.weaponBoxPickUpTextPrefab != null)
 		{
-			PickupTextController pickupText = (Instantiate(Dir.ic.weaponBoxPickUpTextPrefab) as GameObject).GetComponent<PickupTextController>();
+			PickupTextController pickupText = Instantiate(Dir.ic.weaponBoxPickUpTextPrefab).GetComponent<PickupTextController>();
 			pickupText.SetText(health > 0 ? "+" + health : weapon.name);
 			pickupText.StartAnimation(soldier);
 		}
