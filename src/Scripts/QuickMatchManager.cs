@@ -95,7 +95,7 @@ public class QuickMatchManager : MonoBehaviour {
     public void SkipMatch() {
         if (Dir.cm.playersTeam.gold < GetSkipCost()) return;
         
-        GameAnalytics.NewDesignEvent("QuickMatch:SkipMatch", Dir.gm.TeamChedirrean.GetSoldierCount() - (float)Dir.gm.TeamArdalean.GetSoldierCount());
+        GameAnalytics.NewDesignEvent("QuickMatch:SkipMatch", Dir.gm.TeamChedirrean.GetSoldierCount() - Dir.gm.TeamArdalean.GetSoldierCount());
         Dir.cm.playersTeam.gold -= GetSkipCost();
         Dir.gm.TeamChedirrean.DestroyArmy(ChedirreanArmy);
         ChedirreanArmy = CreateArmy(Dir.gm.teamChedirrean, Random.Range(10, 100));

@@ -466,7 +466,7 @@ public class SoldierAIController : MonoBehaviour
 
     void DoObserveNearbySoldiers()
     {
-        Collider[] nearbyGos = Physics.OverlapSphere(target.transform.position, agentObserveRadius, (int)GameManager.fighterLayerMask);
+        Collider[] nearbyGos = Physics.OverlapSphere(target.transform.position, agentObserveRadius, GameManager.fighterLayerMask);
 
         bool foundFriendToFollow = Random.Range(0.0f, 1.0f) < friendFollowSelectProbability;
 

@@ -36,7 +36,7 @@ public class InGameMenu : Singleton<InGameMenu> {
 	}
 	
 	void OnEnable() {
-		guiLayer = Camera.main.GetComponent<GUILayer>() as GUILayer;
+		guiLayer = Camera.main.GetComponent<GUILayer>();
 		
 		UpdateMusicText();
 		UpdateControlsText();
