@@ -65,9 +65,9 @@ public class TouchScreenGestureReader : MonoBehaviour
 		if(dotsPerInch == 0.0f) {
 			dotsPerInch = 219.0f;   // default to iPhone
 		}
-		float dotsPerMm = 25.4f;
-		float dotsPerCentimeter = dotsPerInch/dotsPerMm;
-		tapMoveLimit = dotsPerCentimeter * tapMoveLimitInMM;
+		float mmPerInch = 25.4f;
+		float dotsPerMm = dotsPerInch/mmPerInch;
+		tapMoveLimit = dotsPerMm * tapMoveLimitInMM;
 	}
 
 	void Update()
