@@ -537,8 +537,8 @@ public class SoldierAIController : MonoBehaviour
         if (targetSoldier == null)
             return false;
 
-        float enemyDetectNoises = 100.0f;
-        float friendDetectNoises = 100.0f;
+        float closestEnemyDistance = 100.0f;
+        float closestFriendDistance = 100.0f;
 
         foreach (var soldier in nearbySoldiers)
         {
@@ -549,11 +549,11 @@ public class SoldierAIController : MonoBehaviour
             // Within 12 degrees in front means direct line of fire.
             if (angleInFront < 12.0f)
             {
-                if (!isEnemy && distance < friendDetectNoises)
-                    friendDetectNoises = distance;
+                if (!isEnemy && distance < closestFriendDistance)
+                    closestFriendDistance = distance;
 
-                if (isEnemy && distance < enemyDetectNoises)
-                    enemyDetectNoises = distance;
+                if (isEnemy && distance < closestEnemyDistance)
+                    closestEnemyDistance = distance;
 
                 continue;
             }
@@ -561,11 +561,11 @@ public class SoldierAIController : MonoBehaviour
             // Within 6 units, a wider cone of 35 degrees counts.
             if (otherSoldierPosition.magnitude < 6.0f && angleInFront < 35.0f)
             {
-                if (!isEnemy && distance < friendDetectNoises)
-                    friendDetectNoises = distance;
+                if (!isEnemy && distance < closestFriendDistance)
+                    closestFriendDistance = distance;
 
-                if (isEnemy && distance < enemyDetectNoises)
-                    enemyDetectNoises = distance;
+                if (isEnemy && distance < closestEnemyDistance)
+                    closestEnemyDistance = distance;
 
                 continue;
             }
@@ -573,17 +573,17 @@ public class SoldierAIController : MonoBehaviour
             // Within 3 units, a cone of 50 degrees counts.
             if (otherSoldierPosition.magnitude < 3.0f && angleInFront < 50.0f)
             {
-                if (!isEnemy && distance < friendDetectNoises)
-                    friendDetectNoises = distance;
+                if (!isEnemy && distance < closestFriendDistance)
+                    closestFriendDistance = distance;
 
-                if (isEnemy && distance < enemyDetectNoises)
-                    enemyDetectNoises = distance;
+                if (isEnemy && distance < closestEnemyDistance)
+                    closestEnemyDistance = distance;
 
                 continue;
             }
         }
 
-        friendsInLineOfFire = friendDetectNoises < enemyDetectNoises;
+        friendsInLineOfFire = closestFriendDistance < closestEnemyDistance;
         return friendsInLineOfFire;
     }
 
