@@ -133,8 +133,8 @@ public class BattleHUD : MenuController
     public float pauseButtonDisableSqrDistance = 100;
     public Button pauseButton;
 
-    int pbSoldierIdx;
-    int pbDisableIdx;
+    int checkedSoldierIdx;
+    int disablingSoldierIdx;
     FenvizoArmy _enemyArmy;
     FenvizoArmy EnemyArmy
     {
@@ -157,18 +157,18 @@ public class BattleHUD : MenuController
         }
     }
 
-    RectTransform _pbrt;
-    Vector3 _pbsp = Vector3.zero;
+    RectTransform _pauseButtonRect;
+    Vector3 _pauseButtonScreenPos = Vector3.zero;
 
     Vector3 PauseButtonFloorPos
     {
         get
         {
-            if (_pbrt == null)
-                _pbrt = pauseButton.gameObject.GetComponent<RectTransform>();
+            if (_pauseButtonRect == null)
+                _pauseButtonRect = pauseButton.gameObject.GetComponent<RectTransform>();
 
-            _pbsp = Dir.Cam.WorldToScreenPoint(_pbrt.transform.position);
-            Ray r = Dir.Cam.ScreenPointToRay(_pbsp);
+            _pauseButtonScreenPos = Dir.Cam.WorldToScreenPoint(_pauseButtonRect.transform.position);
+            Ray r = Dir.Cam.ScreenPointToRay(_pauseButtonScreenPos);
 
             float intersect;
             if (FloorPlane.Raycast(r, out intersect))
@@ -176,7 +176,7 @@ public class BattleHUD : MenuController
                 return r.GetPoint(intersect);
             }
 
-            return r.GetPoint(_pbrt.position.y + 5);
+            return r.GetPoint(_pauseButtonRect.position.y + 5);
         }
     }
 
@@ -188,17 +188,17 @@ public class BattleHUD : MenuController
 
         for (int i = 0; i < streakSize; i++)
         {
-            pbSoldierIdx++;
-            if (pbSoldierIdx >= EnemyArmy.LiveSoldiers)
-                pbSoldierIdx = 0;
+            checkedSoldierIdx++;
+            if (checkedSoldierIdx >= EnemyArmy.LiveSoldiers)
+                checkedSoldierIdx = 0;
 
-            FenvizoSoldier pbSoldier = EnemyArmy.GetLiveSoldier(pbSoldierIdx);
+            FenvizoSoldier checkedSoldier = EnemyArmy.GetLiveSoldier(checkedSoldierIdx);
 
-            bool wasTooClose = (pbSoldier.transform.position - p).sqrMagnitude < pauseButtonDisableSqrDistance;
+            bool wasTooClose = (checkedSoldier.transform.position - p).sqrMagnitude < pauseButtonDisableSqrDistance;
 
             if (wasTooClose)
             {
-                pbDisableIdx = pbSoldierIdx;
+                disablingSoldierIdx = checkedSoldierIdx;
                 if (pauseButton.interactable)
                 {
                     pauseButton.interactable = false;
@@ -207,7 +207,7 @@ public class BattleHUD : MenuController
             }
             else if (!pauseButton.interactable)
             {
-                if (pbDisableIdx == pbSoldierIdx || (pbDisableIdx >= EnemyArmy.LiveSoldiers && pbSoldierIdx == EnemyArmy.LiveSoldiers - 1))
+                if (disablingSoldierIdx == checkedSoldierIdx || (disablingSoldierIdx >= EnemyArmy.LiveSoldiers && checkedSoldierIdx == EnemyArmy.LiveSoldiers - 1))
                     pauseButton.interactable = true;
                 else if (Dir.ic.NextTargetSoldier != null)
                     pauseButton.interactable = true;
