@@ -4,7 +4,7 @@ public class WalkPlobController : MonoBehaviour {
 
 	public Renderer plobRenderer;
 	float alpha = 0.0f;
-	Color c;
+	Color tintColor;
 	Camera mainCamera;
 	float pointerPlaneDistanceFromCamera = 9.7f;
 
@@ -16,7 +16,7 @@ public class WalkPlobController : MonoBehaviour {
 	public void Init()
 	{
 		alpha = 0.0f;
-		c = new Color(0.5f, 0.5f, 0.5f, 0.5f);
+		tintColor = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 	}
 
 	void Update()
@@ -33,8 +33,8 @@ public class WalkPlobController : MonoBehaviour {
 		}
 
 
-		c.a = alpha/3.8f;
-		plobRenderer.material.SetColor("_TintColor", c);
+		tintColor.a = alpha/3.8f;
+		plobRenderer.material.SetColor("_TintColor", tintColor);
 
 		Vector2 plobScreenpos = mainCamera.WorldToScreenPoint(transform.position);
 		Ray plobRay = mainCamera.ScreenPointToRay(plobScreenpos);
