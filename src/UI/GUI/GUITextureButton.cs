@@ -31,13 +31,13 @@ public class GUITextureButton : MonoBehaviour
 				float curWidth = GetComponent<GUITexture>().pixelInset.width;
 				float curHeight = GetComponent<GUITexture>().pixelInset.height;
 				
-				float kAW = curWidth / maxWidth;
-				float kAH = curHeight / maxHeight;
+				float widthRatio = curWidth / maxWidth;
+				float heightRatio = curHeight / maxHeight;
 				
-				float fMinX = (-1.0f) * kAW * (1 - pressedScaleX);
-				float fMinY = (-1.0f) * kAH * (1 - pressedScaleY);
+				float shrinkX = (-1.0f) * widthRatio * (1 - pressedScaleX);
+				float shrinkY = (-1.0f) * heightRatio * (1 - pressedScaleY);
 				
-				iTween.ScaleTo(gameObject, new Vector3( fMinX, fMinY, gameObject.transform.localScale.z), pressedScaleDuration);
+				iTween.ScaleTo(gameObject, new Vector3( shrinkX, shrinkY, gameObject.transform.localScale.z), pressedScaleDuration);
 			}
 			else
 			if( !pressed && isPressed )
