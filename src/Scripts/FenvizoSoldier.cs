@@ -919,9 +919,9 @@ public class FenvizoSoldier : MonoBehaviour
 		// Check that the ragdoll has terrain below it - if not, then enter physics limbo!!
 		int layerMask = ~(1 << LayerMask.NameToLayer("Fighters"));
 		RaycastHit hit;
-		Vector3 ray = transform.position;
-		ray.y = 0.25f;
-		Physics.Raycast(ray, Vector3.down, out hit, 0.5f, layerMask);
+		Vector3 rayStart = transform.position;
+		rayStart.y = 0.25f;
+		Physics.Raycast(rayStart, Vector3.down, out hit, 0.5f, layerMask);
 		
 		if (!hit.transform)
 		{
