@@ -1325,10 +1325,10 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 					// click on weapon box
 					if (clickedWeaponBox != null) {
 						Vector3 pos = clickedWeaponBox.transform.position;
-						Vector3 pos0 = new Vector3(pos.x, targetSoldier.transform.position.y, pos.z);
-						Vector3 pos1 = pos0 - targetSoldier.transform.position;
-						pos1.Normalize();
-						GestureUITargetPos = pos0 + 1f * pos1;
+						Vector3 boxOnPlane = new Vector3(pos.x, targetSoldier.transform.position.y, pos.z);
+						Vector3 toBox = boxOnPlane - targetSoldier.transform.position;
+						toBox.Normalize();
+						GestureUITargetPos = boxOnPlane + 1f * toBox;
 						
 						if (gestureUIShootTarget == null && prevTarget != null) {
 							gestureUIShootTarget = prevTarget;
@@ -1523,10 +1523,10 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 					// click on weapon box
 					if (clickedWeaponBox != null) {
 						Vector3 pos = clickedWeaponBox.transform.position;
-						Vector3 pos0 = new Vector3(pos.x, targetSoldier.transform.position.y, pos.z);
-						Vector3 pos1 = pos0 - targetSoldier.transform.position;
-						pos1.Normalize();
-						GestureUITargetPos = pos0 + 1f * pos1;
+						Vector3 boxOnPlane = new Vector3(pos.x, targetSoldier.transform.position.y, pos.z);
+						Vector3 toBox = boxOnPlane - targetSoldier.transform.position;
+						toBox.Normalize();
+						GestureUITargetPos = boxOnPlane + 1f * toBox;
 						
 						if (gestureUIShootTarget == null && prevTarget != null) {
 							gestureUIShootTarget = prevTarget;
