@@ -998,10 +998,10 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 				GestureUITargetPos = null;
 				motor.movementDirection = Vector3.zero;
 			} else {
-				Vector3 newPos = GestureUITargetPos.Value - targetSoldier.transform.position;
-				newPos.y = 0;
-				newPos = newPos.normalized;
-				motor.movementDirection = newPos;
+				Vector3 moveDir = GestureUITargetPos.Value - targetSoldier.transform.position;
+				moveDir.y = 0;
+				moveDir = moveDir.normalized;
+				motor.movementDirection = moveDir;
 			}
 		} else if (controlType == ControlType.DualSticks) {
 			Vector3 movement = new Vector3(horizontalInput, 0, verticalInput);
