@@ -154,9 +154,9 @@ public class BattleFinishedMenu : Singleton<BattleFinishedMenu>
 		FenvizoArmy playerArmy = Singleton<CampaignManager>.Instance.playersTeam.ArmyInBattle;
 		FenvizoArmy opposingArmy = Singleton<CampaignManager>.Instance.GetOpposingTeam().ArmyInBattle;
 		
-		Color a3 = GUI.color;
+		Color previousColor = GUI.color;
 		float tintAmount = 0.9f;
-		GUI.color = new Color(tintAmount, tintAmount, tintAmount, a3.a);
+		GUI.color = new Color(tintAmount, tintAmount, tintAmount, previousColor.a);
 		
 		string msg = "You lost " + (playerArmy.SoldierCount - playerArmy.LiveSoldiers) + " soldiers";
 		string msg2 = "Enemy lost " + (opposingArmy.SoldierCount - opposingArmy.LiveSoldiers) + " soldiers";
@@ -225,7 +225,7 @@ public class BattleFinishedMenu : Singleton<BattleFinishedMenu>
 				waitForScreenshot = false;
 			}
 			
-			GUI.color = a3;
+			GUI.color = previousColor;
 			
 			// Buttons
 			if(!waitForScreenshot)
@@ -277,10 +277,10 @@ public class BattleFinishedMenu : Singleton<BattleFinishedMenu>
 				{
 					count = 4;
 				}
-				int h = ((boxWidth - ((4 * height) + 40)) / 2) + 2;
-				int h2 = (boxWidth - ((4 * height) + (3 * h))) / 2;
-				int h3 = (boxHeight - startRow - width) / 2;
-				int startRow2 = startRow + h3 + 2;
+				int buttonGap = ((boxWidth - ((4 * height) + 40)) / 2) + 2;
+				int leftMargin = (boxWidth - ((4 * height) + (3 * buttonGap))) / 2;
+				int topMargin = (boxHeight - startRow - width) / 2;
+				int startRow2 = startRow + topMargin + 2;
 				foreach(Texture2D texture in Singleton<Share>.Instance.battleScreenshots)
 				{
 					if(count == 0)
@@ -289,7 +289,7 @@ public class BattleFinishedMenu : Singleton<BattleFinishedMenu>
 					}
 					
 					Texture2D texture2 = texture;
-					if(GUI.Button(new Rect(h2 + (col2 * (height + h)), startRow2, height, width), texture2, buttonStyle2))
+					if(GUI.Button(new Rect(leftMargin + (col2 * (height + buttonGap)), startRow2, height, width), texture2, buttonStyle2))
 					{
 						Singleton<Share>.Instance.activeBattleTexture = texture;
 						backgroundScreenshotTexture = texture;
@@ -304,7 +304,7 @@ public class BattleFinishedMenu : Singleton<BattleFinishedMenu>
 			}
 		}
 		
-		GUI.color = a3;
+		GUI.color = previousColor;
 		GUI.EndGroup();
 		
 		GUI.skin = previousSkin;
