@@ -557,8 +557,7 @@ public class FenvizoSoldier : MonoBehaviour
             return 0;
         }
         
-        int magazineSize = weaponInHand.weaponPrefab.magazineSize;
-        return magazineSize;
+        return weaponInHand.weaponPrefab.magazineSize;
     }
     
     public int GetWeaponRefillMagazines()
@@ -1145,9 +1144,7 @@ public class FenvizoSoldier : MonoBehaviour
                 
         ragdoll.transform.Find(ragdollRootName + "/mplayerhigh").GetComponent<Renderer>().material.color = mainColor;
         
-        Vector3 ourPosStart = transform.position;
-        
-        ragdoll.transform.position = ourPosStart;
+        ragdoll.transform.position = transform.position;
         ragdoll.transform.rotation = transform.rotation;
 
         RenderersEnabled(false);

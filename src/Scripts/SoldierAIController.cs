@@ -661,8 +661,7 @@ public class SoldierAIController : MonoBehaviour
 
     void StartRunningTowardsThreat()
     {
-        Vector3 startPos = target.transform.position;
-        movementStartPos = startPos;
+        movementStartPos = target.transform.position;
         beingStuckChecked = false;
         movementTarget = notifiedThreatPos;
         currentState = AIState.Running;

@@ -14,7 +14,6 @@ public class PickupTextController : MonoBehaviour
 
 	public void StartAnimation(FenvizoSoldier target)
 	{
-		float animationTime = this.animationTime;
 		targetSoldier = target;
 		transform.position = targetSoldier.gameObject.transform.position;
 
