@@ -356,9 +356,8 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 	}
 	
 	private Texture LoadResourceTexture(string resourceFilename, int width, int height) {
-		var texture = null as Texture2D;
 		TextAsset textAsset = Resources.Load(resourceFilename) as TextAsset;
-		texture = new Texture2D(width, height, GameManager.GetResourceTextureFormat(), false);
+		Texture2D texture = new Texture2D(width, height, GameManager.GetResourceTextureFormat(), false);
 		texture.name = "FenvizoInputController-" + resourceFilename;
 		texture.LoadImage(textAsset.bytes);
 		return texture;
@@ -399,8 +398,6 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 			} else if (largeMultiplier >= 1.5f) {
 				fontSize = scale(2f);
 			}
-			
-			float weaponButtonFontSize = fontSize;
 			
 			GUITexture weaponButtonTexture = weaponButton.GetComponent<GUITexture>();
 			Rect weaponButtonRect = weaponButtonTexture.pixelInset;
@@ -1936,9 +1933,8 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 		killer.playerKillStreak = killer.playerKillStreak + 1;
 
 		// on kill flying text
-		GameObject flyingTextPrefab = enemyKillTextPrefab;
-		if (flyingTextPrefab) {
-			GameObject flyingText = UnityEngine.Object.Instantiate(flyingTextPrefab);
+		if (enemyKillTextPrefab) {
+			GameObject flyingText = UnityEngine.Object.Instantiate(enemyKillTextPrefab);
 			PickupTextController pickupText = flyingText.GetComponent<PickupTextController>();
 			pickupText.SetText("+1");
 			pickupText.StartAnimation(deadSoldier);
