@@ -97,7 +97,6 @@ public class InGameMenuController : MenuController
 	{
 		GameAnalytics.NewDesignEvent ("InGameMenu:ToggleSounds");
 
-		var ls = Dir.Cam.gameObject.GetComponent<AudioListener> ();
 		AudioListener.volume = AudioListener.volume == 0.0f ? 1 : 0;
 		SetMenu ();
 	}
