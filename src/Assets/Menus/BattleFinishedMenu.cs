@@ -182,7 +182,6 @@ public class BattleFinishedMenu : Singleton<BattleFinishedMenu>
                 GUI.Label(new Rect(col, startRow, boxWidth, 40), msg);
                 startRow += rowSpacing;
 
-                int diamonds = Singleton<CampaignManager>.Instance.GetDiamondRewardFromBattle(false);
                 msg = "Diamonds: " + Singleton<CampaignManager>.Instance.GetDiamondRewardFromBattle(false);
                 GUI.Label(new Rect(col, startRow, boxWidth, 40), msg);
                 startRow += rowSpacing;
@@ -270,7 +269,6 @@ public class BattleFinishedMenu : Singleton<BattleFinishedMenu>
 				int col2 = 0;
 				int height = 90;
 				int width = (int)(height * (float)Screen.height / Screen.width);
-				GUIStyle buttonStyle2 = style;
 				
 				int count = Singleton<Share>.Instance.battleScreenshotsCount;
 				if(count > 4)
@@ -288,8 +286,7 @@ public class BattleFinishedMenu : Singleton<BattleFinishedMenu>
 						break;
 					}
 					
-					Texture2D texture2 = texture;
-					if(GUI.Button(new Rect(leftMargin + (col2 * (height + buttonGap)), startRow2, height, width), texture2, buttonStyle2))
+					if(GUI.Button(new Rect(leftMargin + (col2 * (height + buttonGap)), startRow2, height, width), texture, style))
 					{
 						Singleton<Share>.Instance.activeBattleTexture = texture;
 						backgroundScreenshotTexture = texture;
