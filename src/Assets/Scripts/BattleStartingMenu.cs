@@ -120,8 +120,6 @@ public class BattleStartingMenu : Singleton<BattleStartingMenu>
 			locationDesc += " at " + BattleRoute.name;
 		}
 		
-		Color prvColor = GUI.color;
-		
 		style.alignment = TextAnchor.UpperCenter;
 		
 		// Focus on the players army.
@@ -195,7 +193,6 @@ public class BattleStartingMenu : Singleton<BattleStartingMenu>
     void ShowOrderSoldiersMenu()
     {
         int fontSize = 16;
-        int halfFontSize = fontSize / 2;
         GUIStyle style = GUI.skin.GetStyle("Label");
         style.alignment = TextAnchor.UpperCenter;
         style.fontSize = fontSize;
@@ -213,8 +210,6 @@ public class BattleStartingMenu : Singleton<BattleStartingMenu>
         {
             locationDesc += " at " + BattleRoute.name;
         }
-
-        Color prvColor = GUI.color;
 
         GUI.Box(new Rect(0, 0, boxWidth, boxHeight), "Order Reinforcements");
 
@@ -301,7 +296,6 @@ public class BattleStartingMenu : Singleton<BattleStartingMenu>
     void ShowOrderSoldiersNotEnoughDiamondsMenu()
     {
         int fontSize = 16;
-        int halfFontSize = fontSize / 2;
         GUIStyle style = GUI.skin.GetStyle("Label");
         style.alignment = TextAnchor.UpperCenter;
         style.fontSize = fontSize;
@@ -319,8 +313,6 @@ public class BattleStartingMenu : Singleton<BattleStartingMenu>
         {
             locationDesc += " at " + BattleRoute.name;
         }
-
-        Color prvColor = GUI.color;
 
         GUI.Box(new Rect(0, 0, boxWidth, boxHeight), "Order Reinforements");
 
