@@ -162,7 +162,7 @@ public class QuickMatchMenuController : MenuController
         if (hireButtonAd.interactable != adHireInteractable)
             hireButtonAd.interactable = adHireInteractable;
 
-        adButtonText.text = "Hire +" + (Dir.qmm.AdSoldiers == 0 ? 7 : Dir.qmm.AdSoldiers);
+        adButtonText.text = "Hire +" + (Dir.qmm.AdSoldiers == 0 ? Dir.qmm.adFreeSoldiers : Dir.qmm.AdSoldiers);
 
         if (skipButton.interactable != skipInteractable)
             skipButton.interactable = skipInteractable;
