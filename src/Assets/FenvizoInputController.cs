@@ -1917,8 +1917,8 @@ public class FenvizoInputController : ElriNex.Singleton<FenvizoInputController>
 			
 			RaycastHit hit;
 			Vector3 from = targetSoldier.transform.position;
-			Vector3 to = new Vector3(from.x, from.y + 0.4f, from.z);
-			Physics.Raycast(to, soldier.transform.position - to, out hit, maxObserveDist);
+			Vector3 headPos = new Vector3(from.x, from.y + 0.4f, from.z);
+			Physics.Raycast(headPos, soldier.transform.position - headPos, out hit, maxObserveDist);
 			if (hit.transform == soldier.transform) {
 				nearbySoldiers.Add(soldier);
 			}
