@@ -110,13 +110,10 @@ public class Share : ElriNex.Singleton<Share> {
 		Texture2D tex = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
 
 		RenderTexture oldActive = RenderTexture.active;
-		RenderTexture battleRenderTexture = screenshotTexture;
-		RenderTexture.active = battleRenderTexture;
+		RenderTexture.active = screenshotTexture;
 		tex.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
 		tex.Apply();
 		RenderTexture.active = oldActive;
-
-		Texture2D texture = tex;
 
 		
 		int logoWidth = watermark.width;
@@ -140,18 +137,18 @@ public class Share : ElriNex.Singleton<Share> {
 		
 		if (makeWatermark) {
 	
-			Color[] watermarkBackgroundPixels = texture.GetPixels(watermarkX, watermarkY, scaledLogoWidth, scaledLogoHeight);
+			Color[] watermarkBackgroundPixels = tex.GetPixels(watermarkX, watermarkY, scaledLogoWidth, scaledLogoHeight);
 			
 			for (int i = 0; i < watermarkBackgroundPixels.Length; ++i) {
 				float alpha = watermarkPixels[i].a;
 				watermarkBackgroundPixels[i] = Color.Lerp(watermarkBackgroundPixels[i], watermarkPixels[i], alpha);
 			}
 			
-			texture.SetPixels(watermarkX, watermarkY, scaledLogoWidth, scaledLogoHeight, watermarkBackgroundPixels);
+			tex.SetPixels(watermarkX, watermarkY, scaledLogoWidth, scaledLogoHeight, watermarkBackgroundPixels);
 		}
 		
 
-		byte[] bytes = texture.EncodeToPNG();
+		byte[] bytes = tex.EncodeToPNG();
 		Destroy(tex);
 		
 		File.WriteAllBytes(fullfilename, bytes);
@@ -379,7 +376,7 @@ public class Share : ElriNex.Singleton<Share> {
 		
 		for (int px = 0; px < pixels.Length; px++) {
 			pixels[px] = source.GetPixelBilinear(incX * ((float)px % targetWidth),
-			                                     incY * ((float)Mathf.Floor(px / targetWidth)));
+			                                     incY * Mathf.Floor(px / targetWidth));
 		}
 		
 		result.SetPixels(pixels, 0);
