@@ -64,11 +64,10 @@ public class DemoController : MonoBehaviour
 			largeMultiplier = GameManager.FontSizeMultiplier(Screen.dpi, Screen.height);
 		
 	        // Add fade texture for fade-in, fade-out effects.
-	        var fadeTextureName = fadeTexture;
-	        var tempTextureHolder = iTween.CameraFadeAdd(fadeTextureName, -90000);
+	        var tempTextureHolder = iTween.CameraFadeAdd(fadeTexture, -90000);
 	        var color = new Color(0f, 0f, 0f, 1f);
 	        tempTextureHolder.GetComponent<GUITexture>().color = color;
-	        fadeTextureName.name = "Demo-fade-texture";
+	        fadeTexture.name = "Demo-fade-texture";
 	
 	        NextSlide();
 	        FadeInSlide();
