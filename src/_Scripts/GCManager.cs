@@ -220,19 +220,19 @@ public class GCManager : Singleton<GCManager>
 
     public void SendSocialAchievements()
     {
-        OurPlayerInfo p = (OurPlayerInfo)Dir.Player;
+        OurPlayerInfo p = Dir.Player;
         if (p.gcId != UserId)
         {
             Debug.LogError("GCManager::SendSocialAchievements - our user id " + UserId + " does not match gcId in player " + p + ", not sending achievements.");
             return;
         }
 
-		float? alltimeScoreTotalRank = Dir.hsm.AlltimeTeamKillsTop.GetBestScore(p.PublicId);
-		if (!alltimeScoreTotalRank.HasValue)
+		float? alltimeBestScore = Dir.hsm.AlltimeTeamKillsTop.GetBestScore(p.PublicId);
+		if (!alltimeBestScore.HasValue)
         {
 			return;
 		}
-		int kills = (int)alltimeScoreTotalRank.Value;
+		int kills = (int)alltimeBestScore.Value;
 
         if (kills >= scoreLieutenant)
         {

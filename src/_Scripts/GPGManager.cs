@@ -151,19 +151,19 @@ public class GPGManager : Singleton<GPGManager>
 
     public void SendSocialAchievements()
     {
-        OurPlayerInfo p = (OurPlayerInfo)Dir.Player;
+        OurPlayerInfo p = Dir.Player;
         if (p.gpgId != UserId)
         {
             Debug.LogError("GPGManager::SendSocialAchievements - our user id " + UserId + " does not match gpgId in player " + p + ", not sending achievements.");
             return;
         }
 
-		float? alltimeScoreTotalRank = Dir.hsm.AlltimeTeamKillsTop.GetBestScore(p.PublicId);
-		if (!alltimeScoreTotalRank.HasValue)
+		float? alltimeBestScore = Dir.hsm.AlltimeTeamKillsTop.GetBestScore(p.PublicId);
+		if (!alltimeBestScore.HasValue)
         {
 			return;
 		}
-		int kills = (int)alltimeScoreTotalRank.Value;
+		int kills = (int)alltimeBestScore.Value;
 
         if (kills >= scoreLieutenant)
         {
