@@ -326,7 +326,7 @@ public class GameManager : ElriNex.Singleton<GameManager>
         }
 
         //** START MENU **********************************
-        Dir.am = (ElriNex.AccountManager)Instantiate(this.accountManagerPrefab);
+        Dir.am = Instantiate(this.accountManagerPrefab);
         Dir.am.PlayerUpdatedCallbacks += OnAccountUpdated;
         Dir.am.AnotherPlayerCallbacks += OnAnotherPlayer;
         Dir.am.LoginFailedCallbacks += OnLoginFailed;
@@ -334,68 +334,68 @@ public class GameManager : ElriNex.Singleton<GameManager>
         Dir.am.ObsoleteClientCallbacks += OnObsoleteClient;
         DontDestroyOnLoad(Dir.am);
         
-        Dir.sm = (SocialManager)Instantiate(this.socialManagerPrefab);
+        Dir.sm = Instantiate(this.socialManagerPrefab);
         DontDestroyOnLoad(Dir.sm);
 
-		Dir.es = (EventSystem)Instantiate(this.eventSystemPrefab);
+		Dir.es = Instantiate(this.eventSystemPrefab);
 		DontDestroyOnLoad(Dir.es.gameObject);
 		
-		Dir.mm = (MenuManager)Instantiate(this.menuManagerPrefab);
+		Dir.mm = Instantiate(this.menuManagerPrefab);
 		DontDestroyOnLoad(Dir.mm.gameObject);
 		
-		Dir.ic = (FenvizoInputController)Instantiate(this.inputControllerPrefab);
+		Dir.ic = Instantiate(this.inputControllerPrefab);
 		Dir.ic.gameObject.SetActive(false);
 		DontDestroyOnLoad(Dir.ic.gameObject);
 
-        Dir.map = (FenvizoMap)Instantiate(this.fenvizoMapPrefab);
+        Dir.map = Instantiate(this.fenvizoMapPrefab);
         Dir.map.name = "MAP";
         Dir.map.Init();
         Dir.map.RegisterCallbacks();
         Dir.map.gameObject.SetActive(false);
 		DontDestroyOnLoad(Dir.map.gameObject);
 
-        Dir.sic = (StrategicInputController)Instantiate(this.strategicInputControllerPrefab);
+        Dir.sic = Instantiate(this.strategicInputControllerPrefab);
         Dir.sic.Init();
         Dir.sic.RegisterCallbacks();
         Dir.sic.gameObject.SetActive(false);
 		DontDestroyOnLoad(Dir.sic.gameObject);
 		
-        Dir.iap = (IAPManager)Instantiate(this.iapManagerPrefab);
+        Dir.iap = Instantiate(this.iapManagerPrefab);
         Dir.iap.InitializePurchasing();
         DontDestroyOnLoad(Dir.iap);
 
-        Dir.cm = (CampaignManager)Instantiate(this.campaignManagerPrefab);
+        Dir.cm = Instantiate(this.campaignManagerPrefab);
         Dir.cm.Init();
 		DontDestroyOnLoad(Dir.cm.gameObject);
 
-		ElriNex.WebAccounts wa = (ElriNex.WebAccounts)Instantiate(this.webAccountsPrefab);
+		ElriNex.WebAccounts wa = Instantiate(this.webAccountsPrefab);
         wa.appVersion = this.GameVersion;
 		DontDestroyOnLoad(wa);
 
-		ElriNex.WebScores ws = (ElriNex.WebScores)Instantiate(this.webScoresPrefab);
+		ElriNex.WebScores ws = Instantiate(this.webScoresPrefab);
         ws.appVersion = this.GameVersion;
 		DontDestroyOnLoad(ws); 
 
-        Dir.shud = (StrategyHUD)Instantiate(this.strategyHUDPrefab);
+        Dir.shud = Instantiate(this.strategyHUDPrefab);
         Dir.shud.RegisterCallbacks();
         Dir.shud.Init();
         Dir.shud.gameObject.SetActive(false);
         DontDestroyOnLoad(Dir.shud);
 
-        Dir.bhud = (BattleHUD)Instantiate(this.battleHUDPrefab);
+        Dir.bhud = Instantiate(this.battleHUDPrefab);
         Dir.bhud.RegisterCallbacks();
         Dir.bhud.gameObject.SetActive(false);
         DontDestroyOnLoad(Dir.bhud);
 
-        Dir.adm = (AdManager)Instantiate(this.adManagerPrefab);
+        Dir.adm = Instantiate(this.adManagerPrefab);
         Dir.adm.InterstitialShownHandlers += OnInterstitialShown;
         Dir.adm.InterstitialShowFailedHandlers += OnInterstitialShowFailed;
         DontDestroyOnLoad(Dir.adm);
 
-        Dir.qmm = (QuickMatchManager)Instantiate(this.qmmPrefab);
+        Dir.qmm = Instantiate(this.qmmPrefab);
         DontDestroyOnLoad(Dir.qmm);
 
-        Dir.hsm = (HighscoresManager)Instantiate(this.highscoresManagerPrefab);
+        Dir.hsm = Instantiate(this.highscoresManagerPrefab);
         DontDestroyOnLoad(Dir.hsm);
 
         RemoveDuplicateMusicPlayer();

@@ -355,7 +355,7 @@ public class MenuManager : Singleton<MenuManager> {
 		}
 		
 		DisableMenus();
-		instance = (MenuController) Instantiate(prefab);
+		instance = Instantiate(prefab);
 		DontDestroyOnLoad(instance);
 		instance.OnMoved += OnMenuMoveComplete;
 		instance.gameObject.SetActive(false);

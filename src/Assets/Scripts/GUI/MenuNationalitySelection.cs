@@ -37,7 +37,7 @@ public class MenuNationalitySelection : MonoBehaviour {
 				curRow++;
 			}
 			
-			MenuNationalitySelectionEntry mic = (MenuNationalitySelectionEntry) Instantiate(entryPrefab);
+			MenuNationalitySelectionEntry mic = Instantiate(entryPrefab);
 			string flag = flags[i];
 			mic.SetCountry(flag);
 			

@@ -37,7 +37,7 @@ public class MenuWeaponList : MonoBehaviour {
 		
 		for (int i = 0; i < Dir.gm.allWeapons.Count; i++) {
 			Weapon weapon = Dir.gm.allWeapons[i];
-			WeaponMenuItemController wmic = (WeaponMenuItemController) Instantiate(weaponItemPrefab);
+			WeaponMenuItemController wmic = Instantiate(weaponItemPrefab);
 			RectTransform wimiInstRT = wmic.gameObject.GetComponent<RectTransform>();
 			wmic.Weapon = weapon;
 			wimiInstRT.SetParent(selfRT);
