@@ -37,15 +37,15 @@ public class MenuNationalitySelection : MonoBehaviour {
 				curRow++;
 			}
 			
-			MenuNationalitySelectionEntry mic = Instantiate(entryPrefab);
+			MenuNationalitySelectionEntry entry = Instantiate(entryPrefab);
 			string flag = flags[i];
-			mic.SetCountry(flag);
+			entry.SetCountry(flag);
 			
-			if (mic.IsFlagAvailable()) 
+			if (entry.IsFlagAvailable()) 
 			{
 				
-				mic.gameObject.SetActive(true);
-				RectTransform entryInstRT = mic.gameObject.GetComponent<RectTransform>();
+				entry.gameObject.SetActive(true);
+				RectTransform entryInstRT = entry.gameObject.GetComponent<RectTransform>();
 				entryInstRT.SetParent(selfRT);
 				entryInstRT.anchorMax = new Vector2((float)(inRowCount + 1) / entriesPerRow, 1 - (curRow * (1f / rows)));
 				entryInstRT.anchorMin = new Vector2((float)(inRowCount) / entriesPerRow, 1 - ((1 + curRow) * (1f / rows)));
@@ -60,7 +60,7 @@ public class MenuNationalitySelection : MonoBehaviour {
 			}
 			else
 			{
-				Destroy(mic.gameObject);
+				Destroy(entry.gameObject);
 			}
 		}
 		Vector3 newAnchorMin = new Vector3(selfRT.anchorMin.x, selfRT.anchorMax.y - (yMultiplier * (curRow + 1)));
