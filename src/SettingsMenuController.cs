@@ -32,7 +32,6 @@ public class SettingsMenuController : MenuController
     public void ToggleSounds()
     {
         GameAnalyticsSDK.GameAnalytics.NewDesignEvent("GameMenu:ToggleSounds");
-        AudioListener listener = Dir.Cam.gameObject.GetComponent<AudioListener>();
         AudioListener.volume = AudioListener.volume == 0 ? 1 : 0;
         SaveLoad.SaveConfig();
         SetMenu();       
