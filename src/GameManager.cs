@@ -1121,25 +1121,25 @@ public class GameManager : ElriNex.Singleton<GameManager>
         }
         Dir.Player.battlesTotal++;
         Dir.Player.sessionBattlesTotal++;
-        FenvizoArmy ardal = ElriNex.Singleton<CampaignManager>.Instance.playersTeam.ArmyInBattle;
-        FenvizoArmy chedirre = ElriNex.Singleton<CampaignManager>.Instance.GetOpposingTeam().ArmyInBattle;
-        if (ardal != null)
+        FenvizoArmy playersArmy = ElriNex.Singleton<CampaignManager>.Instance.playersTeam.ArmyInBattle;
+        FenvizoArmy enemyArmy = ElriNex.Singleton<CampaignManager>.Instance.GetOpposingTeam().ArmyInBattle;
+        if (playersArmy != null)
         {
-            Dir.Player.teamDeaths += ardal.GetCurrentCasualties();
-            Dir.Player.sessionTeamDeaths += ardal.GetCurrentCasualties();
+            Dir.Player.teamDeaths += playersArmy.GetCurrentCasualties();
+            Dir.Player.sessionTeamDeaths += playersArmy.GetCurrentCasualties();
         }
         else
         {
             Debug.LogError("GameManager::UpdatePlayerStats - could not resolve player's army!");
         }
-        if (chedirre != null)
+        if (enemyArmy != null)
         {
-            Dir.Player.TeamKills += chedirre.GetCurrentCasualties();
-            Dir.Player.sessionTeamKills += chedirre.GetCurrentCasualties();
+            Dir.Player.TeamKills += enemyArmy.GetCurrentCasualties();
+            Dir.Player.sessionTeamKills += enemyArmy.GetCurrentCasualties();
             try
             {
                 int unsentKills = Dir.Player.UnsentTeamKills == null ? 0 : Dir.Player.UnsentTeamKills.ReadValue(null);
-                Dir.Player.UnsentTeamKills = unsentKills + chedirre.GetCurrentCasualties();
+                Dir.Player.UnsentTeamKills = unsentKills + enemyArmy.GetCurrentCasualties();
             }
             catch (ElriNex.RenletecException)
             {
