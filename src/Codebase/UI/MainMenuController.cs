@@ -282,10 +282,10 @@ public class MainMenuController : Singleton<MainMenuController>
 			item.SetStartPosition();
 		}
 		
-		Transform transform = rateMenu.transform.Find("RateInfo");
-		if(transform)
+		Transform rateInfo = rateMenu.transform.Find("RateInfo");
+		if(rateInfo)
 		{
-			transform.gameObject.renderer.material.color = infoTextColor;
+			rateInfo.gameObject.renderer.material.color = infoTextColor;
 		}
 		
 		
@@ -1989,10 +1989,10 @@ public class MainMenuController : Singleton<MainMenuController>
 		}
 		
 		int minutes = seconds/60;
-		int drmseconds = seconds - (minutes*60);
+		int remainingSeconds = seconds - (minutes*60);
 		
 		string timeInfoText = "Game continues in ";
-		timeInfoText+=minutes+":"+drmseconds.ToString("D2");
+		timeInfoText+=minutes+":"+remainingSeconds.ToString("D2");
 		timeInfoText+=" minutes.";
 		
 		dailyLimitTimeInfoText.text = timeInfoText;
