@@ -456,12 +456,8 @@ public class DemoController : MonoBehaviour
         style.alignment = TextAnchor.MiddleCenter;
         style.fontSize = fsize;
 
-        int sw = scale(400);
-        int sh = scale(420);
-
         // Subtitle range
         int padding = (int)(Screen.width * 0.1);
-        int subtitleCaptionWidth = Screen.width - 2 * padding;
 
         GUI.BeginGroup(new Rect(0, 0, Screen.width, Screen.height));
 

@@ -18,7 +18,6 @@ public class MenuNationalitySelection : MonoBehaviour {
 	
 	void SetEntries() {
 		
-		RectTransform entryRT = entryPrefab.GetComponent<RectTransform>();
 		RectTransform selfRT = gameObject.GetComponent<RectTransform>();
 		
 		string[] flags = (string[]) CountryArrays.Abbreviations.Clone();

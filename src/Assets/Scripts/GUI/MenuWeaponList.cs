@@ -16,7 +16,6 @@ public class MenuWeaponList : MonoBehaviour {
 	
 	public void SetItems() {
 		
-		RectTransform wimiRT = weaponItemPrefab.GetComponent<RectTransform>();
 		RectTransform selfRT = gameObject.GetComponent<RectTransform>();
 		
 		if (showingItems != null) {
