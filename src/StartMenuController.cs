@@ -190,10 +190,10 @@ public class StartMenuController : MenuController
         if(weaponInfoMenuCG.interactable) 
         {
             weaponInfoMenuCG.alpha = outAlpha;
-            var unlock = ElriNex.Collections.Contains(Dir.Player.UnlockedWeapons, weaponInfoController.Weapon.weaponId);
+            var unlocked = ElriNex.Collections.Contains(Dir.Player.UnlockedWeapons, weaponInfoController.Weapon.weaponId);
 
-            if(weaponUnlockButton.interactable == unlock)
-                weaponUnlockButton.interactable = !unlock;
+            if(weaponUnlockButton.interactable == unlocked)
+                weaponUnlockButton.interactable = !unlocked;
         }
         else
             basicMenuCG.alpha = outAlpha;
